@@ -1,0 +1,18 @@
+namespace AlvoTia.Models;
+
+/// <summary>
+/// Same shape as AprovisionModel, kept as its own type for the restock header.
+/// </summary>
+public class CabeceraAprovisionesModel
+{
+    public int Id { get; set; }
+    public string? SerialId { get; set; }
+    public string? Descri { get; set; }
+    public string? CODABR { get; set; }
+    public string? CODBAR { get; set; }
+    public string? ProductId { get; set; }
+    public int? Quantity { get; set; }
+    public decimal? Weight { get; set; }
+    public string? nropack { get; set; }
+    public int? cantxpack { get; set; }
+}

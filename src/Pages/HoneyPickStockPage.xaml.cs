@@ -1,0 +1,15 @@
+namespace AlvoTia.Pages;
+public partial class HoneyPickStockPage : ContentPage
+{
+	/// <summary>
+	/// The view model arrives by constructor injection and serves as the binding context for every
+	/// binding in the page's XAML.
+	/// </summary>
+	public HoneyPickStockPage(HoneyPickStockViewModel model)
+	{
+		InitializeComponent();
+		// Set after InitializeComponent so the compiled bindings resolve against the created
+		// controls.
+		BindingContext = model;
+	}
+}
