@@ -1,7 +1,6 @@
 using AlvoTia.Interfaces;
 using AlvoTia.Pages;
 using AlvoTia.Pages.CentroAyuda;
-using AlvoTia.ViewModels;
 using Microsoft.Maui.Devices;
 using AlvoTia.Utils;
 namespace AlvoTia;

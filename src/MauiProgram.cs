@@ -28,10 +28,6 @@ public static class MauiProgram
         builder.ConfigureAlvoTia();
         builder.ConfigureSyncfusionCore();
 
-        // EPPlus throws when a package is opened unless a license context is set, so this has to
-        // run before any Excel use.
-        OfficeOpenXml.ExcelPackage.LicenseContext = OfficeOpenXml.LicenseContext.Commercial;
-
         return builder.Build();
     }
 

@@ -1,6 +1,5 @@
 using AlvoTia.DataAccess;
 using AlvoTia.Interfaces;
-using AlvoTia.Modals;
 using AlvoTia.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

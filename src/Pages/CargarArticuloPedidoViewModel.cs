@@ -1,5 +1,4 @@
 using AlvoTia.DataAccess;
-using AlvoTia.DTOs.ResponseModels;
 using AlvoTia.Interfaces;
 using AlvoTia.Models;
 using AlvoTia.Services;

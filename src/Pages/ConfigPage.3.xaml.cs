@@ -2,11 +2,6 @@ namespace AlvoTia.Pages;
 
 public partial class ConfigPage : ContentPage
 {
-    public ConfigPage()
-	{
-		InitializeComponent();
-	}
-
     #region Datatemplates methods
     // LOADERS
 

@@ -1,4 +1,3 @@
-using AlvoTia.Controllers;
 using AlvoTia.Services;
 using CommunityToolkit.Mvvm.Input;
 using System.Runtime.CompilerServices;

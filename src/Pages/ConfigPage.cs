@@ -6,7 +6,6 @@ using Syncfusion.Maui.Core;
 
 namespace AlvoTia.Pages;
 
-[XamlFilePath("Pages\\ConfigPage\\ConfigPage.xaml")]
 public partial class ConfigPage : ContentPage
 {
 	private sealed partial class co

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Net.Http.Headers;
 using System.Text.Json;
-using AlvoTia.Controls.Popups;
 using AlvoTia.DataAccess;
 using AlvoTia.Interfaces;
 using AlvoTia.Models;
@@ -151,7 +150,7 @@ public partial class ConfigPageViewModel : ObservableObject
 
         if(e.PropertyName == nameof(IsBusyMaestroUbicaciones))
         {
-            IsButtonsVisible = !IsBusyMaestroConfigs;
+            IsButtonsVisible = !IsBusyMaestroUbicaciones;
         }
 
         // This reacts only when a status turns true. It clears the busy and error flags and shows
@@ -420,6 +419,24 @@ public partial class ConfigPageViewModel : ObservableObject
         {
             IsYesNoSesionBusy = false;
         }
+    }
+
+    [RelayCommand]
+    public void GoProductMasterMaterialCancel()
+    {
+        IsProductMasterPopUpVisible = false;
+    }
+
+    [RelayCommand]
+    public void GoDownloadCargoCancel()
+    {
+        IsYesNoVisible = false;
+    }
+
+    [RelayCommand]
+    public void CancelLogoutSesion()
+    {
+        IsYesNoSesionVisible = false;
     }
 
     /// <summary>

@@ -202,11 +202,6 @@ namespace AlvoTia.Pages
             SaveCargoRequestWarehouse(answer);
         }
 
-        [RelayCommand]
-        public void GoProductMasterMaterialCancel()
-        {
-            IsProductMasterPopUpVisible = false;
-        }
 
         [RelayCommand]
         public async Task GoToHistoryPage()
@@ -233,11 +228,6 @@ namespace AlvoTia.Pages
             await DeleteData();
         }
 
-        [RelayCommand]
-        public void GoDownloadCargoCancel()
-        {
-            IsYesNoVisible = false;
-        }
 
         [RelayCommand]
         public void OpenYesNoSesionPopup()
@@ -281,11 +271,6 @@ namespace AlvoTia.Pages
             }
         }
 
-        [RelayCommand]
-        public void CancelLogoutSesion()
-        {
-            IsYesNoSesionVisible = false;
-        }
 
         [RelayCommand]
         public void InitMainPageMethod()

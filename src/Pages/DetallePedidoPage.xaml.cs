@@ -4,7 +4,6 @@ using AlvoTia.Interfaces;
 using AlvoTia.Models;
 using AlvoTia.Services;
 using AlvoTia.Utils;
-using AlvoTia.ViewModels;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

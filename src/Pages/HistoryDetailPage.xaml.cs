@@ -1,4 +1,3 @@
-using AlvoTia.Styles.Converts;
 using AlvoTia.Models;
 
 namespace AlvoTia.Pages;

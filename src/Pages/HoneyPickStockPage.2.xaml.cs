@@ -1,4 +1,3 @@
-using AlvoTia.Settings;
 using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 

@@ -11,5 +11,7 @@ public partial class HoneyPickStockPage : ContentPage
 		// Set after InitializeComponent so the compiled bindings resolve against the created
 		// controls.
 		BindingContext = model;
+		Appearing += model.PickStockPage_Loaded;
+		AlvoTia.Utils.LectorHoneywell.Conectar(this, model.MBarcodeReader_BarcodeDataReady);
 	}
 }

@@ -3,7 +3,6 @@ using AlvoTia.DataAccess;
 using AlvoTia.Interfaces;
 using AlvoTia.Models;
 using AlvoTia.Utils;
-using AlvoTia.ViewModels;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Maui.Devices;
@@ -64,7 +63,7 @@ namespace AlvoTia.Pages
                     Init();
                 }
                 else
-                    await _navigationService.GoToAsync(nameof(AlvoTia.Views.InitialPage), true);
+                    await _navigationService.GoToAsync(nameof(AlvoTia.Pages.InitialPage), true);
             }
             catch (Exception)
             {

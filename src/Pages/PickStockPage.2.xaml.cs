@@ -1,9 +1,6 @@
-using Valvatec.Core.Models;
-using AlvoTia.DB;
 using AlvoTia.Models;
 using CommunityToolkit.Maui.Alerts;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Microsoft.EntityFrameworkCore;
 using Syncfusion.Maui.Core;
 using Syncfusion.Maui.Popup;
 
@@ -18,16 +15,6 @@ public partial class PickStockPage : ContentPage
     private Entry BarCodeEntry;
     private ActivityIndicator actIndicator;
     private CollectionView DataCollection;
-
-    public PickStockPage(PickStockViewModel vm)
-    {
-        InitializeComponent();
-
-        AppSettings settings = new Services.Settings().GetSettings();
-        this.BindingContext = vm;
-
-
-    }
 
     /// <summary>
     /// Builds the page in code; bindings use string property names on PickStockViewModel, so
@@ -221,31 +208,5 @@ public partial class PickStockPage : ContentPage
         {
             Content = mainLayout
         };
-    }
-
-    /// <summary>
-    /// Keeps the scanner entry focused so the next scan lands in it; skipped while a popup is open
-    /// so popup inputs can take focus.
-    /// </summary>
-    private async void BarCodeEntry_Unfocused(object? sender, FocusEventArgs e)
-    {
-        var vm = ((PickStockViewModel)this.BindingContext);
-
-        // Without this check, refocusing would steal focus from the manual quantity or existing
-        // reading popup.
-        if(vm.IsAnyPopupOpen)
-            return;
-
-        BarCodeEntry.Focus();
-        
-    }
-
-    protected override void OnDisappearing()
-    {
-        base.OnDisappearing();
-
-        var db = ConnectionHelper.CreateDb<ValvatecLocalDbContext>(App.CommonSettings.SerialNumber);
-
-
     }
 }

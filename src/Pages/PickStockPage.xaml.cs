@@ -1,4 +1,3 @@
-using AlvoTia.ViewModels;
 
 namespace AlvoTia.Pages;
 

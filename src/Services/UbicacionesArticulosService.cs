@@ -1,4 +1,3 @@
-using AlvoTia.ApiResultModels;
 using AlvoTia.DataAccess;
 using AlvoTia.DTOs;
 using AlvoTia.DTOs.DTOBaseModels;

@@ -1,9 +1,7 @@
 using AlvoTia.Interfaces;
 using System.Text.Json;
 using SQLite;
-using AlvoTia.BpLibrary.Objects;
 using AlvoTia.Pages;
-using AlvoTia.ViewModels;
 using AlvoTia.Models;
 
 namespace AlvoTia.Utils;

@@ -6,7 +6,6 @@ using Serilog.Sinks.File;
 using Serilog.Sinks.Graylog;
 using System.Runtime.InteropServices;
 using SQLite;
-using AlvoTia.BpLibrary.Objects;
 using AlvoTia.Pages;
 using Microsoft.Maui.Devices;
 using Serilog.Sinks.Graylog.Core.Helpers;

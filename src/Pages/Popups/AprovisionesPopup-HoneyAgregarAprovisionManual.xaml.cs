@@ -1,4 +1,3 @@
-using AlvoTia.ViewModels;
 using CommunityToolkit.Maui.Views;
 
 namespace AlvoTia.Pages.Popups;
