@@ -7,8 +7,6 @@ using AlvoTia.Utils;
 using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Honeywell.AIDC.CrossPlatform.Events;
-using Honeywell.AIDC.CrossPlatform.Utils;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Devices;

@@ -1,3 +1,4 @@
+using AlvoTia.Models;
 using Microsoft.Maui.Controls.Shapes;
 
 namespace AlvoTia.Pages;

@@ -15,7 +15,6 @@ public partial class ReaprovisionamientoPage : ContentPage
 
 		// Starts with all busy indicators cleared and existing-entry buttons hidden until the view
 		// model shows them.
-		ViewModel.IsBusy = false;
         ViewModel.IsBusyAprovisionamientoExistente = false;
 		ViewModel.IsVisibleAprovisionamientoExistenteButtons = false;
 		Appearing += ViewModel.OnAppearing;

@@ -1,5 +1,4 @@
 namespace __XamlGeneratedCode__ {
-    [global::Microsoft.Maui.Controls.Xaml.XamlFilePathAttribute(@"Resources\Styles\Styles.xaml")]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
     public partial class __TypeF39FA1E5A664570A: global::Microsoft.Maui.Controls.ResourceDictionary {
