@@ -16,6 +16,6 @@ public class SharedToolsTests
         Assert.Equal(("07796424002265", "240731", "e35432", "345694"),
             (conSeparador.Gtin, conSeparador.Vencimiento, conSeparador.Lote, conSeparador.Serie));
 
-        Assert.Null(SharedTools.AnalizarCodigoQrGS1("(0"));
+        Assert.Null(SharedTools.AnalizarCodigoQrGS1("(0)"));
     }
 }

@@ -1,0 +1,46 @@
+using Android;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AlvoTia.Tests;
+
+/// <summary>
+/// Starts the API stand-in on a free loopback port and the app through the Android launcher, on an
+/// empty local store, and acts on the screen as a user would.
+/// </summary>
+public abstract class AppTest : IAsyncLifetime
+{
+    protected WebApplication Api;
+    protected PickingApiState ApiState => Api.Services.GetRequiredService<PickingApiState>();
+    protected Screen Screen;
+    protected string Url => Api.Urls.First() + "/api";
+    protected virtual string Manufacturer => "Google";
+
+    public async Task InitializeAsync()
+    {
+        foreach (var file in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "*.json"))
+            File.Delete(file);
+        Api = PickingApiServer.Build(["--urls", "http://127.0.0.1:0"]);
+        await Api.StartAsync();
+        Screen = await Android.Launcher.Start(typeof(App).Assembly, Manufacturer, TextWriter.Null);
+    }
+
+    public async Task DisposeAsync() => await Api.DisposeAsync();
+
+    protected Task<string> Run(string command) => Screen.Run(command);
+
+    /// <summary>Enters the API stand-in's URL in the start popup and logs in as the internal user.</summary>
+    protected async Task<string> LogIn()
+    {
+        await Run($"type UrlEntry {Url}");
+        await Run("tap btnAceptar");
+        await Run("type txtAlias ALVO");
+        await Run("type txtUser operario");
+        await Run("type txtPass 1234");
+        await Run("tap ChkInterno");
+        return await Run("tap Ingresar");
+    }
+}
