@@ -19,6 +19,11 @@ public abstract class AppTest : IAsyncLifetime
     protected string Url => Api.Urls.First() + "/api";
     protected virtual string Manufacturer => "Google";
 
+    /// <summary>The app's local store goes to a fresh folder for this test run.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void UseAFreshDataFolder() =>
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateTempSubdirectory("alvotia").FullName);
+
     public async Task InitializeAsync()
     {
         foreach (var file in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "*.json"))
