@@ -26,41 +26,35 @@ namespace AlvoTia.Utils
 				// expiration.
 				if (DateTime.Compare(DateTime.Now, data.expiration) >= 0)
 				{
-					// Renewal also needs the current time of day to be later than the expiry's
-					// time of day. For example, with expiry yesterday at 18:00 and now today at
-					// 09:00, no renewal happens and false is returned.
-					if (DateTime.Now.TimeOfDay > data.expiration.TimeOfDay)
+					var loginService = new LoginService(db);
+					// A single non-null field is enough to try logging in again, so
+					// LoginBusiness can receive null for the other credentials.
+					if (data.alias != null || data.user != null || data.password != null)
 					{
-						var loginService = new LoginService(db);
-						// A single non-null field is enough to try logging in again, so
-						// LoginBusiness can receive null for the other credentials.
-						if (data.alias != null || data.user != null || data.password != null)
+						var tokenResult = await loginService.LoginBusiness(data.user, data.password, data.alias, data.userType);
+						if (tokenResult != null && tokenResult.token != null)
 						{
-							var tokenResult = await loginService.LoginBusiness(data.user, data.password, data.alias, data.userType);
-							if (tokenResult != null && tokenResult.token != null)
-							{
-								// FirstOrDefault hands back the same row as data, so the fields
-								// are overwritten in place before that row is removed and added
-								// again.
-								var dataToSave = db.UtilData.FirstOrDefault();
-								dataToSave.businessId = tokenResult.businessId;
-								dataToSave.token = tokenResult.token;
-								dataToSave.expiration = tokenResult.expiration;
-								dataToSave.userId = tokenResult.userId;
-								dataToSave.clientId = tokenResult.clientId;
-								dataToSave.depositId = tokenResult.depositId;
-								dataToSave.apiVersion = tokenResult.apiVersion;
-								dataToSave.empresa = tokenResult.empresa;
-								// Nothing here saves these changes; they only reach storage if the
-								// caller saves the LocalDb.
-								db.UtilData.Remove(data);
-								db.UtilData.Add(dataToSave);
-							}
+							// FirstOrDefault hands back the same row as data, so the fields
+							// are overwritten in place before that row is removed and added
+							// again.
+							var dataToSave = db.UtilData.FirstOrDefault();
+							dataToSave.businessId = tokenResult.businessId;
+							dataToSave.token = tokenResult.token;
+							dataToSave.expiration = tokenResult.expiration;
+							dataToSave.userId = tokenResult.userId;
+							dataToSave.clientId = tokenResult.clientId;
+							dataToSave.depositId = tokenResult.depositId;
+							dataToSave.apiVersion = tokenResult.apiVersion;
+							dataToSave.empresa = tokenResult.empresa;
+							// Nothing here saves these changes; they only reach storage if the
+							// caller saves the LocalDb.
+							db.UtilData.Remove(data);
+							db.UtilData.Add(dataToSave);
 						}
-						else
-						{
-							return true;
-						}
+					}
+					else
+					{
+						return true;
 					}
 				}
 				else
