@@ -291,12 +291,6 @@ namespace AlvoTia.Pages
                     await _toastAlertService.ShowToast("No se encontro el pedido en la base de datos.", ToastDuration.Short);
                 }
 
-                // Normalised to 0 so the status comparisons in EnviarLineaPreparada never work on
-                // a null.
-                if (Constants.CurrentSelectedDetalle.cantPreparada == null)
-                {
-                    Constants.CurrentSelectedDetalle.cantPreparada = 0;
-                }
 
 
                 var maestroProducto = db.MaestroProductos.FirstOrDefault(x => x.codigo == SelectedDetallePedido.codigo);

@@ -164,7 +164,7 @@ public partial class DetallePedidoViewModel : ObservableObject, IQueryAttributab
 			DetalleVisible = false;
 			EstadoDescarga = "Descargando detalle del pedido...";
 			
-			// Without Internet nothing is downloaded and the user is sent back to InitialPage.
+			// Without Internet nothing is downloaded; an expired session sends the user to InitialPage.
 			if (_connectivity.NetworkAccess == NetworkAccess.Internet)
 			{
 				var data = db.UtilData.FirstOrDefault();
@@ -240,12 +240,12 @@ public partial class DetallePedidoViewModel : ObservableObject, IQueryAttributab
 				}
 				else
 				{
-					MyLogger.logger.Error("Error al intentar descargar los detalles del pedido. No hay conexion a internet.");
+					await _navigationService.GoToAsync(nameof(InitialPage), true);
 				}
 			}
 			else
 			{
-				await _navigationService.GoToAsync(nameof(InitialPage), true);
+				MyLogger.logger.Error("Error al intentar descargar los detalles del pedido. No hay conexion a internet.");
 			}
 		}
 		catch (Exception ex)

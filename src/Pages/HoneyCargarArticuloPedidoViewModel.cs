@@ -275,12 +275,6 @@ namespace AlvoTia.Pages
                     {
                         await _toastAlertService.ShowToast("No se encontro el pedido en la base de datos.", ToastDuration.Short);
                     }
-                    // Normalised to 0 so the later quantity comparisons and the state icon work on
-                    // a number.
-                    if (Constants.CurrentSelectedDetalle.cantPreparada == null)
-                    {
-                        Constants.CurrentSelectedDetalle.cantPreparada = 0;
-                    }
                     maestroProducto = this.db.MaestroProductos.FirstOrDefault(x => x.codigo == this.SelectedDetallePedido.codigo);
 
                     if (maestroProducto != null)
