@@ -182,6 +182,7 @@ public sealed class Screen
     static IEnumerable<object> Items(Element list) =>
         (Prop(list, "ItemsSource") as IEnumerable)?.Cast<object>().ToList() ?? [];
 
+    // A row is reused only while the list keeps the same ItemsSource; a new one gets fresh rows, as a new adapter does.
     View Realize(Element list, object item)
     {
         if (item != null && rows.TryGetValue(item, out var r) && r.list == list && r.source == Prop(list, "ItemsSource")) return r.view;
