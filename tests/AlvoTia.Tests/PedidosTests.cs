@@ -10,7 +10,7 @@ namespace AlvoTia.Tests;
 public abstract class PedidosTestsBase : AppTest
 {
     /// <summary>Logs in, downloads the master as a user does (Configuración, the download button, the
-    /// popup's Aceptar) and opens the Pedidos tab, which loads the order list.</summary>
+    /// popup's Descargar) and opens the Pedidos tab, which loads the order list.</summary>
     protected async Task<string> EntrarConMaestro()
     {
         // The last confirmed location is process-wide; a freshly started app has none.
@@ -23,7 +23,7 @@ public abstract class PedidosTestsBase : AppTest
     {
         await Run("tab Configuración");
         await Run("tap Descargar Maestro de Productos");
-        await Run("tap Aceptar");
+        await Run("tap Descargar");
         return await Run("tab Pedidos");
     }
 
