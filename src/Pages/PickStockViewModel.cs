@@ -210,6 +210,10 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                                 }
                                 else
                                 {
+                                    // Only the quantity popup sets a quantity: a quantity typed
+                                    // for an earlier code must not count for this one.
+                                    c = 1;
+                                    Cantidad = 1;
                                     await ProcessSerial();
                                     // Clearing Serial re-enters this handler with an empty value,
                                     // which the IsNullOrEmpty check ignores.
@@ -846,7 +850,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             salida.Add(vm);
         }
 
-        db.DetalleLecturasHistorial = salida;
+        db.DetalleLecturasHistorial = [.. db.DetalleLecturasHistorial, .. salida];
 
         // Crear cabecera
         List<HistorialCabeceraLecturasModel> headerList = new();
@@ -886,7 +890,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
 
         }
 
-        db.CabeceraLecturasHistorial = headerList;
+        db.CabeceraLecturasHistorial = [.. db.CabeceraLecturasHistorial, .. headerList];
 
 
         // **** Cabecera del registro ****
@@ -913,7 +917,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             historialCabecera
         };
 
-        db.CabeceraHistorial = list;
+        db.CabeceraHistorial = [.. db.CabeceraHistorial, .. list];
 
     }
 
@@ -1133,6 +1137,8 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     {
         try{
             IsBusyLecturaExistente = true;
+            // The serial entry was cleared when this popup opened; the serial read is kept here.
+            serialDepurada = SharedTools.LastSerialRead;
             Add(Data,espack);
             // Set c directly as well: if Cantidad is already 1, assigning 1 again raises no change
             // and the handler would not reset c.

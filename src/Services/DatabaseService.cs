@@ -638,6 +638,7 @@ public static class DatabaseService
         {
             LecturaModel l = new LecturaModel
             {
+                Id = db.Lecturas.Count > 0 ? db.Lecturas.Max(x => x.Id) + 1 : 1,
                 ProductId = h.ProductId,
                 SerialId = h.SerialId,
                 Quantity = h.Quantity,
