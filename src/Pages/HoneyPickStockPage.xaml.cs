@@ -11,6 +11,10 @@ public partial class HoneyPickStockPage : ContentPage
 		// Set after InitializeComponent so the compiled bindings resolve against the created
 		// controls.
 		BindingContext = model;
+		// The quantity and existing-reading popups take their buttons from the footers built in
+		// HoneyPickStockPage.2.xaml.cs.
+		popupAddQuantity.FooterTemplate = CreateQuantityActionsTemplate();
+		popupExisteLectura.FooterTemplate = new DataTemplate(LoadDataTemplate);
 		Appearing += model.PickStockPage_Loaded;
 		AlvoTia.Utils.LectorHoneywell.Conectar(this, model.MBarcodeReader_BarcodeDataReady);
 	}

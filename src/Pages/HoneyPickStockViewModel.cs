@@ -53,6 +53,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     [ObservableProperty] private bool isVisibleLecturaExistenteButtons;
     private bool espack;
     private List<string> Data;
+    private string serialExistente;
     int c;
 
     public HoneyPickStockViewModel(INavigationService navigationService, IToastAlertService toastAlertService,
@@ -500,7 +501,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 }
             }
             // Duplicates are checked by serial against the detail readings. If the format allows
-            // repeats, the parsed data and pack flag are stored and the add waits for
+            // repeats, the parsed data, serial and pack flag are stored and the add waits for
             // AgregarLecturaExistente to confirm it.
             if (db.Lecturas.Any(x => x.SerialId == serialDepurada))
             {
@@ -513,6 +514,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 LecturaExistenteVisible = true;
                 espack = dbConfig.espack == 1;
                 Data = data;
+                serialExistente = serialDepurada;
                 return;
             }
             Add(data, dbConfig.espack == 1 ? true : false);
@@ -648,7 +650,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             detalle.Add(det);
         }
 
-        db.DetalleLecturasHistorial = detalle;
+        db.DetalleLecturasHistorial.AddRange(detalle);
+        db.DetalleLecturasHistorial = db.DetalleLecturasHistorial;
         List<HistorialCabeceraLecturasModel> cabecera = new List<HistorialCabeceraLecturasModel>();
         foreach (var det in detalle)
         {
@@ -678,7 +681,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             }
         }
 
-        db.CabeceraLecturasHistorial = cabecera;
+        db.CabeceraLecturasHistorial.AddRange(cabecera);
+        db.CabeceraLecturasHistorial = db.CabeceraLecturasHistorial;
         CabeceraHistorialModel cabeceraHistorial = new CabeceraHistorialModel
         {
             Date = new DateTime?(fecha),
@@ -697,7 +701,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             cabeHist.TotalWeight = cabeHist.TotalWeight + item.Weight;
         }
 
-        db.CabeceraHistorial = new List<CabeceraHistorialModel>(1) { cabeHist };
+        db.CabeceraHistorial.Add(cabeHist);
+        db.CabeceraHistorial = db.CabeceraHistorial;
     }
 
     /// <summary>
@@ -874,6 +879,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             IsBusyLecturaExistente = true;
             // After the confirmed add, both the quantity and its copy are reset to 1, so the next
             // scan does not reuse a typed quantity.
+            // The caller has cleared serialDepurada by now, so the stored serial is put back.
+            serialDepurada = serialExistente;
             Add(Data, espack);
             c = 1;
             Cantidad = 1;
