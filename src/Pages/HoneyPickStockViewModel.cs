@@ -381,6 +381,10 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                                         return;
                                     }
                                 }
+                                // Only the quantity popup sets a quantity: a quantity typed for an
+                                // earlier code must not count for this one.
+                                c = 1;
+                                Cantidad = 1;
                                 await ProcessSerial();
                                 Serial = "";
                                 serialDepurada = "";

@@ -12,7 +12,7 @@ public class HoneyPickStockTests : AppTest
     {
         await Run("tab Configuración");
         await Run("tap Descargar Maestro de Productos");
-        await Run("tap Aceptar");
+        await Run("tap Descargar");
         await Run("tab Stock");
     }
 
@@ -45,6 +45,7 @@ public class HoneyPickStockTests : AppTest
         Assert.Contains("Entry txtUd \"1\"", await Run("show"));
         await Run("type txtUd 3");
         await Run("tap Agregar");
+        await Run("scan 012345678905");
 
         await Run("scan 7790001000019");
         await Run("tap Cancelar");
@@ -52,6 +53,7 @@ public class HoneyPickStockTests : AppTest
         var show = await Run("show");
         Assert.DoesNotContain("popupAddQuantity", show);
         Assert.Contains("3x | Ref: ACEITE GIRASOL 1.5 L | Cod: 1001", show);
+        Assert.Contains("1x | Ref: TALADRO PERCUTOR 650 W | Cod: 3001", show);
     }
 
     [Fact]

@@ -14,7 +14,7 @@ public abstract class PickStockTest : AppTest
         await LogIn();
         await Run("tab Configuración");
         await Run("tap Descargar Maestro de Productos");
-        await Run("tap Aceptar");
+        await Run("tap Descargar");
         await Run("tab Stock");
     }
 
@@ -39,7 +39,7 @@ public class PickStockTests : PickStockTest
 
         await Run("tab Configuración");
         await Run("tap Descargar Maestro de Productos");
-        await Run("tap Aceptar");
+        await Run("tap Descargar");
         await Run("tab Stock");
         await Run("type BarCodeEntry 2104521012509");
         await Run("type BarCodeEntry 2104521020001");
