@@ -53,7 +53,6 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     [ObservableProperty] private bool isVisibleLecturaExistenteButtons;
     private bool espack;
     private List<string> Data;
-    private string serialExistente;
     int c;
 
     public HoneyPickStockViewModel(INavigationService navigationService, IToastAlertService toastAlertService,
@@ -505,7 +504,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 }
             }
             // Duplicates are checked by serial against the detail readings. If the format allows
-            // repeats, the parsed data, serial and pack flag are stored and the add waits for
+            // repeats, the parsed data and pack flag are stored and the add waits for
             // AgregarLecturaExistente to confirm it.
             if (db.Lecturas.Any(x => x.SerialId == serialDepurada))
             {
@@ -518,7 +517,6 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 LecturaExistenteVisible = true;
                 espack = dbConfig.espack == 1;
                 Data = data;
-                serialExistente = serialDepurada;
                 return;
             }
             Add(data, dbConfig.espack == 1 ? true : false);
@@ -883,8 +881,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             IsBusyLecturaExistente = true;
             // After the confirmed add, both the quantity and its copy are reset to 1, so the next
             // scan does not reuse a typed quantity.
-            // The caller has cleared serialDepurada by now, so the stored serial is put back.
-            serialDepurada = serialExistente;
+            // The serial entry was cleared when this popup opened; the serial read is kept here.
+            serialDepurada = SharedTools.LastSerialRead;
             Add(Data, espack);
             c = 1;
             Cantidad = 1;
