@@ -151,8 +151,10 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                             }
                             await ProcesarSerial(Cantidad);
                             // Clearing raises the handler again with an empty value, and the
-                            // length check above skips it.
-                            Serial = "";
+                            // length check above skips it. A repeat waiting for confirmation
+                            // keeps its serial until AgregarAprovisionamientoExistente adds it.
+                            if (!AprovisionamientoExistenteVisible)
+                                Serial = "";
 
                         }
                     }
@@ -578,9 +580,10 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             MyLogger.logger.Error("Error al intentar agregar la cantidad" + ex.Message);
         }
         IsBusyQuantity = false;
-        // Serial is cleared on every path, including failures, so the next scan starts empty. This
-        // must stay after ProcesarSerial, which reads it.
-        Serial = "";
+        // Serial is cleared on every path, including failures, so the next scan starts empty, but
+        // for a repeat waiting for confirmation. This must stay after ProcesarSerial, which reads it.
+        if (!AprovisionamientoExistenteVisible)
+            Serial = "";
     }
     [RelayCommand]
     private void Close()
@@ -733,6 +736,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
         {
             IsBusyAprovisionamientoExistente = true;
             Add(Data, espack, Cantidad);
+            Serial = "";
             // The quantity goes back to 1 so the next confirmation does not reuse the previous
             // amount.
             Cantidad = 1;
@@ -749,6 +753,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     {
         AprovisionamientoExistenteVisible = false;
         IsBusyAprovisionamientoExistente = false;
+        Serial = "";
     }
 
 

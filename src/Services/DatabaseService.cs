@@ -713,13 +713,12 @@ public static class DatabaseService
             }
             else
             {
-                // The match here uses "Cargado Manualmente" with a capital M. That never equals
-                // the marker used by the callers, so a manual-entry update can remove the scanned
-                // header for the product instead. Removing a null from a list is a no-op.
+                // Removes the header of the same kind as h (scanned or "Cargado manualmente")
+                // for the product, then adds h back.
                 db.CabeceraAprovisiones.Remove(
                     db.CabeceraAprovisiones.FirstOrDefault(
                         x => x.ProductId == h.ProductId
-                        && x.SerialId != "Cargado Manualmente"
+                        && (x.SerialId == "Cargado manualmente") == (h.SerialId == "Cargado manualmente")
                     )
                 );
                 db.CabeceraAprovisiones.Add(h);
@@ -754,9 +753,9 @@ public static class DatabaseService
                 nropack = h.nropack
             };
 
-            // Replaces the list with this one raw reading, rather than appending it. Every raw
-            // entry written earlier by this method is overwritten.
-            db.Aprovisiones = new List<AprovisionModel> { l };
+            // Appends the raw reading, so the repeat check sees every earlier one.
+            db.Aprovisiones.Add(l);
+            db.Aprovisiones = db.Aprovisiones;
 
             if (h.SerialId != "Cargado manualmente")
             {

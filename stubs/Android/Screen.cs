@@ -19,7 +19,7 @@ public sealed class Screen
     readonly object gate = new();
     static readonly UiLoop Ui = UiLoop.Main;
     static readonly ConditionalWeakTable<Element, string> FieldNames = new();
-    readonly Dictionary<object, (Element list, View view)> rows = new(ReferenceEqualityComparer.Instance);
+    readonly Dictionary<object, (Element list, object source, View view)> rows = new(ReferenceEqualityComparer.Instance);
 
     /// <summary>How the next alerts are answered (command "answer yes|no").</summary>
     public bool AnswerYes { get; set; } = true;
@@ -184,7 +184,7 @@ public sealed class Screen
 
     View Realize(Element list, object item)
     {
-        if (item != null && rows.TryGetValue(item, out var r) && r.list == list) return r.view;
+        if (item != null && rows.TryGetValue(item, out var r) && r.list == list && r.source == Prop(list, "ItemsSource")) return r.view;
         var template = (DataTemplate)Prop(list, "ItemTemplate");
         if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, list);
         var content = template?.CreateContent();
@@ -197,7 +197,7 @@ public sealed class Screen
             TextCell tc => new Label { Text = string.Join(" | ", new[] { tc.Text, tc.Detail }.Where(t => !string.IsNullOrEmpty(t))) },
             _ => new Label { Text = item?.ToString() },
         };
-        if (item != null) rows[item] = (list, view);
+        if (item != null) rows[item] = (list, Prop(list, "ItemsSource"), view); // a new ItemsSource realizes its rows anew, as the phone does
         return view;
     }
 
