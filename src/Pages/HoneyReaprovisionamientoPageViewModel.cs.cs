@@ -491,7 +491,9 @@ namespace AlvoTia.Pages
                                 else
                                 {
                                     await ProcesarSerial(Cantidad);
-                                    Serial = "";
+                                    // A repeat waiting for confirmation keeps its serial until AgregarAprovisionamientoExistente adds it.
+                                    if (!AprovisionamientoExistenteVisible)
+                                        Serial = "";
                                     IsEnabledSiguientePaso = true;
                                 }
                             }
@@ -705,7 +707,8 @@ namespace AlvoTia.Pages
             }
 
             IsBusyQuantity = false;
-            Serial = "";
+            if (!AprovisionamientoExistenteVisible)
+                Serial = "";
         }
 
         [RelayCommand]
@@ -799,6 +802,7 @@ namespace AlvoTia.Pages
         [RelayCommand]
         private async Task SubirAprovisionamiento()
         {
+            bool subido = false;
             try
             {
                 PosicionInicial = PosicionInicial.Trim();
@@ -821,7 +825,7 @@ namespace AlvoTia.Pages
                                 db.Aprovisiones = null;
                                 db.CabeceraAprovisiones = null;
                                 AprovisionamientoCollection?.Clear();
-                              
+                                subido = true;
 
                                 MyLogger.logger.Information("Se subieron las aprovisiones pickeadas al servidor por el usuario {user}.", MyLogger.UsuarioActivo);
                                 await _toastAlertService.ShowToast("Se subieron todas las aprovisiones.", ToastDuration.Long);
@@ -852,6 +856,9 @@ namespace AlvoTia.Pages
             }
             IsBusySubidaAprovisiones = false;
             SubirAprovisionesVisible = false;
+            // The items and locations are kept unless the post succeeded.
+            if (!subido)
+                return;
             PosicionInicial = "";
             PosicionFinal = "";
             PosicionFinalVisible = false;
@@ -897,6 +904,7 @@ namespace AlvoTia.Pages
                 IsBusyAprovisionamientoExistente = true;
 
                 Add(Data, espack, Cantidad);
+                Serial = "";
                 Cantidad = 1;
             }
             catch (Exception ex)
@@ -915,6 +923,7 @@ namespace AlvoTia.Pages
 
             AprovisionamientoExistenteVisible = false;
             IsBusyAprovisionamientoExistente = false;
+            Serial = "";
         }
         private void MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
         {
