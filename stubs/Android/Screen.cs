@@ -153,8 +153,12 @@ public sealed class Screen
     static IEnumerable<Element> ToolkitPopups() =>
         ToolkitPopupList() is IEnumerable list ? list.OfType<Element>().Reverse().ToList() : [];
 
-    /// <summary>A new start closes the toolkit popups the previous one left open.</summary>
-    internal static void ClosePopups() => (ToolkitPopupList() as IList)?.Clear();
+    /// <summary>A new start closes the toolkit popups and the scanner readers the previous one left open.</summary>
+    internal static void ClosePopups()
+    {
+        (ToolkitPopupList() as IList)?.Clear();
+        FindType("Honeywell.AIDC.CrossPlatform.BarcodeReader", "Honeywell.AIDC.CrossPlatform")?.GetMethod("CloseAll")?.Invoke(null, null);
+    }
 
     static bool IsSfPopup(Element e) => e.GetType().Name == "SfPopup";
     static bool IsOpen(Element e) => !IsSfPopup(e) || Prop(e, "IsOpen") is true;

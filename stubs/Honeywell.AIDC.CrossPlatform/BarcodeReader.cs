@@ -44,6 +44,18 @@ namespace Honeywell.AIDC.CrossPlatform
             return Task.CompletedTask;
         }
 
+        /// <summary>Closes every opened reader: a new start of the app in the same process (the
+        /// tests) begins with none, as a new start on the device does.</summary>
+        public static void CloseAll()
+        {
+            lock (opened)
+            {
+                foreach (var reader in opened)
+                    reader.IsReaderOpened = false;
+                opened.Clear();
+            }
+        }
+
         /// <summary>The simulated trigger: raises BarcodeDataReady with <paramref name="data"/> on
         /// every opened reader, on the calling thread, and completes once the handlers returned
         /// (an async void handler has then run up to its first await). The result is the number
