@@ -37,6 +37,16 @@ public abstract class AppTest : IAsyncLifetime
 
     protected Task<string> Run(string command) => Screen.Run(command);
 
+    /// <summary>Downloads the master data as a user does (Configuración, the product-master popup's
+    /// Descargar) and opens <paramref name="tab"/>.</summary>
+    protected async Task<string> DescargarMaestro(string tab)
+    {
+        await Run("tab Configuración");
+        await Run("tap Descargar Maestro de Productos");
+        await Run("tap Descargar");
+        return await Run($"tab {tab}");
+    }
+
     /// <summary>Enters the API stand-in's URL in the start popup and logs in as the internal user.</summary>
     protected async Task<string> LogIn()
     {

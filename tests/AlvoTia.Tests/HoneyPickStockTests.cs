@@ -7,15 +7,6 @@ public class HoneyPickStockTests : AppTest
 {
     protected override string Manufacturer => "Honeywell";
 
-    /// <summary>Downloads the master data from the config tab and opens the Stock tab.</summary>
-    protected async Task DescargarMaestroYAbrirStock()
-    {
-        await Run("tab Configuración");
-        await Run("tap Descargar Maestro de Productos");
-        await Run("tap Descargar");
-        await Run("tab Stock");
-    }
-
     [Fact]
     public async Task Scans_AddReadingsPerProduct_AlertTheUnknownCode_AndAskForTheMasterFirst()
     {
@@ -23,7 +14,7 @@ public class HoneyPickStockTests : AppTest
         await Run("tab Stock");
         Assert.Contains("TOAST Primero descargue el maestro", await Run("scan 012345678905"));
 
-        await DescargarMaestroYAbrirStock();
+        await DescargarMaestro("Stock");
         await Run("scan 012345678905");
         await Run("scan 2104521012509");
         await Run("scan 17790001000023");
@@ -40,7 +31,7 @@ public class HoneyPickStockTests : AppTest
     public async Task RepeatingCode_AsksTheQuantity_AcceptAddsIt_CancelCloses()
     {
         await LogIn();
-        await DescargarMaestroYAbrirStock();
+        await DescargarMaestro("Stock");
         await Run("scan 7790001000019");
         Assert.Contains("Entry txtUd \"1\"", await Run("show"));
         await Run("type txtUd 3");
@@ -60,7 +51,7 @@ public class HoneyPickStockTests : AppTest
     public async Task RepeatedSerial_IsRefusedWithoutRepeats_ElseAgregarAddsItAgainWithItsSerial()
     {
         await LogIn();
-        await DescargarMaestroYAbrirStock();
+        await DescargarMaestro("Stock");
         await Run("scan 012345678905");
         Assert.Contains("ALERT ERROR: No se permiten duplicados", await Run("scan 012345678905"));
 
@@ -79,7 +70,7 @@ public class HoneyPickStockTests : AppTest
     public async Task ManualReading_DetailDelete_Excel_AndDeleteAll()
     {
         await LogIn();
-        await DescargarMaestroYAbrirStock();
+        await DescargarMaestro("Stock");
         await Run("scan 012345678905");
         await Run("tap AddReadings");
         await Run("type ProductCodeEntry 1001");
@@ -104,7 +95,7 @@ public class HoneyPickStockTests : AppTest
     public async Task Upload_PostsWithTheObservation_ClearsAndAppendsToTheHistory()
     {
         await LogIn();
-        await DescargarMaestroYAbrirStock();
+        await DescargarMaestro("Stock");
         await Run("scan 2104521012509");
         await Run("tap UploadReadings");
         await Run("type Observaciones primera");
@@ -125,7 +116,7 @@ public class HoneyPickStockTests : AppTest
     public async Task ComingBackToTheTab_ShowsTheReadingsReloadedFromTheHistory()
     {
         await LogIn();
-        await DescargarMaestroYAbrirStock();
+        await DescargarMaestro("Stock");
         await Run("scan 2104521012509");
         await Run("tap UploadReadings");
         await Run("tap btnYes");

@@ -16,15 +16,7 @@ public abstract class PedidosTestsBase : AppTest
         // The last confirmed location is process-wide; a freshly started app has none.
         Constants.CurrentUbi = "";
         await LogIn();
-        return await DescargarMaestro();
-    }
-
-    protected async Task<string> DescargarMaestro()
-    {
-        await Run("tab Configuración");
-        await Run("tap Descargar Maestro de Productos");
-        await Run("tap Descargar");
-        return await Run("tab Pedidos");
+        return await DescargarMaestro("Pedidos");
     }
 
     /// <summary>Takes the order at <paramref name="fila"/> of the list (answering the confirmation).</summary>
@@ -52,7 +44,7 @@ public class PedidosTests : PedidosTestsBase
         Assert.Contains("TOAST Debe descargar el maestro de productos!", sinMaestro);
         Assert.Contains("TOAST Primero debe descargar el maestro de productos!", await Run("select DataCollection 0"));
 
-        var lista = await DescargarMaestro();
+        var lista = await DescargarMaestro("Pedidos");
         Assert.DoesNotContain("maestro", lista);
         var show = await Run("show");
         Assert.Contains("DataCollection (2 items)", show);

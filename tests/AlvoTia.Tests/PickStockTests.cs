@@ -12,10 +12,7 @@ public abstract class PickStockTest : AppTest
     protected async Task OpenStockWithMasterData()
     {
         await LogIn();
-        await Run("tab Configuración");
-        await Run("tap Descargar Maestro de Productos");
-        await Run("tap Descargar");
-        await Run("tab Stock");
+        await DescargarMaestro("Stock");
     }
 
     /// <summary>Scans the codes (none asking for a quantity) and uploads them with the observation.</summary>
@@ -37,10 +34,7 @@ public class PickStockTests : PickStockTest
         await Run("tab Stock");
         Assert.Contains("TOAST Primero descargue el maestro", await Run("type BarCodeEntry 012345678905"));
 
-        await Run("tab Configuración");
-        await Run("tap Descargar Maestro de Productos");
-        await Run("tap Descargar");
-        await Run("tab Stock");
+        await DescargarMaestro("Stock");
         await Run("type BarCodeEntry 2104521012509");
         await Run("type BarCodeEntry 2104521020001");
         await Run("type BarCodeEntry 17790001000023");

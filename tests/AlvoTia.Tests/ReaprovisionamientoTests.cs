@@ -7,15 +7,11 @@ namespace AlvoTia.Tests;
 /// the app's local store.</summary>
 public abstract class ReaprovisionamientoTest : AppTest
 {
-    /// <summary>Logs in, downloads the master as a user does (Configuración → "Descargar Maestro de
-    /// Productos" → Aceptar) and opens the "Reaprovicionamiento" tab.</summary>
+    /// <summary>Logs in, downloads the master as a user does and opens the "Reaprovicionamiento" tab.</summary>
     protected async Task<string> AbrirReaprovisionamiento()
     {
         await LogIn();
-        await Run("tab Configuración");
-        await Run("tap Descargar Maestro de Productos");
-        await Run("tap Aceptar");
-        return await Run("tab Reaprovicionamiento");
+        return await DescargarMaestro("Reaprovicionamiento");
     }
 
     /// <summary>A list of LocalDb (its JSON file in the app's data folder).</summary>
