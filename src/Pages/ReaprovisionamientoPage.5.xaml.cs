@@ -127,7 +127,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             {
                 if (db.MaestroProductos != null && db.MaestroProductos.Count > 0 && db.ConfiguracionesCodigosBarra != null && db.ConfiguracionesCodigosBarra.Count > 0)
                 {
-                    //Si la serial es menor que el largo minimo disponible, entonces no se procesa y se limpia.
+                    //Si la serial es menor que el largo minimo disponible, entonces no se procesa: el lector sigue escribiendo.
                     if (Serial.Length >= largoMinimoDisponible)
                     {
                         //Si el largo maximo configurado es mayor que 0 y la serial es mas larga de lo permitido, entonces se corta en el tamaño permitido.
@@ -157,11 +157,6 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                                 Serial = "";
 
                         }
-                    }
-                    else
-                    {
-                        Serial = "";
-                        await _toastAlertService.ShowToast("El largo de la serial es menor al minimo permitido.", ToastDuration.Short);
                     }
                 }
                 else

@@ -62,12 +62,13 @@ public class ReaprovisionamientoTests : ReaprovisionamientoTest
     }
 
     [Fact]
-    public async Task Escanear_DesconocidoCortoYLargo_AlertaAvisaYCorta()
+    public async Task Escanear_DesconocidoCortoYLargo_AlertaEsperaYCorta()
     {
         await AbrirReaprovisionamiento();
 
         Assert.Contains("ALERT ADVERTENCIA: No se pudo encontrar el codigo de barra", await Run("type BarCodeEntry 099999999999"));
-        Assert.Contains("TOAST El largo de la serial es menor al minimo permitido.", await Run("type BarCodeEntry 77900"));
+        await Run("type BarCodeEntry 77900");
+        Assert.Contains("Entry BarCodeEntry \"77900\"", await Run("show"));
         await Run("type BarCodeEntry 177900010000239");
 
         Assert.Equal("17790001000023", (string)Cabecera("1002")["SerialId"]);
