@@ -14,7 +14,7 @@ public partial class HoneyReaprovisionamientoPage : Microsoft.Maui.Controls.Cont
         BindingContext = vm;
         Appearing += vm.OnAppearing;
         // The existing-item popup's footer (Agregar / Cancelar) is built in HoneyReaprovisionamientoPage.xaml.cs.
-        AprovisionamientoExistentePopup.FooterTemplate = new DataTemplate(() => new AprovisionamientoExistenteTemplate().LoadDataTemplate());
+        AprovisionamientoExistentePopup.FooterTemplate = new DataTemplate(new AprovisionamientoExistenteTemplate().LoadDataTemplate);
         AlvoTia.Utils.LectorHoneywell.Conectar(this, async (s, e) => await vm.MBarcodeReader_BarcodeDataReady(s, e));
     }
 

@@ -1,3 +1,4 @@
+using AlvoTia.DataAccess;
 using Android;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
@@ -19,6 +20,13 @@ public abstract class AppTest : IAsyncLifetime
     protected string Url => Api.Urls.First() + "/api";
     protected virtual string Manufacturer => "Google";
 
+    /// <summary>The running app's local store.</summary>
+    protected LocalDb Db => Android.Launcher.Application.Services.GetRequiredService<LocalDb>();
+
+    /// <summary>A file of the app's local store (LocalApplicationData).</summary>
+    protected static string StoreFile(string name) =>
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), name);
+
     /// <summary>The app's local store goes to a fresh folder for this test run.</summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
     internal static void UseAFreshDataFolder() =>
@@ -26,7 +34,7 @@ public abstract class AppTest : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        foreach (var file in Directory.GetFiles(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "*.json"))
+        foreach (var file in Directory.GetFiles(StoreFile(""), "*.json"))
             File.Delete(file);
         Api = PickingApiServer.Build(["--urls", "http://127.0.0.1:0"]);
         await Api.StartAsync();

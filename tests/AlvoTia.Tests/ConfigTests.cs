@@ -1,5 +1,3 @@
-using AlvoTia.DataAccess;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace AlvoTia.Tests;
@@ -7,8 +5,6 @@ namespace AlvoTia.Tests;
 /// <summary>Issue 5, jobs 3-6: the configuration tab (ConfigPage) and its popups.</summary>
 public class ConfigTests : AppTest
 {
-    LocalDb Db => Android.Launcher.Application.Services.GetRequiredService<LocalDb>();
-
     const string ProductosListo = "La descarga del maestro de productos ha finalizado correctamente.";
     const string ConfigsListo = "La descarga de las configuraciones de codigos de barra ha finalizado correctamente.";
     const string UbicacionesListo = "La descarga de las ubicaciones de articulos ha finalizado correctamente.";

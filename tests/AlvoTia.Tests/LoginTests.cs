@@ -1,5 +1,3 @@
-using AlvoTia.DataAccess;
-using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace AlvoTia.Tests;
@@ -7,8 +5,6 @@ namespace AlvoTia.Tests;
 /// <summary>Issue 5, jobs 1-2: the API URL popup and the login on InitialPage.</summary>
 public class LoginTests : AppTest
 {
-    LocalDb Db => Android.Launcher.Application.Services.GetRequiredService<LocalDb>();
-
     [Fact]
     public async Task AddUrl_StoresATestedUrl_EmptyOrUnreachableKeepThePopup()
     {

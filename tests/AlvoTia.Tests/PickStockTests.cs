@@ -6,8 +6,7 @@ namespace AlvoTia.Tests;
 /// <summary>Logs in, downloads the master data and opens the Stock tab (PickStockPage on a standard device).</summary>
 public abstract class PickStockTest : AppTest
 {
-    protected static string Store(string file) =>
-        File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), file));
+    protected static string Store(string file) => File.ReadAllText(StoreFile(file));
 
     protected async Task OpenStockWithMasterData()
     {
@@ -151,7 +150,7 @@ public class PickStockTests : PickStockTest
 
         var output = await Run("tap ExcelExport");
 
-        var path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Romaneo", $"Romaneo {DateTime.Now:dd-MM-yyyy}.xlsx");
+        var path = StoreFile(Path.Combine("Romaneo", $"Romaneo {DateTime.Now:dd-MM-yyyy}.xlsx"));
         Assert.Contains("SHARE " + path, output);
         using var xlsx = new ExcelPackage(new FileInfo(path));
         var sheet = xlsx.Workbook.Worksheets.First();

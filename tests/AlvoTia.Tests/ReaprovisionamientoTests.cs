@@ -17,7 +17,7 @@ public abstract class ReaprovisionamientoTest : AppTest
     /// <summary>A list of LocalDb (its JSON file in the app's data folder).</summary>
     protected static JsonArray Tabla(string nombre)
     {
-        var file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), nombre + ".json");
+        var file = StoreFile(nombre + ".json");
         return File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsArray() : new JsonArray();
     }
 
