@@ -497,48 +497,25 @@ public static class DatabaseService
 
             if (dt != null)
             {
-                seleccionado = db.MaestroProductos.Where(x => x.nropack1 == serial).FirstOrDefault();
-                if (seleccionado != null)
-                {
-                    // Blanking the other two pack barcodes makes the chain below pick the slot
-                    // that matched. This changes the entity held in db.MaestroProductos.
-                    seleccionado.nropack2 = "";
-                    seleccionado.nropack3 = "";
-                }
-                else
-                {
-                    seleccionado = db.MaestroProductos.Where(x => x.nropack2 == serial).FirstOrDefault();
-                    if (seleccionado != null)
-                    {
-                        seleccionado.nropack1 = "";
-                        seleccionado.nropack3 = "";
-                    }
-                    else
-                    {
-                        seleccionado = db.MaestroProductos.Where(x => x.nropack3 == serial).FirstOrDefault();
-                        if (seleccionado != null)
-                        {
-                            seleccionado.nropack1 = "";
-                            seleccionado.nropack2 = "";
-                        }
-                    }
-                }
+                seleccionado = db.MaestroProductos.Where(x => x.nropack1 == serial).FirstOrDefault()
+                    ?? db.MaestroProductos.Where(x => x.nropack2 == serial).FirstOrDefault()
+                    ?? db.MaestroProductos.Where(x => x.nropack3 == serial).FirstOrDefault();
             }
 
             if (seleccionado != null)
             {
-                if (!string.IsNullOrEmpty(seleccionado.nropack1))
+                if (!string.IsNullOrEmpty(seleccionado.nropack1) && seleccionado.nropack1 == serial)
                 {
                     info.Add(seleccionado.cantxpack1.ToString());
                     info.Add("P1");
 
                 }
-                else if (!string.IsNullOrEmpty(seleccionado.nropack2))
+                else if (!string.IsNullOrEmpty(seleccionado.nropack2) && seleccionado.nropack2 == serial)
                 {
                     info.Add(seleccionado.cantxpack2.ToString());
                     info.Add("P2");
                 }
-                else if (!string.IsNullOrEmpty(seleccionado.nropack3))
+                else if (!string.IsNullOrEmpty(seleccionado.nropack3) && seleccionado.nropack3 == serial)
                 {
                     info.Add(seleccionado.cantxpack3.ToString());
                     info.Add("P3");

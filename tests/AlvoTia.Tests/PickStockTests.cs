@@ -48,6 +48,16 @@ public class PickStockTests : PickStockTest
     }
 
     [Fact]
+    public async Task PackCodes_AnotherPackCodeOfTheSameProduct_CountsToo()
+    {
+        await OpenStockWithMasterData();
+        await Run("type BarCodeEntry 17790001000023");
+        await Run("type BarCodeEntry 27790001000020");
+
+        Assert.Contains("AGUA MINERAL 500 ML | Codigo: 1002 | Cantidad: 18", await Run("show"));
+    }
+
+    [Fact]
     public async Task Quantity_RepeatableCode_AsksForIt_AgregarAddsIt_CancelarCloses()
     {
         await OpenStockWithMasterData();
