@@ -1,3 +1,4 @@
+using System.Globalization;
 using AlvoTia.DataAccess;
 using Android;
 using Microsoft.AspNetCore.Builder;
@@ -41,7 +42,14 @@ public abstract class AppTest : IAsyncLifetime
         Screen = await Android.Launcher.Start(typeof(App).Assembly, Manufacturer, TextWriter.Null);
     }
 
-    public async Task DisposeAsync() => await Api.DisposeAsync();
+    public async Task DisposeAsync()
+    {
+        CultureInfo.DefaultThreadCurrentCulture = null;
+        await Api.DisposeAsync();
+    }
+
+    /// <summary>The phone's language for the rest of the test, e.g. es-AR (decimal comma).</summary>
+    protected static void DeviceCulture(string name) => CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(name);
 
     protected Task<string> Run(string command) => Screen.Run(command);
 
