@@ -462,9 +462,8 @@ public partial class ConfigPageViewModel : ObservableObject
                 utildata.clientId = 0;
                 utildata.basedatos = string.Empty;
                 utildata.depositId = 0;
+                db.UtilData = [utildata];
             }
-
-            db.UtilData = [utildata];
         }
         catch (Exception ex)
         {

@@ -191,15 +191,23 @@ namespace AlvoTia.Pages
             }
             else if (localItems > 0)
             {
+                // The local rows already match the server list, so nothing is saved again.
                 IsAllButtonsVisible = false;
+                return;
             }
             else
             {
                 IsAllButtonsVisible = true;
             }
 
-            // This call is not awaited, so the command finishes before the rows are written.
-            SaveCargoRequestWarehouse(answer);
+            try
+            {
+                await SaveCargoRequestWarehouse(answer);
+            }
+            catch (Exception ex)
+            {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "Cerrar");
+            }
         }
 
 
@@ -321,7 +329,7 @@ namespace AlvoTia.Pages
             }
         }
 
-        private async void SaveCargoRequestWarehouse(IList<CargoRequestWarehouseModel> answer)
+        private async Task SaveCargoRequestWarehouse(IList<CargoRequestWarehouseModel> answer)
         {
             foreach (var item in answer)
             {

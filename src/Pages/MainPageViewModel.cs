@@ -76,9 +76,13 @@ namespace AlvoTia.Pages
         {
             if (e.PropertyName == nameof(Relogued))
             {
-                // The handler runs only when Relogued actually changes, so a second navigation
-                // with Relogued still true does not reload the labels.
-                if (Relogued) Init();
+                // The flag is put back after the labels are loaded, so the next login that passes
+                // it again changes it and reloads them.
+                if (Relogued)
+                {
+                    Init();
+                    Relogued = false;
+                }
             }
         }
 

@@ -26,97 +26,101 @@ public static class DatabaseService
 
         var connection = context.Database.GetDbConnection();
         connection.Open();
-
-        var existingTables = new List<string>();
-        using (var command = connection.CreateCommand())
+        try
         {
-            // Reads only the table names from sqlite_master; views and indexes are not included.
-            command.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
-            using (var reader = command.ExecuteReader())
+            var existingTables = new List<string>();
+            using (var command = connection.CreateCommand())
             {
-                while (reader.Read())
+                // Reads only the table names from sqlite_master; views and indexes are not included.
+                command.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
+                using (var reader = command.ExecuteReader())
                 {
-                    // sqlite_sequence is SQLite's own bookkeeping table for AUTOINCREMENT and must
-                    // never be dropped, so it is kept out of the list.
-                    if (reader.GetString(0) != "sqlite_sequence")
+                    while (reader.Read())
                     {
-                        existingTables.Add(reader.GetString(0));
-                    }
+                        // sqlite_sequence is SQLite's own bookkeeping table for AUTOINCREMENT and must
+                        // never be dropped, so it is kept out of the list.
+                        if (reader.GetString(0) != "sqlite_sequence")
+                        {
+                            existingTables.Add(reader.GetString(0));
+                        }
 
+                    }
                 }
             }
-        }
 
-        // Drops run before creates, so a table renamed in the model loses all its rows and comes
-        // back empty under the new name.
-        foreach (var existingTable in existingTables)
-        {
-            if (!tableNames.Contains(existingTable))
+            // Drops run before creates, so a table renamed in the model loses all its rows and comes
+            // back empty under the new name.
+            foreach (var existingTable in existingTables)
             {
-                context.Database.ExecuteSqlRaw($"DROP TABLE [{existingTable}]");
-            }
-        }
-
-        foreach (var entityType in model.GetEntityTypes())
-        {
-            var tableName = entityType.GetTableName();
-
-            // A new table starts with only its first property as an INTEGER autoincrement key. Its
-            // other columns are added on a later run, when the table already exists and the column
-            // pass below fills them in.
-            if (!existingTables.Contains(tableName))
-            {
-                // Takes the first property in the order EF Core returns them, not the declared
-                // key. A model whose first property is not an integer key gets the wrong primary
-                // key.
-                var primaryKeyProperty = entityType.GetProperties().First();
-                var columnName = primaryKeyProperty.GetColumnName();
-
-                context.Database.ExecuteSqlRaw($"CREATE TABLE [{tableName}] ({columnName} INTEGER PRIMARY KEY AUTOINCREMENT)");
-            }
-            else
-            {
-                var columns = entityType.GetProperties()
-                    .Select(p => p.GetColumnName())
-                    .ToList();
-
-                var existingColumns = new List<string>();
-                using (var command = connection.CreateCommand())
+                if (!tableNames.Contains(existingTable))
                 {
-                    command.CommandText = $"PRAGMA table_info({tableName})";
-                    using (var reader = command.ExecuteReader())
+                    context.Database.ExecuteSqlRaw($"DROP TABLE [{existingTable}]");
+                }
+            }
+
+            foreach (var entityType in model.GetEntityTypes())
+            {
+                var tableName = entityType.GetTableName();
+
+                // A new table starts with only its first property as an INTEGER autoincrement key. Its
+                // other columns are added by the column pass below, in the same run.
+                if (!existingTables.Contains(tableName))
+                {
+                    // Takes the first property in the order EF Core returns them, not the declared
+                    // key. A model whose first property is not an integer key gets the wrong primary
+                    // key.
+                    var primaryKeyProperty = entityType.GetProperties().First();
+                    var columnName = primaryKeyProperty.GetColumnName();
+
+                    context.Database.ExecuteSqlRaw($"CREATE TABLE [{tableName}] ({columnName} INTEGER PRIMARY KEY AUTOINCREMENT)");
+                }
+                // The column pass below also runs for a table just created, so it gets all its columns now.
+                {
+                    var columns = entityType.GetProperties()
+                        .Select(p => p.GetColumnName())
+                        .ToList();
+
+                    var existingColumns = new List<string>();
+                    using (var command = connection.CreateCommand())
                     {
-                        while (reader.Read())
+                        command.CommandText = $"PRAGMA table_info({tableName})";
+                        using (var reader = command.ExecuteReader())
                         {
-                            existingColumns.Add(reader.GetString(1));
+                            while (reader.Read())
+                            {
+                                existingColumns.Add(reader.GetString(1));
+                            }
                         }
                     }
-                }
 
-                foreach (var column in columns)
-                {
-                    if (!existingColumns.Contains(column))
+                    foreach (var column in columns)
                     {
-                        // When the column type is null on the entity, it is looked up again on the
-                        // same model. An ADD COLUMN with an empty type gives the column no
-                        // declared type in SQLite.
-                        var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
+                        if (!existingColumns.Contains(column))
+                        {
+                            // When the column type is null on the entity, it is looked up again on the
+                            // same model. An ADD COLUMN with an empty type gives the column no
+                            // declared type in SQLite.
+                            var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
 
-                        context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
+                            context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
+                        }
+                    }
+
+                    // Dropping columns needs a SQLite build that supports ALTER TABLE DROP COLUMN. A
+                    // key or indexed column cannot be dropped and throws here.
+                    foreach (var existingColumn in existingColumns)
+                    {
+                        if (!columns.Contains(existingColumn))
+                            context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
                     }
                 }
-
-                // Dropping columns needs a SQLite build that supports ALTER TABLE DROP COLUMN. A
-                // key or indexed column cannot be dropped and throws here.
-                foreach (var existingColumn in existingColumns)
-                {
-                    if (!columns.Contains(existingColumn))
-                        context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
-                }
             }
-        }
 
-        connection.Close();
+        }
+        finally
+        {
+            connection.Close();
+        }
     }
 
     /// <summary>
@@ -133,81 +137,86 @@ public static class DatabaseService
 
         var connection = context.Database.GetDbConnection();
         await connection.OpenAsync();
-
-        var existingTables = new List<string>();
-        using (var command = connection.CreateCommand())
+        try
         {
-            command.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
-            using (var reader = await command.ExecuteReaderAsync())
+            var existingTables = new List<string>();
+            using (var command = connection.CreateCommand())
             {
-                while (await reader.ReadAsync())
+                command.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
+                using (var reader = await command.ExecuteReaderAsync())
                 {
-                    if (reader.GetString(0) != "sqlite_sequence")
+                    while (await reader.ReadAsync())
                     {
-                        existingTables.Add(reader.GetString(0));
-                    }
+                        if (reader.GetString(0) != "sqlite_sequence")
+                        {
+                            existingTables.Add(reader.GetString(0));
+                        }
 
+                    }
                 }
             }
-        }
 
-        foreach (var existingTable in existingTables)
-        {
-            if (!tableNames.Contains(existingTable))
+            foreach (var existingTable in existingTables)
             {
-                await context.Database.ExecuteSqlRawAsync($"DROP TABLE [{existingTable}]");
-            }
-        }
-
-        foreach (var entityType in model.GetEntityTypes())
-        {
-            var tableName = entityType.GetTableName();
-
-            if (!existingTables.Contains(tableName))
-            {
-                var primaryKeyProperty = entityType.GetProperties().First();
-                var columnName = primaryKeyProperty.GetColumnName();
-
-                await context.Database.ExecuteSqlRawAsync($"CREATE TABLE [{tableName}] ({columnName} INTEGER PRIMARY KEY AUTOINCREMENT)");
-            }
-            else
-            {
-                var columns = entityType.GetProperties()
-                    .Select(p => p.GetColumnName())
-                    .ToList();
-
-                var existingColumns = new List<string>();
-                using (var command = connection.CreateCommand())
+                if (!tableNames.Contains(existingTable))
                 {
-                    command.CommandText = $"PRAGMA table_info({tableName})";
-                    using (var reader = await command.ExecuteReaderAsync())
+                    await context.Database.ExecuteSqlRawAsync($"DROP TABLE [{existingTable}]");
+                }
+            }
+
+            foreach (var entityType in model.GetEntityTypes())
+            {
+                var tableName = entityType.GetTableName();
+
+                if (!existingTables.Contains(tableName))
+                {
+                    var primaryKeyProperty = entityType.GetProperties().First();
+                    var columnName = primaryKeyProperty.GetColumnName();
+
+                    await context.Database.ExecuteSqlRawAsync($"CREATE TABLE [{tableName}] ({columnName} INTEGER PRIMARY KEY AUTOINCREMENT)");
+                }
+                // The column pass below also runs for a table just created, so it gets all its columns now.
+                {
+                    var columns = entityType.GetProperties()
+                        .Select(p => p.GetColumnName())
+                        .ToList();
+
+                    var existingColumns = new List<string>();
+                    using (var command = connection.CreateCommand())
                     {
-                        while (await reader.ReadAsync())
+                        command.CommandText = $"PRAGMA table_info({tableName})";
+                        using (var reader = await command.ExecuteReaderAsync())
                         {
-                            existingColumns.Add(reader.GetString(1));
+                            while (await reader.ReadAsync())
+                            {
+                                existingColumns.Add(reader.GetString(1));
+                            }
                         }
                     }
-                }
 
-                foreach (var column in columns)
-                {
-                    if (!existingColumns.Contains(column))
+                    foreach (var column in columns)
                     {
-                        var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
+                        if (!existingColumns.Contains(column))
+                        {
+                            var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
 
-                        await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
+                            await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
+                        }
+                    }
+
+                    foreach (var existingColumn in existingColumns)
+                    {
+                        if (!columns.Contains(existingColumn))
+                            await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
                     }
                 }
-
-                foreach (var existingColumn in existingColumns)
-                {
-                    if (!columns.Contains(existingColumn))
-                        await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
-                }
             }
-        }
 
-        connection.Close();
+        }
+        finally
+        {
+            connection.Close();
+        }
     }
     /// <summary>
     /// Finds the barcode layout that matches the scanned serial. Returns null when the serial is
@@ -402,10 +411,9 @@ public static class DatabaseService
                                     }
                                 }
                             }
-                            // Convert.ToDecimal follows the device's current culture. Where the
-                            // culture uses a comma for decimals, the '.' inserted above is read
-                            // differently.
-                            pesoConvertido = Convert.ToDecimal(pesoCorregido);
+                            // The '.' inserted above is the decimal point whatever the device's
+                            // culture.
+                            pesoConvertido = Convert.ToDecimal(pesoCorregido, System.Globalization.CultureInfo.InvariantCulture);
 
                             result.Add(pesoConvertido.ToString());
                         }

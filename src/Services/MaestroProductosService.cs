@@ -28,9 +28,7 @@ namespace AlvoTia.Services
             }
             else
             {
-                // This fallback path is "maestroproducto" in the singular, while the
-                // configured-URL path uses "maestroproductos".
-                url = Constants.baseUrl + "/maestroproducto/get";
+                url = Constants.baseUrl + "/maestroproductos/get";
             }
 
             httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", data.token);

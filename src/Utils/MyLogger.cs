@@ -40,8 +40,8 @@ public static class MyLogger
     }
 
     /// <summary>
-    /// Every access builds a new logger with fresh sinks and never disposes the previous one.
-    /// Enriched property values are read at that moment.
+    /// Every access builds a new logger with fresh sinks and disposes the previous one, so its
+    /// files and sockets are released. Enriched property values are read at that moment.
     /// </summary>
     public static Logger logger
     {
@@ -58,6 +58,7 @@ public static class MyLogger
 
             // Enriched properties capture the current static values. Changes made after a logger
             // is built are not seen by that logger.
+            logger_?.Dispose();
             logger_ = new LoggerConfiguration().MinimumLevel.Information()
            .Enrich.FromLogContext()
                 .Enrich.WithMachineName().Enrich.WithEnvironmentUserName().Enrich.WithEnvironmentName()

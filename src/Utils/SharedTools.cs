@@ -13,9 +13,9 @@ namespace AlvoTia.Utils
 		public static string LastManualSerialLoaded = "";
 
 		/// <summary>
-		/// Returns true when no stored session exists or when an expired session has no alias, user
-		/// or password to log in again with; returns false otherwise, including after a successful
-		/// renewal.
+		/// Returns true when no stored session exists or when an expired session could not be
+		/// renewed (no alias, user or password to log in again with, or the login failed); returns
+		/// false otherwise, including after a successful renewal.
 		/// </summary>
 		public static async Task<bool> CheckSessionState(LocalDb db)
 		{
@@ -50,6 +50,7 @@ namespace AlvoTia.Utils
 							// caller saves the LocalDb.
 							db.UtilData.Remove(data);
 							db.UtilData.Add(dataToSave);
+							return false;
 						}
 					}
 					else
@@ -67,7 +68,7 @@ namespace AlvoTia.Utils
 				return true;
 			}
 			// A failed login or a null token ends up here without changing the stored data.
-			return false;
+			return true;
 		}
 
 		/// <summary>

@@ -46,6 +46,11 @@ public class ConfigTests : AppTest
         await Run("tap Descargar");
         Assert.Contains(UbicacionesListo, await Run("show"));
         Assert.True(Db.UtilData.Single().expiration > DateTime.Now);
+
+        // Expired again, and the password changed on the server: the new login fails, so no download starts.
+        Db.UtilData.Single().expiration = vencido;
+        ApiState["usuarios"][0]["clave"] = "otra";
+        Assert.Contains("TOAST Debe volver a iniciar sesión!", await Run("tap Descargar"));
     }
 
     [Fact]

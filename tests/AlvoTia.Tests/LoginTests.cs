@@ -46,5 +46,25 @@ public class LoginTests : AppTest
         foreach (var label in new[] { "Empresa \"ALVOTIA DEMO\"", "User \"OPERARIO\"", "AppVersion \"1.0\"", "ApiVersion \"1.0.0-STANDIN\"", "DataBase \"PICKING_DEMO\"" })
             Assert.Contains(label, show);
         Assert.True(ApiState.Tokens.ContainsKey(Db.UtilData.Single().token));
+        // Every log line so far went through one logger at a time: the log file is open once at most.
+        Assert.True(Directory.GetFiles("/proc/self/fd").Count(fd => new FileInfo(fd).LinkTarget?.Contains("/logs/log-") == true) <= 1);
+    }
+
+    [Fact]
+    public async Task Login_AgainAsAnotherUser_MainPageShowsTheNewSession()
+    {
+        await LogIn();
+        await Run("go InitialPage");
+        await Run($"type UrlEntry {Url}");
+        await Run("tap btnAceptar");
+        await Run("type txtAlias ALVO");
+        await Run("type txtUser cliente@alvotia.test");
+        await Run("type txtPass abcd");
+        await Run("tap ChkCliente");
+        await Run("tap Ingresar");
+
+        var show = await Run("show");
+        Assert.Contains("PAGE MainPage", show);
+        Assert.Contains("User \"CLIENTE@ALVOTIA.TEST\"", show);
     }
 }

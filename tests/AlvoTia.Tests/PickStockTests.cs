@@ -58,6 +58,16 @@ public class PickStockTests : PickStockTest
     }
 
     [Fact]
+    public async Task WeighableCode_OnACommaDecimalDevice_ReadsTheSameWeight()
+    {
+        DeviceCulture("es-AR");
+        await OpenStockWithMasterData();
+        await Run("type BarCodeEntry 2104521012509");
+
+        Assert.Equal(1.25m, Db.CabeceraLecturas.Single().Weight);
+    }
+
+    [Fact]
     public async Task Quantity_RepeatableCode_AsksForIt_AgregarAddsIt_CancelarCloses()
     {
         await OpenStockWithMasterData();
