@@ -538,8 +538,8 @@ namespace AlvoTia.Pages
         }
 
         /// <summary>
-        /// Checks the scanned article. It is accepted when it equals the line's serial or any
-        /// product's pack code, and then it must resolve to a product whose barcode or serial data
+        /// Checks the scanned article. It is accepted when it equals the line's serial or a pack
+        /// code of the line's product, and then it must resolve to a product whose barcode or serial data
         /// exists.
         /// </summary>
         private async Task<bool> VerificarArticulo()
@@ -551,7 +551,7 @@ namespace AlvoTia.Pages
             }
             else
             {
-                if (Art.Trim() != Constants.CurrentSelectedDetalle.serial && !db.MaestroProductos.Any(x => x.nropack1 == Art.Trim() || x.nropack2 == Art.Trim() || x.nropack3 == Art.Trim()))
+                if (Art.Trim() != Constants.CurrentSelectedDetalle.serial && !db.MaestroProductos.Any(x => x.codigo == Constants.CurrentSelectedDetalle.codigo && (x.nropack1 == Art.Trim() || x.nropack2 == Art.Trim() || x.nropack3 == Art.Trim())))
                 {
                     ShowInputError(true, "El articulo ingresado no corresponde al articulo seleccionado.", EntryCollection.ArtInput);
                     return false;

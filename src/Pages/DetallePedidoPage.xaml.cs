@@ -171,6 +171,19 @@ public partial class DetallePedidoViewModel : ObservableObject, IQueryAttributab
 
 				if (!(await SharedTools.CheckSessionState(db)))
 				{
+					// The previous order's lines and serials are dropped first, so a failed or empty
+					// download shows none of them under this order.
+					if (db.DetallesPedidos.Count > 0)
+					{
+						db.DetallesPedidos = null;
+						DetallePedido?.Clear();
+					}
+
+					if (db.MaestroSeriales.Count > 0)
+					{
+						db.MaestroSeriales = null;
+					}
+
 					//Descarga detalles de pedido
 					var detallesPedidos_response = await DetallePedidoService.DescargarDetallePedidoAsync(PedidoID, data);
 
@@ -178,17 +191,8 @@ public partial class DetallePedidoViewModel : ObservableObject, IQueryAttributab
 
 					if (detallesPedidos_response != null)
 					{
-						// Stored lines are replaced only when the response has at least one line.
-						// A null or empty response keeps the previous lines, which are still shown
-						// below.
 						if (detallesPedidos_response.detallePedido.Count > 0)
 						{
-							if (db.DetallesPedidos.Count > 0)
-							{
-								db.DetallesPedidos = null;
-								DetallePedido?.Clear();
-							}
-
 							List<DetallePedidoModel> FDetallesPedidos = [];
 
 							foreach (var item in detallesPedidos_response.detallePedido)
@@ -218,11 +222,6 @@ public partial class DetallePedidoViewModel : ObservableObject, IQueryAttributab
 					{
 						if (maestroSeriales.seriales.Count > 0)
 						{
-							if (db.MaestroSeriales.Count > 0)
-							{
-								db.MaestroSeriales = null;
-							}
-
 							db.MaestroSeriales = maestroSeriales.seriales;
 						}
 					}
@@ -274,13 +273,19 @@ public partial class DetallePedidoViewModel : ObservableObject, IQueryAttributab
             if (!db.DetallesPedidos.Any(x => x.cantPreparada is null))
 			{
                 IsBusy = true;
+                var respuesta = await PedidosService.EnviarPedidoFinalizado(db.UtilData.FirstOrDefault(), PedidoID);
+                if (respuesta is null || !respuesta.success)
+                {
+                    await _toastAlertService.ShowToast("No se pudo finalizar el pedido.", ToastDuration.Long);
+                    IsBusy = false;
+                    return;
+                }
                 await _toastAlertService.ShowToast("Pedido finalizado con exito!", ToastDuration.Long);
-                await PedidosService.EnviarPedidoFinalizado(db.UtilData.FirstOrDefault(), PedidoID);
 
 				DetallePedido?.Clear();
 
 				// Local lines and orders are dropped only after the finished order has been sent;
-				// if sending throws, they stay.
+				// if sending fails, they stay.
 				db.DetallesPedidos = null;
 				db.Pedidos = null;
 

@@ -333,6 +333,7 @@ namespace AlvoTia.Pages
             if (await Shell.Current.DisplayAlert("ATENCION!","Desea saltear este articulo y prepararlo despues?", "Saltear", "Cancelar"))
             {
                 await EnviarLineaPreparada(isSkip:true);
+                this.IsBusy = false;
             }
         }
         [RelayCommand]
@@ -341,6 +342,7 @@ namespace AlvoTia.Pages
             if (await Shell.Current.DisplayAlert("ATENCION!","Desea marcar este articulo como sin stock?", "Aceptar", "Cancelar"))
             {
                 await EnviarLineaPreparada(isStockOut: true);
+                this.IsBusy = false;
             }
         }
         public void EliminarSerializado(ProductoSerializado toDelete)
@@ -628,8 +630,8 @@ namespace AlvoTia.Pages
             else
             {
                 // The scan must equal the line's serial field or match one of the three pack
-                // codes. Anything else is rejected before the product lookup.
-                if (valor.Trim() != Constants.CurrentSelectedDetalle.serial && !this.db.MaestroProductos.Any(x=> x.nropack1 == valor.Trim() || x.nropack2 == valor.Trim() || x.nropack3 == valor.Trim())) 
+                // codes of the line's product. Anything else is rejected before the product lookup.
+                if (valor.Trim() != Constants.CurrentSelectedDetalle.serial && !this.db.MaestroProductos.Any(x=> x.codigo == Constants.CurrentSelectedDetalle.codigo && (x.nropack1 == valor.Trim() || x.nropack2 == valor.Trim() || x.nropack3 == valor.Trim()))) 
                 {
                     await _toastAlertService.ShowToast("El articulo ingresado no es el correcto!", ToastDuration.Short);
                     this.ArtStateColor = new Color(255, 0, 0);

@@ -28,6 +28,10 @@ namespace AlvoTia.Services
                 {
                     url = _defaultUrl + $"/pedido/{pedidoID}/seriales";
                 }
+                else
+                {
+                    url = Constants.baseUrl + $"/pedido/{pedidoID}/seriales";
+                }
 
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", data.token);
 
@@ -41,11 +45,17 @@ namespace AlvoTia.Services
                 }
 
                 result.success = false;
-                result.errors = (JsonSerializer.Deserialize<ErrorDetailModelDTO>(responseContent));
+                // An empty or non-JSON error body leaves errors null; the result still says the
+                // call failed.
+                try
+                {
+                    result.errors = (JsonSerializer.Deserialize<ErrorDetailModelDTO>(responseContent));
+                }
+                catch (JsonException)
+                {
+                }
 
-                // Throws NullReferenceException if the error body deserializes to null; the catch
-                // rethrows it.
-                MyLogger.logger.Error($"Se produjo un error al descargar el maestro de seriales del pedido {pedidoID}. Status code: {response.StatusCode}. Errors: {result.errors.detail}");
+                MyLogger.logger.Error($"Se produjo un error al descargar el maestro de seriales del pedido {pedidoID}. Status code: {response.StatusCode}. Errors: {result.errors?.detail}");
 
                 return result;
 

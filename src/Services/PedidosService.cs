@@ -42,7 +42,7 @@ namespace AlvoTia.Services
 
                 if (response.IsSuccessStatusCode)
                 {
-                    result.pedidos = JsonConvert.DeserializeObject<ObtenerCabeceraPedidosResponseDTO>(responseContent).pedidos ?? new List<PedidoModel>();
+                    result.pedidos = JsonConvert.DeserializeObject<ObtenerCabeceraPedidosResponseDTO>(responseContent)?.pedidos ?? new List<PedidoModel>();
 
                     return result;
                 }
@@ -53,7 +53,7 @@ namespace AlvoTia.Services
                     result.success = false;
 
                     MyLogger.logger.Error($"Error al descargar pedidos. StatusCode: {response.StatusCode}, RequestMessage: {response.RequestMessage?.RequestUri}" +
-                        $"{content.ToString()}");
+                        $"{content?.ToString()}");
                     
                     return result;
                 }
@@ -100,9 +100,8 @@ namespace AlvoTia.Services
 
                 if (response.IsSuccessStatusCode)
                 {
-                    // If the success body is empty or "null", result becomes null and null is
-                    // returned with no exception.
-                    result =JsonConvert.DeserializeObject<ResponseModelDTO>(responseContent);                    
+                    // An empty or "null" success body keeps the default result, which says success.
+                    result =JsonConvert.DeserializeObject<ResponseModelDTO>(responseContent) ?? result;                    
                 }
                 else
                 {
@@ -111,7 +110,7 @@ namespace AlvoTia.Services
                     result.success = false;
 
                     MyLogger.logger.Error($"Error al finalizar pedido. StatusCode: {response.StatusCode}, RequestMessage: {response.RequestMessage?.RequestUri}" +
-                        $"{errorContent.ToString()}");
+                        $"{errorContent?.ToString()}");
                 }
             }
             catch (Exception e)

@@ -31,6 +31,13 @@ public abstract class PedidosTestsBase : AppTest
 
     protected string EstadoPedido(int numint) =>
         (string)ApiState["pedidos"].OfType<JsonObject>().Single(p => (int)p["numint"] == numint)["estado"];
+
+    /// <summary>The server ends every session (its calls answer 401), or gives them back.</summary>
+    protected void SesionesDelServidor(bool vigentes)
+    {
+        foreach (var (token, sesion) in ApiState.Tokens)
+            ApiState.Tokens[token] = (sesion.User, vigentes ? DateTime.Now.AddHours(8) : DateTime.Now.AddSeconds(-1));
+    }
 }
 
 /// <summary>A standard device: CargarArticuloPedidoPage, the entries typed in.</summary>
@@ -98,6 +105,10 @@ public class PedidosTests : PedidosTestsBase
         Assert.Contains("La ubicacion ingresada no corresponde a la ubicacion del articulo seleccionado.", show);
         Assert.Contains("El articulo ingresado no corresponde al articulo seleccionado.", show);
         Assert.Contains("Debe ingresar una cantidad valida.", show);
+        // the pack code of another product (the water's) is not this line's article either
+        await Run("type ArticuloEntry 17790001000023");
+        await Run("tap Cargar");
+        Assert.Contains("El articulo ingresado no corresponde al articulo seleccionado.", await Run("show"));
 
         await Run("type UbicacionEntry A-01-01");
         await Run("type ArticuloEntry 7790001000019");
@@ -152,6 +163,20 @@ public class PedidosTests : PedidosTestsBase
     }
 
     [Fact]
+    public async Task TomarOtroPedido_SinLineasEnElServidor_NoMuestraLasDelAnterior()
+    {
+        await EntrarConMaestro();
+        await TomarPedido(0);
+        await Run("tap Cancelar Pedido");
+        var lineas = ApiState["detallePedido"];
+        foreach (var linea in lineas.OfType<JsonObject>().Where(l => (int)l["pedido"] == 5002).ToList())
+            lineas.Remove(linea);
+
+        Assert.DoesNotContain("notstarted.png", await TomarPedido(1));
+        Assert.Empty(new LocalDb().DetallesPedidos);
+    }
+
+    [Fact]
     public async Task TomarPedido_SinRed_NoDescargaNiVuelveAlInicio()
     {
         await EntrarConMaestro();
@@ -181,6 +206,7 @@ public class PedidosTestsHoneywell : PedidosTestsBase
 
         Assert.Contains("TOAST La ubicación ingresada no es la correcta!", await Run("scan A-01-01"));
         await Run("scan B-02-01");
+        Assert.Contains("TOAST El articulo ingresado no es el correcto!", await Run("scan 17790001000023"));
         Assert.Contains("TOAST El articulo ingresado no es el correcto!", await Run("scan 7790001000019"));
         await Run("scan 012345678905");
         await Run("scan 010001234567890521TP0001");
@@ -205,11 +231,21 @@ public class PedidosTestsHoneywell : PedidosTestsBase
         await EntrarConMaestro();
         await TomarPedido(0);
         await Run("select DataCollection 0");
+        // the server refuses the first skip: the line page stays and offers its buttons again
+        SesionesDelServidor(vigentes: false);
+        await Run("tap Saltar");
+        Assert.Contains("Button \"Saltar\"", await Run("show"));
+        SesionesDelServidor(vigentes: true);
         Assert.Contains("TOAST El articulo se salteo exitosamente!", await Run("tap Saltar"));
         await Run("select DataCollection 0");
         await Run("tap Saltar");
         Assert.Equal(("salteado", "salteado"), ((string)Linea(90001)["estado"], (string)Linea(90002)["estado"]));
 
+        // the server refuses the first finish: no success is shown and the order stays open
+        SesionesDelServidor(vigentes: false);
+        Assert.Contains("TOAST No se pudo finalizar el pedido.", await Run("tap Finalizar Pedido"));
+        Assert.Contains("PAGE PedidoDetailPage", await Run("show"));
+        SesionesDelServidor(vigentes: true);
         await Run("tap Finalizar Pedido");
 
         var show = await Run("show");
