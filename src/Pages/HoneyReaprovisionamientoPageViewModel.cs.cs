@@ -816,10 +816,12 @@ namespace AlvoTia.Pages
                     {
                         if (db.CabeceraAprovisiones.Count > 0)
                         {
-                            MapAprovisionamiento(db.CabeceraAprovisiones);
-
                             // Enviar al servidor el aprovisionamiento
-                            if(await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
+                            if (!MapAprovisionamiento(db.CabeceraAprovisiones))
+                            {
+                                await _toastAlertService.ShowToast("La posicion ingresada no existe!.", ToastDuration.Long);
+                            }
+                            else if(await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
                             {
                                 // Si la request a la nube fue exitosa respondemos
                                 db.Aprovisiones = null;
@@ -925,7 +927,7 @@ namespace AlvoTia.Pages
             IsBusyAprovisionamientoExistente = false;
             Serial = "";
         }
-        private void MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
+        private bool MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
         {
             try
             {
@@ -937,7 +939,7 @@ namespace AlvoTia.Pages
                 }
                 else
                 {
-                    return;
+                    return false;
                 }
 
                 UbicacionArticuloModel? ubicacionFinal = db.UbicacionesArticulos.FirstOrDefault(x => x.Codigo == PosicionFinal.Trim());
@@ -947,7 +949,7 @@ namespace AlvoTia.Pages
                 }
                 else
                 {
-                    return;
+                    return false;
                 }
 
                 List<AprovisionModelDTO> aprovisionModelsDTO = new();
@@ -981,6 +983,7 @@ namespace AlvoTia.Pages
                  
                 dto.aprovision.articulos.observ= Observ;
                 dto.aprovision.articulos.fecha= DateTime.Now;
+                return true;
             }
             catch (Exception)
             {

@@ -685,8 +685,11 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                 }
                 else if (db.CabeceraAprovisiones != null)
                 {
-                    MapAprovisionamiento(db.CabeceraAprovisiones);
-                    if (await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
+                    if (!MapAprovisionamiento(db.CabeceraAprovisiones))
+                    {
+                        await _toastAlertService.ShowToast("La posicion ingresada no existe!.", ToastDuration.Long);
+                    }
+                    else if (await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
                     {
 
                         // Local readings are discarded only after the server accepted them.
@@ -754,9 +757,9 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
 
     /// <summary>
     /// Both location codes must exist in UbicacionesArticulos. If either is missing, the method
-    /// returns early and leaves dto's locations and articles as they were.
+    /// returns false early, and the caller uploads nothing.
     /// </summary>
-    private void MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
+    private bool MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
     {
         try
         {
@@ -767,7 +770,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             }
             else
             {
-                return;
+                return false;
             }
 
             var ubicacionf = db.UbicacionesArticulos.FirstOrDefault(x => x.Codigo == PosicionFinal.Trim());
@@ -777,7 +780,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             }
             else
             {
-                return;
+                return false;
             }
             List<AprovisionModelDTO> aprovisionDTOS = new();
             foreach (var cabecera in aprovisiones)
@@ -810,6 +813,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             dto.aprovision.articulos.observ = Observ;
             // The date is the device's local time at the moment of mapping.
             dto.aprovision.articulos.fecha = new DateTime?(DateTime.Now);
+            return true;
         }
         catch (Exception)
         {

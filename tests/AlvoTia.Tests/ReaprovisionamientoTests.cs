@@ -29,7 +29,7 @@ public abstract class ReaprovisionamientoTest : AppTest
 public class ReaprovisionamientoTests : ReaprovisionamientoTest
 {
     [Fact]
-    public async Task Ubicaciones_SoloLaInicial_NoSubeYConservaLosArticulos()
+    public async Task Ubicaciones_SoloLaInicialODesconocida_NoSubeYConservaLosArticulos()
     {
         await AbrirReaprovisionamiento();
         await Run("type UbiInicialEntry A-01-01");
@@ -37,8 +37,11 @@ public class ReaprovisionamientoTests : ReaprovisionamientoTest
 
         await Run("tap Aprovisionar");
         var subir = await Run("tap Aceptar");
+        await Run("type UbiFinalEntry ZZ-99");
+        var desconocida = await Run("tap Aceptar");
 
         Assert.Contains("TOAST Debe seleccionar una posicion inicial y final", subir);
+        Assert.Contains("TOAST La posicion ingresada no existe!.", desconocida);
         Assert.Empty(ApiState.Aprovisionamientos);
         Assert.NotNull(Cabecera("3001"));
     }
