@@ -735,7 +735,7 @@ namespace AlvoTia.Pages
                     {
                         PesoManual = PesoManual.Replace(",", ".");
 
-                        parsedPeso = decimal.TryParse(PesoManual, out decimal p) ? p : decimal.Zero;
+                        parsedPeso = decimal.TryParse(PesoManual, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal p) ? p : decimal.Zero;
                     }
                     // Crear un objeto CabeceraAprovisionesModel con los datos ingresados
                     CabeceraAprovisionesModel aprovisionManual = new()

@@ -597,9 +597,10 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             if (maestrobuscado != null)
             {
                 PesoManual = PesoManual.Replace(",", ".");
-                // A comma is turned into a dot before parsing. An unparsable weight, or a weight
-                // of 0, is rejected, so manual entries always carry a weight.
-                var pesoParse = decimal.TryParse(PesoManual, out decimal peso) ? peso : 0;
+                // A comma is turned into a dot, which is then read as the decimal point in any
+                // device language. An unparsable weight, or a weight of 0, is rejected, so manual
+                // entries always carry a weight.
+                var pesoParse = decimal.TryParse(PesoManual, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal peso) ? peso : 0;
                 if (pesoParse != 0)
                 {
                     var aprovision = new CabeceraAprovisionesModel()

@@ -71,6 +71,7 @@ public class HoneyReaprovisionamientoTests : ReaprovisionamientoTest
     [Fact]
     public async Task Manual_ConUbicacionInicial_AgregaCargadoManualmente()
     {
+        DeviceCulture("es-AR");
         await AbrirReaprovisionamiento();
         Assert.Contains("TOAST Primero seleccione una posicion inicial.", await Run("tap add.png"));
         await Run("scan A-01-01");
@@ -78,12 +79,14 @@ public class HoneyReaprovisionamientoTests : ReaprovisionamientoTest
         await Run("tap add.png");
         await Run("type ProductCodeEntry 1001");
         await Run("type QuantityEntry 2");
+        await Run("type WeightEntry 1,25");
         await Run("tap Agregar");
         var show = await Run("show");
 
         Assert.DoesNotContain("POPUP HoneyAgregarAprovisionManualPopup", show);
-        Assert.Contains("1001 | ACEITE GIRASOL 1.5 L | 2 | 0", show);
+        Assert.Contains("1001 | ACEITE GIRASOL 1.5 L | 2 | 1.25", show);
         Assert.Equal(2, (int)Cabecera("1001", manual: true)["Quantity"]);
+        Assert.Equal(1.25m, (decimal)Cabecera("1001", manual: true)["Weight"]);
     }
 
     [Fact]

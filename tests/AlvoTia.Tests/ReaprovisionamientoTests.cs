@@ -119,6 +119,7 @@ public class ReaprovisionamientoTests : ReaprovisionamientoTest
     [Fact]
     public async Task Manual_CodigoDelMaestroConPeso_AgregaCargadoManualmente()
     {
+        DeviceCulture("es-AR");
         await AbrirReaprovisionamiento();
 
         await Run("tap add.png");
@@ -136,6 +137,7 @@ public class ReaprovisionamientoTests : ReaprovisionamientoTest
         Assert.DoesNotContain("POPUP AgregarAprovisionManualPopup", show);
         Assert.Contains("Codigo | 1001 | Descripcion | ACEITE GIRASOL 1.5 L | Cantidad | 2 | Peso | 0.5", show);
         Assert.Equal(2, (int)Cabecera("1001", manual: true)["Quantity"]);
+        Assert.Equal(0.5m, (decimal)Cabecera("1001", manual: true)["Weight"]);
     }
 
     [Fact]
