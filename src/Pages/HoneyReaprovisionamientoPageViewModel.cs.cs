@@ -196,7 +196,7 @@ namespace AlvoTia.Pages
                 {
                     if (deleted.SerialId != "Cargado manualmente")
                     {
-                        CabeceraAprovisionesModel dbProducto = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId);
+                        CabeceraAprovisionesModel dbProducto = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
 
                         if (dbProducto.Quantity == 1)
                         {
@@ -207,7 +207,8 @@ namespace AlvoTia.Pages
                         {
                             dbProducto.Quantity -= deleted.Quantity;
                             dbProducto.Weight -= deleted.Weight;
-                            db.CabeceraAprovisiones.Remove(dbProducto);
+                            if (dbProducto.Quantity == 0)
+                                db.CabeceraAprovisiones.Remove(dbProducto);
                             db.CabeceraAprovisiones = db.CabeceraAprovisiones;
                         }
                     }
@@ -229,7 +230,6 @@ namespace AlvoTia.Pages
                         {
                             dbProducto.Quantity -= deleted.Quantity;
                             dbProducto.Weight -= deleted.Weight;
-                            db.CabeceraAprovisiones.Remove(dbProducto);
                             db.CabeceraAprovisiones = db.CabeceraAprovisiones;
                         }
                     }

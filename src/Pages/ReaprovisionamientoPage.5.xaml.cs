@@ -190,9 +190,9 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             IsVisibleManualButtons = !IsBusyManual;
         }
         #endregion
-        // The list arrives through ApplyQueryAttributes from the removal page. Manual rows are
-        // matched by ProductId plus the "Cargado manualmente" marker. Scanned rows are matched by
-        // ProductId only, so the first row for that product is the one changed.
+        // The list arrives through ApplyQueryAttributes from the removal page. Rows are matched by
+        // ProductId and by kind (the "Cargado manualmente" marker or not). A row keeps what is
+        // left after a partial removal and goes when nothing is left.
         if (e.PropertyName == nameof(AprovisionesEliminadas))
         {
             if (AprovisionesEliminadas is not null && AprovisionesEliminadas.Count > 0)
@@ -201,7 +201,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                 {
                     if (deleted.SerialId != "Cargado manualmente")
                     {
-                        var lecturaExistente = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId);
+                        var lecturaExistente = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
                         if (lecturaExistente.Quantity == 1)
                         {
                             db.CabeceraAprovisiones.Remove(lecturaExistente);
@@ -211,7 +211,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                         {
                             lecturaExistente.Quantity -= deleted.Quantity;
                             lecturaExistente.Weight -= deleted.Weight;
-                            db.CabeceraAprovisiones.Remove(lecturaExistente);
+                            if (lecturaExistente.Quantity == 0)
+                                db.CabeceraAprovisiones.Remove(lecturaExistente);
                             db.CabeceraAprovisiones = db.CabeceraAprovisiones;//PARA FORZAR LA NOTIFY PROPERTY Y QUE LA COLECCION SE SINCRONICE.
                         }
                     }
@@ -234,7 +235,6 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                             {
                                 lecturaManual.Quantity -= deleted.Quantity;
                                 lecturaManual.Weight -= deleted.Weight;
-                                db.CabeceraAprovisiones.Remove(lecturaManual);
                                 db.CabeceraAprovisiones = db.CabeceraAprovisiones;//PARA FORZAR LA NOTIFY PROPERTY Y QUE LA COLECCION SE SINCRONICE.
                             }
                         }
