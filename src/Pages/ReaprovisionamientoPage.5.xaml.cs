@@ -120,9 +120,13 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
         if (e.PropertyName == nameof(Serial))
         {
             // CleanSerial keeps only the digits, so "AB-123" becomes "123". Assigning a changed
-            // value raises this handler again for Serial. The generated setter raises nothing when
-            // the value is unchanged, and that is what ends the re-entry.
+            // value raises this handler again for Serial, and that nested call processes the new
+            // value, so this one stops. The generated setter raises nothing when the value is
+            // unchanged.
+            var leida = Serial;
             Serial = CleanSerial(Serial);
+            if (Serial != leida)
+                return;
             if (Serial?.Length > 0)
             {
                 if (db.MaestroProductos != null && db.MaestroProductos.Count > 0 && db.ConfiguracionesCodigosBarra != null && db.ConfiguracionesCodigosBarra.Count > 0)
@@ -133,8 +137,10 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                         //Si el largo maximo configurado es mayor que 0 y la serial es mas larga de lo permitido, entonces se corta en el tamaño permitido.
                         if (largoMaximoDisponible > 0 && Serial.Length > largoMaximoDisponible)
                         {
-                            // With a maximum of 13, a 15-digit serial keeps its first 13 digits.
+                            // With a maximum of 13, a 15-digit serial keeps its first 13 digits;
+                            // the nested call for the shortened value processes it.
                             Serial = Serial.Substring(0, largoMaximoDisponible);
+                            return;
                         }
                         //Aqui se procesa la serial
                         var config = await DatabaseService.ObtenerConfiguracionCompatible(Serial, db);
