@@ -45,7 +45,7 @@ namespace AlvoTia.Services
 					}
 					else
 					{
-						MyLogger.logger.Error("Error al intentar consumir la api para subir las lecturas en ReadingService.StatusCode: " + response.StatusCode.ToString() + ", Request Message: " + response.RequestMessage?.RequestUri?.ToString() + ", Content: " + response.Content?.ToString());
+						MyLogger.logger.Error("Error al intentar consumir la api para subir las lecturas en ReadingService.StatusCode: " + response.StatusCode.ToString() + ", Request Message: " + response.RequestMessage?.RequestUri?.ToString() + ", Content: " + content);
 					}
 					await Shell.Current.DisplayAlert("ERROR", "Se produjo un error al subir las lecturas.", "ok");
 					return false;
