@@ -196,7 +196,7 @@ namespace AlvoTia.Pages
                 {
                     if (deleted.SerialId != "Cargado manualmente")
                     {
-                        CabeceraAprovisionesModel dbProducto = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId);
+                        CabeceraAprovisionesModel dbProducto = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
 
                         if (dbProducto.Quantity == 1)
                         {
@@ -207,7 +207,8 @@ namespace AlvoTia.Pages
                         {
                             dbProducto.Quantity -= deleted.Quantity;
                             dbProducto.Weight -= deleted.Weight;
-                            db.CabeceraAprovisiones.Remove(dbProducto);
+                            if (dbProducto.Quantity == 0)
+                                db.CabeceraAprovisiones.Remove(dbProducto);
                             db.CabeceraAprovisiones = db.CabeceraAprovisiones;
                         }
                     }
@@ -229,7 +230,6 @@ namespace AlvoTia.Pages
                         {
                             dbProducto.Quantity -= deleted.Quantity;
                             dbProducto.Weight -= deleted.Weight;
-                            db.CabeceraAprovisiones.Remove(dbProducto);
                             db.CabeceraAprovisiones = db.CabeceraAprovisiones;
                         }
                     }
@@ -735,7 +735,7 @@ namespace AlvoTia.Pages
                     {
                         PesoManual = PesoManual.Replace(",", ".");
 
-                        parsedPeso = decimal.TryParse(PesoManual, out decimal p) ? p : decimal.Zero;
+                        parsedPeso = decimal.TryParse(PesoManual, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal p) ? p : decimal.Zero;
                     }
                     // Crear un objeto CabeceraAprovisionesModel con los datos ingresados
                     CabeceraAprovisionesModel aprovisionManual = new()
@@ -816,10 +816,12 @@ namespace AlvoTia.Pages
                     {
                         if (db.CabeceraAprovisiones.Count > 0)
                         {
-                            MapAprovisionamiento(db.CabeceraAprovisiones);
-
                             // Enviar al servidor el aprovisionamiento
-                            if(await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
+                            if (!MapAprovisionamiento(db.CabeceraAprovisiones))
+                            {
+                                await _toastAlertService.ShowToast("La posicion ingresada no existe!.", ToastDuration.Long);
+                            }
+                            else if(await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
                             {
                                 // Si la request a la nube fue exitosa respondemos
                                 db.Aprovisiones = null;
@@ -925,7 +927,7 @@ namespace AlvoTia.Pages
             IsBusyAprovisionamientoExistente = false;
             Serial = "";
         }
-        private void MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
+        private bool MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
         {
             try
             {
@@ -937,7 +939,7 @@ namespace AlvoTia.Pages
                 }
                 else
                 {
-                    return;
+                    return false;
                 }
 
                 UbicacionArticuloModel? ubicacionFinal = db.UbicacionesArticulos.FirstOrDefault(x => x.Codigo == PosicionFinal.Trim());
@@ -947,7 +949,7 @@ namespace AlvoTia.Pages
                 }
                 else
                 {
-                    return;
+                    return false;
                 }
 
                 List<AprovisionModelDTO> aprovisionModelsDTO = new();
@@ -981,6 +983,7 @@ namespace AlvoTia.Pages
                  
                 dto.aprovision.articulos.observ= Observ;
                 dto.aprovision.articulos.fecha= DateTime.Now;
+                return true;
             }
             catch (Exception)
             {

@@ -120,9 +120,13 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
         if (e.PropertyName == nameof(Serial))
         {
             // CleanSerial keeps only the digits, so "AB-123" becomes "123". Assigning a changed
-            // value raises this handler again for Serial. The generated setter raises nothing when
-            // the value is unchanged, and that is what ends the re-entry.
+            // value raises this handler again for Serial, and that nested call processes the new
+            // value, so this one stops. The generated setter raises nothing when the value is
+            // unchanged.
+            var leida = Serial;
             Serial = CleanSerial(Serial);
+            if (Serial != leida)
+                return;
             if (Serial?.Length > 0)
             {
                 if (db.MaestroProductos != null && db.MaestroProductos.Count > 0 && db.ConfiguracionesCodigosBarra != null && db.ConfiguracionesCodigosBarra.Count > 0)
@@ -133,8 +137,10 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                         //Si el largo maximo configurado es mayor que 0 y la serial es mas larga de lo permitido, entonces se corta en el tamaño permitido.
                         if (largoMaximoDisponible > 0 && Serial.Length > largoMaximoDisponible)
                         {
-                            // With a maximum of 13, a 15-digit serial keeps its first 13 digits.
+                            // With a maximum of 13, a 15-digit serial keeps its first 13 digits;
+                            // the nested call for the shortened value processes it.
                             Serial = Serial.Substring(0, largoMaximoDisponible);
+                            return;
                         }
                         //Aqui se procesa la serial
                         var config = await DatabaseService.ObtenerConfiguracionCompatible(Serial, db);
@@ -190,9 +196,9 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             IsVisibleManualButtons = !IsBusyManual;
         }
         #endregion
-        // The list arrives through ApplyQueryAttributes from the removal page. Manual rows are
-        // matched by ProductId plus the "Cargado manualmente" marker. Scanned rows are matched by
-        // ProductId only, so the first row for that product is the one changed.
+        // The list arrives through ApplyQueryAttributes from the removal page. Rows are matched by
+        // ProductId and by kind (the "Cargado manualmente" marker or not). A row keeps what is
+        // left after a partial removal and goes when nothing is left.
         if (e.PropertyName == nameof(AprovisionesEliminadas))
         {
             if (AprovisionesEliminadas is not null && AprovisionesEliminadas.Count > 0)
@@ -201,7 +207,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                 {
                     if (deleted.SerialId != "Cargado manualmente")
                     {
-                        var lecturaExistente = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId);
+                        var lecturaExistente = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
                         if (lecturaExistente.Quantity == 1)
                         {
                             db.CabeceraAprovisiones.Remove(lecturaExistente);
@@ -211,7 +217,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                         {
                             lecturaExistente.Quantity -= deleted.Quantity;
                             lecturaExistente.Weight -= deleted.Weight;
-                            db.CabeceraAprovisiones.Remove(lecturaExistente);
+                            if (lecturaExistente.Quantity == 0)
+                                db.CabeceraAprovisiones.Remove(lecturaExistente);
                             db.CabeceraAprovisiones = db.CabeceraAprovisiones;//PARA FORZAR LA NOTIFY PROPERTY Y QUE LA COLECCION SE SINCRONICE.
                         }
                     }
@@ -234,7 +241,6 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                             {
                                 lecturaManual.Quantity -= deleted.Quantity;
                                 lecturaManual.Weight -= deleted.Weight;
-                                db.CabeceraAprovisiones.Remove(lecturaManual);
                                 db.CabeceraAprovisiones = db.CabeceraAprovisiones;//PARA FORZAR LA NOTIFY PROPERTY Y QUE LA COLECCION SE SINCRONICE.
                             }
                         }
@@ -597,9 +603,10 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             if (maestrobuscado != null)
             {
                 PesoManual = PesoManual.Replace(",", ".");
-                // A comma is turned into a dot before parsing. An unparsable weight, or a weight
-                // of 0, is rejected, so manual entries always carry a weight.
-                var pesoParse = decimal.TryParse(PesoManual, out decimal peso) ? peso : 0;
+                // A comma is turned into a dot, which is then read as the decimal point in any
+                // device language. An unparsable weight, or a weight of 0, is rejected, so manual
+                // entries always carry a weight.
+                var pesoParse = decimal.TryParse(PesoManual, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out decimal peso) ? peso : 0;
                 if (pesoParse != 0)
                 {
                     var aprovision = new CabeceraAprovisionesModel()
@@ -685,8 +692,11 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                 }
                 else if (db.CabeceraAprovisiones != null)
                 {
-                    MapAprovisionamiento(db.CabeceraAprovisiones);
-                    if (await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
+                    if (!MapAprovisionamiento(db.CabeceraAprovisiones))
+                    {
+                        await _toastAlertService.ShowToast("La posicion ingresada no existe!.", ToastDuration.Long);
+                    }
+                    else if (await AprovisionamientoService.AprovisionarStock(dto, db.UtilData.FirstOrDefault()))
                     {
 
                         // Local readings are discarded only after the server accepted them.
@@ -754,9 +764,9 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
 
     /// <summary>
     /// Both location codes must exist in UbicacionesArticulos. If either is missing, the method
-    /// returns early and leaves dto's locations and articles as they were.
+    /// returns false early, and the caller uploads nothing.
     /// </summary>
-    private void MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
+    private bool MapAprovisionamiento(List<CabeceraAprovisionesModel> aprovisiones)
     {
         try
         {
@@ -767,7 +777,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             }
             else
             {
-                return;
+                return false;
             }
 
             var ubicacionf = db.UbicacionesArticulos.FirstOrDefault(x => x.Codigo == PosicionFinal.Trim());
@@ -777,7 +787,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             }
             else
             {
-                return;
+                return false;
             }
             List<AprovisionModelDTO> aprovisionDTOS = new();
             foreach (var cabecera in aprovisiones)
@@ -810,6 +820,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             dto.aprovision.articulos.observ = Observ;
             // The date is the device's local time at the moment of mapping.
             dto.aprovision.articulos.fecha = new DateTime?(DateTime.Now);
+            return true;
         }
         catch (Exception)
         {

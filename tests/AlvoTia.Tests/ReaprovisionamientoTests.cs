@@ -29,7 +29,7 @@ public abstract class ReaprovisionamientoTest : AppTest
 public class ReaprovisionamientoTests : ReaprovisionamientoTest
 {
     [Fact]
-    public async Task Ubicaciones_SoloLaInicial_NoSubeYConservaLosArticulos()
+    public async Task Ubicaciones_SoloLaInicialODesconocida_NoSubeYConservaLosArticulos()
     {
         await AbrirReaprovisionamiento();
         await Run("type UbiInicialEntry A-01-01");
@@ -37,8 +37,11 @@ public class ReaprovisionamientoTests : ReaprovisionamientoTest
 
         await Run("tap Aprovisionar");
         var subir = await Run("tap Aceptar");
+        await Run("type UbiFinalEntry ZZ-99");
+        var desconocida = await Run("tap Aceptar");
 
         Assert.Contains("TOAST Debe seleccionar una posicion inicial y final", subir);
+        Assert.Contains("TOAST La posicion ingresada no existe!.", desconocida);
         Assert.Empty(ApiState.Aprovisionamientos);
         Assert.NotNull(Cabecera("3001"));
     }
@@ -116,6 +119,7 @@ public class ReaprovisionamientoTests : ReaprovisionamientoTest
     [Fact]
     public async Task Manual_CodigoDelMaestroConPeso_AgregaCargadoManualmente()
     {
+        DeviceCulture("es-AR");
         await AbrirReaprovisionamiento();
 
         await Run("tap add.png");
@@ -133,6 +137,7 @@ public class ReaprovisionamientoTests : ReaprovisionamientoTest
         Assert.DoesNotContain("POPUP AgregarAprovisionManualPopup", show);
         Assert.Contains("Codigo | 1001 | Descripcion | ACEITE GIRASOL 1.5 L | Cantidad | 2 | Peso | 0.5", show);
         Assert.Equal(2, (int)Cabecera("1001", manual: true)["Quantity"]);
+        Assert.Equal(0.5m, (decimal)Cabecera("1001", manual: true)["Weight"]);
     }
 
     [Fact]
