@@ -141,13 +141,13 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                     foreach (LecturaModel deleted in DeletedReadings)
                     {
                         CabeceraLecturaModel cab;
-                        // Scanned headers are found by ProductId alone. Manual headers are also
-                        // keyed by the "Cargado manualmente" marker, so each product can have one
-                        // of each.
+                        // Scanned and manual headers are both found by ProductId and told apart
+                        // by the "Cargado manualmente" marker, so each product can have one of
+                        // each.
                         if (deleted.SerialId != "Cargado manualmente")
                         {
-                            cab = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId);
-                            if (cab.Quantity == 1)
+                            cab = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
+                            if (cab.Quantity == 1 || deleted.Quantity == cab.Quantity)
                             {
                                 db.CabeceraLecturas.Remove(cab);
                                 // Assigning the list back to itself runs the CabeceraLecturas

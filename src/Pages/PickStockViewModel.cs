@@ -302,9 +302,9 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                     // AddToHistorial groups them the same way.
                     if(deleted.SerialId != "Cargado manualmente"){
 
-                        var cabecerasDb = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId);
+                        var cabecerasDb = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
 
-                        if(cabecerasDb.Quantity == 1){
+                        if(cabecerasDb.Quantity == 1 || deleted.Quantity == cabecerasDb.Quantity){
                             db.CabeceraLecturas.Remove(cabecerasDb);
                             // Assigning the list back to itself goes through the LocalDb setter;
                             // the in-place Remove above does not.
