@@ -582,11 +582,12 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             lectura.Quantity = int.TryParse(data[0], out var o) ? o : c;
         }
 
-        // Any data list with more than one element has its first element read as the weight.
+        // Any data list with more than one element has its first element read as the weight,
+        // except a pack's, whose first element is its units per pack: a pack weighs 0.
         // Convert.ToDecimal uses the current culture and throws on text it can't parse.
         if (data.Count > 1)
         {
-            decimal peso = Convert.ToDecimal(data.First());
+            decimal peso = espack ? 0 : Convert.ToDecimal(data.First());
             lectura.Weight = peso;
         }
 
