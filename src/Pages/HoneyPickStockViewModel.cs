@@ -660,9 +660,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             if (det.SerialId != "Cargado manualmente")
             {
-                if (cabecera.Any(x => x.ProductId == det.ProductId))
+                if (cabecera.Any(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente"))
                 {
-                    var a = cabecera.FirstOrDefault(x => x.ProductId == det.ProductId);
+                    var a = cabecera.FirstOrDefault(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente");
                     cabecera = ModifyReadingHeaderList(cabecera, det, a);
                 }
                 else

@@ -862,9 +862,9 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
 
                 // Merging removes and re-adds the header, so merged headers move to the end of
                 // headerList.
-                if (headerList.Any(x => x.ProductId == det.ProductId))
+                if (headerList.Any(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente"))
                 {
-                    var result = headerList.FirstOrDefault(x => x.ProductId == det.ProductId);
+                    var result = headerList.FirstOrDefault(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente");
 
                     headerList = ModifyReadingHeaderList(headerList, det, result);
                     continue;
