@@ -14,6 +14,7 @@ using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Syncfusion.Maui.DataSource.Extensions;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace AlvoTia.Pages;
 
@@ -779,10 +780,10 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             // The field codigoManual and the property CodigoManual hold the same value.
             if (db.MaestroProductos.FirstOrDefault(x => x.codigo == codigoManual) != null)
             {
-                // Commas become dots, so "1,5" is read as "1.5". Text that still does not parse is
-                // treated as a weight of zero.
-                PesoManual = PesoManual.Replace(",", ".");
-                decimal peso = decimal.TryParse(PesoManual, out var x) ? x : decimal.Zero;
+                // Commas become dots, so "1,5" is read as "1.5" in any culture. Text that still does
+                // not parse, or no weight at all, is treated as a weight of zero.
+                PesoManual = PesoManual?.Replace(",", ".");
+                decimal peso = decimal.TryParse(PesoManual, NumberStyles.Number, CultureInfo.InvariantCulture, out var x) ? x : decimal.Zero;
 
                 var dbMaestro = db.MaestroProductos.FirstOrDefault(x => x.codigo == codigoManual);
                 CabeceraLecturaModel lectura = new CabeceraLecturaModel

@@ -22,6 +22,7 @@ using System.Text.Json;
 using AlvoTia.Services;
 using CommunityToolkit.Maui.Core;
 using System.Diagnostics;
+using System.Globalization;
 using System.Collections;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using System.Threading.Tasks;
@@ -1011,12 +1012,12 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             if (producto != null)
             {
                 // Cambiar la "," por "."
-                PesoManual = PesoManual.Replace(",", ".");
+                PesoManual = PesoManual?.Replace(",", ".");
 
-                // After the comma is replaced, "1,5" reads as 1.5. Text that does not parse
-                // becomes 0 and is rejected below, so manual readings always carry a non-zero
-                // weight.
-                decimal pesoManual = decimal.TryParse(PesoManual, out decimal peso) ? (peso) : 0;
+                // After the comma is replaced, "1,5" reads as 1.5 in any culture. Text that does
+                // not parse, or no weight at all, becomes 0 and is rejected below, so manual
+                // readings always carry a non-zero weight.
+                decimal pesoManual = decimal.TryParse(PesoManual, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal peso) ? (peso) : 0;
 
                 // Corroborar que el peso sea un decimal valido
                 if (pesoManual != 0)
