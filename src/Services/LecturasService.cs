@@ -67,13 +67,14 @@ namespace AlvoTia.Services
             }
             catch (Exception ex) 
             {
-                // respo is filled in but never returned; the caller only gets false.
+                // respo is not returned: its detail is shown in the alert and the caller gets false.
                 respo.success = false;
                 respo.errors = new ErrorDetailModelDTO
                 {
                     detail = ex.Message + ex.InnerException?.Message
                 };
                 MyLogger.logger.Error(ex, "Se produjo una exepcion al intentar consumir la api para subir las lecturas en ReadingService." + ex.Message);                
+                await Shell.Current.DisplayAlert("ERROR", "Se produjo un error al subir las lecturas: " + respo.errors.detail, "ok");
                 return false;
             }
         }
