@@ -8,8 +8,8 @@ namespace AlvoTia.Services;
 public static class ExcelService
 {
 	/// <summary>
-	/// Writes data to a single sheet and saves it at path. Any failure is only logged, so the
-	/// caller cannot tell whether the file was written.
+	/// Writes data to a single sheet and saves it at path. A failure is logged and thrown again, so
+	/// the caller does not take it for a written file.
 	/// </summary>
 	public static void ExportToExcel<T>(List<T> data, string path, Dictionary<string, string> columns = null)
 	{
@@ -58,6 +58,7 @@ public static class ExcelService
 		catch (Exception ex)
 		{
 			MyLogger.logger.Error(ex, "Error al exportar a excel");
+			throw;
 		}
 	}
 }
