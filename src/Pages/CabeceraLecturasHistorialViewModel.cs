@@ -114,13 +114,12 @@ public partial class CabeceraLecturasHistorialViewModel : ObservableObject, IQue
                                 db.Lecturas = null;
                                 return;
                             }
-                        
-                            // Shown once for each reading that succeeds, not once for the whole
-                            // batch.
-                            await _toastAlertService.ShowToast("Lecturas recargadas correctamente", ToastDuration.Long);
 
                         }
                     }
+
+                    // Shown once for the whole batch, after every reading was reloaded.
+                    await _toastAlertService.ShowToast("Lecturas recargadas correctamente", ToastDuration.Long);
                 }
                 else
                 {
