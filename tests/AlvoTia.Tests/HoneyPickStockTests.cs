@@ -73,11 +73,17 @@ public class HoneyPickStockTests : AppTest
         await DescargarMaestro("Stock");
         await Run("scan 012345678905");
         await Run("tap AddReadings");
+        await Run("type ProductCodeEntry 1002");
+        await Run("type QuantityEntry 2");
+        await Run("tap btnYes");
+        DeviceCulture("es-AR");
+        await Run("tap AddReadings");
         await Run("type ProductCodeEntry 1001");
         await Run("type QuantityEntry 4");
         await Run("type WeightEntry 1.5");
         await Run("tap btnYes");
         Assert.Contains("4x | Ref: ACEITE GIRASOL 1.5 L", await Run("show"));
+        Assert.Equal(1.5m, Db.CabeceraLecturas.Last().Weight);
 
         await Run("select DataCollection 0");
         Assert.Contains("TOAST Lectura eliminada", await Run("tap Eliminar"));
@@ -85,6 +91,16 @@ public class HoneyPickStockTests : AppTest
         var show = await Run("show");
         Assert.DoesNotContain("ACEITE", show);
         Assert.Contains("TALADRO", show);
+
+        // a scanned pack (weight 0) holding all its row's quantity, after the manual row of 1002
+        await Run("scan 17790001000023");
+        await Run("select DataCollection 2");
+        Assert.Contains("| 17790001000023 | 1002 | 6 | 0 |", await Run("show"));
+        await Run("tap Eliminar");
+        await Run("back");
+        show = await Run("show");
+        Assert.Contains("DataCollection (2 items)", show);
+        Assert.Contains("2x | Ref: AGUA MINERAL 500 ML", show);
 
         Assert.Contains("SHARE ", await Run("tap ExcelExport"));
         Assert.Contains("TOAST Se eliminaron todas las lecturas", await Run("tap trash.png"));

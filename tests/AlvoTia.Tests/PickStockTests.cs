@@ -44,7 +44,7 @@ public class PickStockTests : PickStockTest
         Assert.Contains("(3 items)", show);
         Assert.Contains("TALADRO PERCUTOR 650 W | Codigo: 3001 | Cantidad: 1", show);
         Assert.Contains("QUESO CREMOSO X KG | Codigo: 4521 | Cantidad: 2 | Peso: 3.250", show);
-        Assert.Contains("AGUA MINERAL 500 ML | Codigo: 1002 | Cantidad: 6", show);
+        Assert.Contains("AGUA MINERAL 500 ML | Codigo: 1002 | Cantidad: 6 | Peso: 0", show);
     }
 
     [Fact]
@@ -102,7 +102,10 @@ public class PickStockTests : PickStockTest
     {
         await OpenStockWithMasterData();
         await Run("type BarCodeEntry 2104521012509");
+        DeviceCulture("es-AR");
         await Run("tap AddReadings");
+        await Run("type ProductCodeEntry 4521");
+        Assert.Contains("TOAST El peso ingresado no es valido", await Run("tap btnYes"));
         await Run("type ProductCodeEntry 9999");
         await Run("type QuantityEntry 2");
         await Run("type WeightEntry 1,5");
@@ -115,9 +118,10 @@ public class PickStockTests : PickStockTest
 
         var show = await Run("show");
         Assert.DoesNotContain("AddManualReadingPopup", show);
-        Assert.Contains("QUESO CREMOSO X KG | Codigo: 4521 | Cantidad: 2 | Peso: 1.5", show);
-        Assert.Contains("QUESO CREMOSO X KG | Codigo: 4521 | Cantidad: 1 | Peso: 1.250", show);
+        Assert.Contains("QUESO CREMOSO X KG | Codigo: 4521 | Cantidad: 2 | Peso: 1,5", show);
+        Assert.Contains("QUESO CREMOSO X KG | Codigo: 4521 | Cantidad: 1 | Peso: 1,250", show);
         Assert.Contains("\"SerialId\":\"Cargado manualmente\"", Store("CabeceraLecturas.json"));
+        Assert.Equal(1.5m, Db.CabeceraLecturas[1].Weight);
     }
 
     [Fact]
@@ -137,6 +141,20 @@ public class PickStockTests : PickStockTest
         var show = await Run("show");
         Assert.Contains("PAGE PickStockPage", show);
         Assert.Contains("QUESO CREMOSO X KG | Codigo: 4521 | Cantidad: 1 | Peso: 1.250", show);
+
+        // a scanned line holding all its row's quantity, after a manual row of the same product
+        await Run("tap AddReadings");
+        await Run("type ProductCodeEntry 1002");
+        await Run("type QuantityEntry 2");
+        await Run("type WeightEntry 1");
+        await Run("tap btnYes");
+        await Run("type BarCodeEntry 17790001000023");
+        await Run("select DataCollection 2");
+        await Run("tap Eliminar #0");
+        await Run("back");
+        show = await Run("show");
+        Assert.Contains("DataCollection (2 items)", show);
+        Assert.Contains("AGUA MINERAL 500 ML | Codigo: 1002 | Cantidad: 2 | Peso: 1", show);
     }
 
     [Fact]
@@ -183,5 +201,8 @@ public class PickStockTests : PickStockTest
         Assert.Equal("[]", Store("Lecturas.json"));
         Assert.Equal(2, Store("CabeceraHistorial.json").Split("\"State\"").Length - 1);
         Assert.Equal(3, Store("DetalleLecturasHistorial.json").Split("\"fechaSubida\"").Length - 1);
+
+        await Api.StopAsync();
+        Assert.Contains("ALERT ERROR: Se produjo un error al subir las lecturas", await ScanAndUpload("sin red", "012345678905"));
     }
 }
