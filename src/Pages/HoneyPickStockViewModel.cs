@@ -14,6 +14,7 @@ using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Syncfusion.Maui.DataSource.Extensions;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace AlvoTia.Pages;
 
@@ -141,13 +142,13 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                     foreach (LecturaModel deleted in DeletedReadings)
                     {
                         CabeceraLecturaModel cab;
-                        // Scanned headers are found by ProductId alone. Manual headers are also
-                        // keyed by the "Cargado manualmente" marker, so each product can have one
-                        // of each.
+                        // Scanned and manual headers are both found by ProductId and told apart
+                        // by the "Cargado manualmente" marker, so each product can have one of
+                        // each.
                         if (deleted.SerialId != "Cargado manualmente")
                         {
-                            cab = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId);
-                            if (cab.Quantity == 1)
+                            cab = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
+                            if (cab.Quantity == 1 || deleted.Quantity == cab.Quantity)
                             {
                                 db.CabeceraLecturas.Remove(cab);
                                 // Assigning the list back to itself runs the CabeceraLecturas
@@ -582,11 +583,12 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             lectura.Quantity = int.TryParse(data[0], out var o) ? o : c;
         }
 
-        // Any data list with more than one element has its first element read as the weight.
+        // Any data list with more than one element has its first element read as the weight,
+        // except a pack's, whose first element is its units per pack: a pack weighs 0.
         // Convert.ToDecimal uses the current culture and throws on text it can't parse.
         if (data.Count > 1)
         {
-            decimal peso = Convert.ToDecimal(data.First());
+            decimal peso = espack ? 0 : Convert.ToDecimal(data.First());
             lectura.Weight = peso;
         }
 
@@ -659,9 +661,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             if (det.SerialId != "Cargado manualmente")
             {
-                if (cabecera.Any(x => x.ProductId == det.ProductId))
+                if (cabecera.Any(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente"))
                 {
-                    var a = cabecera.FirstOrDefault(x => x.ProductId == det.ProductId);
+                    var a = cabecera.FirstOrDefault(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente");
                     cabecera = ModifyReadingHeaderList(cabecera, det, a);
                 }
                 else
@@ -778,10 +780,10 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             // The field codigoManual and the property CodigoManual hold the same value.
             if (db.MaestroProductos.FirstOrDefault(x => x.codigo == codigoManual) != null)
             {
-                // Commas become dots, so "1,5" is read as "1.5". Text that still does not parse is
-                // treated as a weight of zero.
-                PesoManual = PesoManual.Replace(",", ".");
-                decimal peso = decimal.TryParse(PesoManual, out var x) ? x : decimal.Zero;
+                // Commas become dots, so "1,5" is read as "1.5" in any culture. Text that still does
+                // not parse, or no weight at all, is treated as a weight of zero.
+                PesoManual = PesoManual?.Replace(",", ".");
+                decimal peso = decimal.TryParse(PesoManual, NumberStyles.Number, CultureInfo.InvariantCulture, out var x) ? x : decimal.Zero;
 
                 var dbMaestro = db.MaestroProductos.FirstOrDefault(x => x.codigo == codigoManual);
                 CabeceraLecturaModel lectura = new CabeceraLecturaModel

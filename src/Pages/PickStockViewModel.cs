@@ -22,6 +22,7 @@ using System.Text.Json;
 using AlvoTia.Services;
 using CommunityToolkit.Maui.Core;
 using System.Diagnostics;
+using System.Globalization;
 using System.Collections;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using System.Threading.Tasks;
@@ -302,9 +303,9 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                     // AddToHistorial groups them the same way.
                     if(deleted.SerialId != "Cargado manualmente"){
 
-                        var cabecerasDb = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId);
+                        var cabecerasDb = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == deleted.ProductId && x.SerialId != "Cargado manualmente");
 
-                        if(cabecerasDb.Quantity == 1){
+                        if(cabecerasDb.Quantity == 1 || deleted.Quantity == cabecerasDb.Quantity){
                             db.CabeceraLecturas.Remove(cabecerasDb);
                             // Assigning the list back to itself goes through the LocalDb setter;
                             // the in-place Remove above does not.
@@ -763,11 +764,11 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             cabeceraLectura.Quantity = int.TryParse(data[0], out int q) ? (q) : c;
         }
 
-        // Peso
+        // Peso (a pack's first item is its units per pack, not a weight: a pack weighs 0)
 
         if (data.Count > 1)
         {
-            decimal weight = Convert.ToDecimal(data.First());
+            decimal weight = espack ? 0 : Convert.ToDecimal(data.First());
 
             cabeceraLectura.Weight = weight;
         }
@@ -862,9 +863,9 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
 
                 // Merging removes and re-adds the header, so merged headers move to the end of
                 // headerList.
-                if (headerList.Any(x => x.ProductId == det.ProductId))
+                if (headerList.Any(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente"))
                 {
-                    var result = headerList.FirstOrDefault(x => x.ProductId == det.ProductId);
+                    var result = headerList.FirstOrDefault(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente");
 
                     headerList = ModifyReadingHeaderList(headerList, det, result);
                     continue;
@@ -1011,12 +1012,12 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             if (producto != null)
             {
                 // Cambiar la "," por "."
-                PesoManual = PesoManual.Replace(",", ".");
+                PesoManual = PesoManual?.Replace(",", ".");
 
-                // After the comma is replaced, "1,5" reads as 1.5. Text that does not parse
-                // becomes 0 and is rejected below, so manual readings always carry a non-zero
-                // weight.
-                decimal pesoManual = decimal.TryParse(PesoManual, out decimal peso) ? (peso) : 0;
+                // After the comma is replaced, "1,5" reads as 1.5 in any culture. Text that does
+                // not parse, or no weight at all, becomes 0 and is rejected below, so manual
+                // readings always carry a non-zero weight.
+                decimal pesoManual = decimal.TryParse(PesoManual, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal peso) ? (peso) : 0;
 
                 // Corroborar que el peso sea un decimal valido
                 if (pesoManual != 0)
