@@ -584,11 +584,11 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         }
 
         // Any data list with more than one element has its first element read as the weight,
-        // except a pack's, whose first element is its units per pack: a pack weighs 0.
-        // Convert.ToDecimal uses the current culture and throws on text it can't parse.
-        if (data.Count > 1)
+        // except a pack's, whose first element is its units per pack: a pack has no weight, as a
+        // unit. Convert.ToDecimal uses the current culture and throws on text it can't parse.
+        if (data.Count > 1 && !espack)
         {
-            decimal peso = espack ? 0 : Convert.ToDecimal(data.First());
+            decimal peso = Convert.ToDecimal(data.First());
             lectura.Weight = peso;
         }
 

@@ -764,11 +764,11 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             cabeceraLectura.Quantity = int.TryParse(data[0], out int q) ? (q) : c;
         }
 
-        // Peso (a pack's first item is its units per pack, not a weight: a pack weighs 0)
+        // Peso (a pack's first item is its units per pack, not a weight: a pack has none, as a unit)
 
-        if (data.Count > 1)
+        if (data.Count > 1 && !espack)
         {
-            decimal weight = espack ? 0 : Convert.ToDecimal(data.First());
+            decimal weight = Convert.ToDecimal(data.First());
 
             cabeceraLectura.Weight = weight;
         }

@@ -92,10 +92,10 @@ public class HoneyPickStockTests : AppTest
         Assert.DoesNotContain("ACEITE", show);
         Assert.Contains("TALADRO", show);
 
-        // a scanned pack (weight 0) holding all its row's quantity, after the manual row of 1002
+        // a scanned pack (no weight) holding all its row's quantity, after the manual row of 1002
         await Run("scan 17790001000023");
         await Run("select DataCollection 2");
-        Assert.Contains("| 17790001000023 | 1002 | 6 | 0 |", await Run("show"));
+        Assert.Contains("| 17790001000023 | 1002 | 6 | <Eliminar>", await Run("show"));
         await Run("tap Eliminar");
         await Run("back");
         show = await Run("show");

@@ -44,7 +44,9 @@ public class PickStockTests : PickStockTest
         Assert.Contains("(3 items)", show);
         Assert.Contains("TALADRO PERCUTOR 650 W | Codigo: 3001 | Cantidad: 1", show);
         Assert.Contains("QUESO CREMOSO X KG | Codigo: 4521 | Cantidad: 2 | Peso: 3.250", show);
-        Assert.Contains("AGUA MINERAL 500 ML | Codigo: 1002 | Cantidad: 6 | Peso: 0", show);
+        Assert.Contains("AGUA MINERAL 500 ML | Codigo: 1002 | Cantidad: 6", show);
+        // a pack's units are not its weight
+        Assert.Null(Db.CabeceraLecturas.Single(c => c.ProductId == "1002").Weight);
     }
 
     [Fact]
