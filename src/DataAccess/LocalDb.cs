@@ -539,8 +539,8 @@ namespace AlvoTia.DataAccess
             catch (Exception e)
             {
                 // Read failures are not rethrown, so a corrupt file looks the same to callers as
-                // an empty table. The file is moved aside to .bak first, so the next assignment
-                // does not overwrite its records.
+                // an empty table. The file is moved aside to .bak, so the next assignment does
+                // not overwrite its records.
                 MyLogger.logger.Error(e, "Error al intentar leer los archivos de la base de datos local");
                 string file = Path.Combine(path, GetFileName(value));
                 File.Move(file, file + ".bak", true);

@@ -63,15 +63,15 @@ public abstract class AppTest : IAsyncLifetime
         return await Run($"tab {tab}");
     }
 
-    /// <summary>Enters the API stand-in's URL in the start popup and logs in as the internal user.</summary>
-    protected async Task<string> LogIn()
+    /// <summary>Enters the API stand-in's URL in the start popup and logs in (as the internal user unless told).</summary>
+    protected async Task<string> LogIn(string user = "operario", string pass = "1234", string clientType = "ChkInterno")
     {
         await Run($"type UrlEntry {Url}");
         await Run("tap btnAceptar");
         await Run("type txtAlias ALVO");
-        await Run("type txtUser operario");
-        await Run("type txtPass 1234");
-        await Run("tap ChkInterno");
+        await Run($"type txtUser {user}");
+        await Run($"type txtPass {pass}");
+        await Run($"tap {clientType}");
         return await Run("tap Ingresar");
     }
 }

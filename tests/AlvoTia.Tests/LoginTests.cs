@@ -55,13 +55,7 @@ public class LoginTests : AppTest
     {
         await LogIn();
         await Run("go InitialPage");
-        await Run($"type UrlEntry {Url}");
-        await Run("tap btnAceptar");
-        await Run("type txtAlias ALVO");
-        await Run("type txtUser cliente@alvotia.test");
-        await Run("type txtPass abcd");
-        await Run("tap ChkCliente");
-        await Run("tap Ingresar");
+        await LogIn("cliente@alvotia.test", "abcd", "ChkCliente");
 
         var show = await Run("show");
         Assert.Contains("PAGE MainPage", show);
