@@ -11,8 +11,9 @@ namespace AlvoTia.Pages
             // Context is set before layout loads, so bindings resolve immediately.
             this.BindingContext = vm;
             InitializeComponent();
-            // The product-master popup shows the three status rows of the download (ConfigPage.cs)
-            // and, in its footer beside "Cancelar", the "Descargar" button (ConfigPage.3).
+            // The product-master popup shows the three status rows of the download
+            // (ConfigPage.ProductMasterContent.cs) and, in its footer beside "Cancelar", the
+            // "Descargar" button (ConfigPage.ProductMasterFooter.cs).
             ProductMasterPopup.ContentTemplate = new DataTemplate(new co().LoadDataTemplate);
             var pie = ProductMasterPopup.FooterTemplate;
             ProductMasterPopup.FooterTemplate = new DataTemplate(() =>
