@@ -8,7 +8,7 @@ namespace AlvoTia.Pages;
 
 public partial class ConfigPage : ContentPage
 {
-	private sealed partial class co
+	private sealed partial class ProductMasterContentTemplate
 	{
 		/// <summary>
 		/// Builds one three-row grid, one row per master-data set (products, configuration,

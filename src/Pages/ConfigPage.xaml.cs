@@ -14,7 +14,7 @@ namespace AlvoTia.Pages
             // The product-master popup shows the three status rows of the download
             // (ConfigPage.ProductMasterContent.cs) and, in its footer beside "Cancelar", the
             // "Descargar" button (ConfigPage.ProductMasterFooter.cs).
-            ProductMasterPopup.ContentTemplate = new DataTemplate(new co().LoadDataTemplate);
+            ProductMasterPopup.ContentTemplate = new DataTemplate(new ProductMasterContentTemplate().LoadDataTemplate);
             var pie = ProductMasterPopup.FooterTemplate;
             ProductMasterPopup.FooterTemplate = new DataTemplate(() =>
             {
