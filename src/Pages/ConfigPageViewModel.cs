@@ -159,38 +159,38 @@ public partial class ConfigPageViewModel : ObservableObject
         {
             IsBusyMaestroProductos = false;
             MaestroDownloadErrorStatus = !MaestroDownloadStatus;
-            (MaestroProductosStatusMessage) = "La descarga del maestro de productos ha finalizado correctamente.";
+            MaestroProductosStatusMessage = "La descarga del maestro de productos ha finalizado correctamente.";
         }
 
         if (e.PropertyName == nameof(ConfigsDownloadStatus) && ConfigsDownloadStatus == true)
         {
             IsBusyMaestroConfigs = false;
             ConfigsDownloadErrorStatus = !ConfigsDownloadStatus;
-            (MaestroConfigsStatusMessage) = "La descarga de las configuraciones de codigos de barra ha finalizado correctamente.";
+            MaestroConfigsStatusMessage = "La descarga de las configuraciones de codigos de barra ha finalizado correctamente.";
         }
 
         if (e.PropertyName == nameof(UbicacionesDownloadStatus) && UbicacionesDownloadStatus == true)
         {
             IsBusyMaestroUbicaciones = false;
             UbicacionesDownloadErrorStatus = !UbicacionesDownloadStatus;
-            (MaestroUbicacionesStatusMessage) = "La descarga de las ubicaciones de articulos ha finalizado correctamente.";
+            MaestroUbicacionesStatusMessage = "La descarga de las ubicaciones de articulos ha finalizado correctamente.";
         }
 
         // A busy flag turning true shows the "Descargando..." text. Turning false changes nothing
         // here, so callers set any failure message themselves.
         if (e.PropertyName == nameof(IsBusyMaestroProductos) && IsBusyMaestroProductos == true)
         {
-            (MaestroProductosStatusMessage) = "Descargando maestro de productos...";
+            MaestroProductosStatusMessage = "Descargando maestro de productos...";
         }
 
         if (e.PropertyName == nameof(IsBusyMaestroConfigs) && IsBusyMaestroConfigs == true)
         {
-            (MaestroConfigsStatusMessage) = "Descargando configuraciones de codigos de barra...";
+            MaestroConfigsStatusMessage = "Descargando configuraciones de codigos de barra...";
         }
 
         if (e.PropertyName == nameof(IsBusyMaestroUbicaciones) && IsBusyMaestroUbicaciones == true)
         {
-            (MaestroUbicacionesStatusMessage) = "Descargando ubicaciones de articulos...";
+            MaestroUbicacionesStatusMessage = "Descargando ubicaciones de articulos...";
         }
     }
 
@@ -297,9 +297,9 @@ public partial class ConfigPageViewModel : ObservableObject
             ConfigsDownloadErrorStatus = false;
             UbicacionesDownloadErrorStatus = false;
 
-            (MaestroProductosStatusMessage) = "La descarga del maestro del productos no comenzó.";
-            (MaestroConfigsStatusMessage) = "La descarga de las configuraciones de codigos de barra no comenzó.";
-            (MaestroUbicacionesStatusMessage) = "La descarga de las ubicaciones de articulos no comenzó.";
+            MaestroProductosStatusMessage = "La descarga del maestro del productos no comenzó.";
+            MaestroConfigsStatusMessage = "La descarga de las configuraciones de codigos de barra no comenzó.";
+            MaestroUbicacionesStatusMessage = "La descarga de las ubicaciones de articulos no comenzó.";
 
             // Hides all buttons for the whole run so no second download or navigation starts
             // midway.
@@ -314,7 +314,7 @@ public partial class ConfigPageViewModel : ObservableObject
                 if (utildata is not null)
                 {
                     IsBusyMaestroProductos = true;
-                    await MaestroProductosService.DescargarMaestroProductosAsync(utildata, db!);
+                    await MaestroProductosService.DescargarMaestroProductosAsync(utildata, db);
 
                     // Success is judged only by the local table having at least one row after the
                     // call. The service's result is not consulted.
