@@ -31,7 +31,7 @@ namespace AlvoTia.Pages
         private string dataBase;
         [ObservableProperty]
         private bool relogued;
-        private UtilDataModel u;
+        private UtilDataModel utilData;
 
         public MainPageViewModel(INavigationService navigationService, LocalDb localDb)
         {
@@ -90,18 +90,18 @@ namespace AlvoTia.Pages
         {
             // Only the first row is read, and a missing row leaves every label at its previous
             // value.
-            u = db.UtilData.FirstOrDefault();
-            if (u != null)
+            utilData = db.UtilData.FirstOrDefault();
+            if (utilData != null)
             {
-                var c = Android.App.Application.Context;
-                var pInfo = c.PackageManager.GetPackageInfo(c.PackageName, 0);
+                var context = Android.App.Application.Context;
+                var pInfo = context.PackageManager.GetPackageInfo(context.PackageName, 0);
                 // Each ToUpper throws if its field is null, and the exception propagates to the
                 // caller.
                 AppVersion = pInfo.VersionName.ToUpper();
-                Business = u.empresa.ToUpper();
-                User = u.nombreUsuario.ToUpper();
-                ApiVersion = u.apiVersion.ToUpper();
-                DataBase = u.basedatos.ToUpper();
+                Business = utilData.empresa.ToUpper();
+                User = utilData.nombreUsuario.ToUpper();
+                ApiVersion = utilData.apiVersion.ToUpper();
+                DataBase = utilData.basedatos.ToUpper();
             }
             else
             {
@@ -114,8 +114,8 @@ namespace AlvoTia.Pages
             var pInfo = context.PackageManager.GetPackageInfo(context.PackageName, 0);
             MyLogger.Version = pInfo.VersionName.ToUpper();
 
-            // Depends on Init having found a row, because u is null until then.
-            MyLogger.UsuarioActivo = u.nombreUsuario;
+            // Depends on Init having found a row, because utilData is null until then.
+            MyLogger.UsuarioActivo = utilData.nombreUsuario;
             MyLogger.Modelo = DeviceInfo.Model;
             MyLogger.Dispositivo = DeviceInfo.Manufacturer;
             MyLogger.Nombre = DeviceInfo.Name;
