@@ -21,7 +21,7 @@ public partial class LoginViewModel : ObservableObject, IQueryAttributable {
     private readonly IToastAlertService _toastAlertService;
     private readonly LocalDb db;
     readonly UtilDataModel result = new();
-    AddUrlPopup p;
+    AddUrlPopup addUrlPopup;
 
     [ObservableProperty] string aliasValue;
     [ObservableProperty] string userValue;
@@ -79,7 +79,7 @@ public partial class LoginViewModel : ObservableObject, IQueryAttributable {
 
         if( e.PropertyName == "FromCloseSession" && FromCloseSession == true )
         {
-            await _navigationService.ClosePopupAsync(p);
+            await _navigationService.ClosePopupAsync(addUrlPopup);
         }
     }
     #endregion
@@ -99,8 +99,8 @@ public partial class LoginViewModel : ObservableObject, IQueryAttributable {
             IsLoginBusy = false;
             IsBtnLoginVisible = true;
             UserHint = "Usuario";
-            p = new AddUrlPopup(this);
-            _ = _navigationService.OpenPopupAsync(p);
+            addUrlPopup = new AddUrlPopup(this);
+            _ = _navigationService.OpenPopupAsync(addUrlPopup);
         }
         catch (System.Exception ex)
         {
@@ -118,15 +118,15 @@ public partial class LoginViewModel : ObservableObject, IQueryAttributable {
             IsLoginBusy = true;
 
             //Intento el login con los valores que ingreso el personal
-            var er = await Login();
+            var loggedIn = await Login();
 
-            if (er == true)
+            if (loggedIn == true)
             {
                 MyLogger.logger.Information(MyLogger.BuildMessage("Se ha iniciado sesión correctamente en LoginService."));
 
                 //Mando a la pagina de inicio
-                Dictionary<string, object> d = new() { { "Relogued", true } };
-                await _navigationService.GoToAsync("..", true, d);
+                Dictionary<string, object> navigationParameter = new() { { "Relogued", true } };
+                await _navigationService.GoToAsync("..", true, navigationParameter);
             }
             else
             {
@@ -165,33 +165,32 @@ public partial class LoginViewModel : ObservableObject, IQueryAttributable {
                 }
                 
                 //Guardo la info que me devolvio el login.
-                var r = await _loginService.LoginBusiness(UserValue, PassValue, AliasValue, EsCliente ? 1 : EsInterno ? 0 : 2);
+                var response = await _loginService.LoginBusiness(UserValue, PassValue, AliasValue, EsCliente ? 1 : EsInterno ? 0 : 2);
 
-                if (r != null && r.token != null)
+                if (response != null && response.token != null)
                 {
                     //Guardo en la database los datos para no tener que inicar de nuevo la sesión.
                     UtilDataModel dataModel = db.UtilData.FirstOrDefault();
-                    dataModel.businessId = r.businessId;
-                    dataModel.token = r.token;
-                    dataModel.expiration = r.expiration;
-                    dataModel.userId = r.userId;
-                    dataModel.clientId = r.clientId;
-                    dataModel.depositId=r.depositId;
-                    dataModel.apiVersion = r.apiVersion;
-                    dataModel.empresa=r.empresa;
+                    dataModel.businessId = response.businessId;
+                    dataModel.token = response.token;
+                    dataModel.expiration = response.expiration;
+                    dataModel.userId = response.userId;
+                    dataModel.clientId = response.clientId;
+                    dataModel.depositId=response.depositId;
+                    dataModel.apiVersion = response.apiVersion;
+                    dataModel.empresa=response.empresa;
                     dataModel.nombreUsuario=UserValue;
-                    dataModel.basedatos=r.basedatos;
+                    dataModel.basedatos=response.basedatos;
                     dataModel.alias=AliasValue; 
                     dataModel.user=UserValue;
                     dataModel.password=PassValue;
                     dataModel.userType = EsCliente ? 1 : EsInterno ? 0 : 2;
-                    List<UtilDataModel> v = new(1) { dataModel };
-                    db.UtilData = v;
+                    db.UtilData = new(1) { dataModel };
                     return true;
                 }
                 else
                 {
-                    //Si r es null significa que el usuario ingreso mal el alias, el usuario o la pass por lo tanto le pongo ese aviso.
+                    //Si response es null significa que el usuario ingreso mal el alias, el usuario o la pass por lo tanto le pongo ese aviso.
                     MyLogger.logger.Information("El usuario {user} ingreso sus datos incorrectamente.", UserValue);
                     await Shell.Current.DisplayAlert("Error", "Datos incorrectos!!", "ok");
                     return false;
@@ -232,11 +231,10 @@ public partial class LoginViewModel : ObservableObject, IQueryAttributable {
 
                     //Guardo la url en la database.
                     result.url = Url.Trim();
-                    List<UtilDataModel> v = new(1) { result };
-                    db.UtilData = v;
+                    db.UtilData = new(1) { result };
 
                     MyLogger.logger.Information("Url ingresada correctamente.");
-                    await _navigationService.ClosePopupAsync(p);
+                    await _navigationService.ClosePopupAsync(addUrlPopup);
                     await _toastAlertService.ShowToast("Url ingresada correctamente.", ToastDuration.Long);
                 }
                 else
