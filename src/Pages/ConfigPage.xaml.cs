@@ -11,9 +11,10 @@ namespace AlvoTia.Pages
             // Context is set before layout loads, so bindings resolve immediately.
             this.BindingContext = vm;
             InitializeComponent();
-            // The product-master popup shows the three status rows of the download (ConfigPage.cs)
-            // and, in its footer beside "Cancelar", the "Descargar" button (ConfigPage.3).
-            ProductMasterPopup.ContentTemplate = new DataTemplate(new co().LoadDataTemplate);
+            // The product-master popup shows the three status rows of the download
+            // (ConfigPage.ProductMasterContent.cs) and, in its footer beside "Cancelar", the
+            // "Descargar" button (ConfigPage.ProductMasterFooter.cs).
+            ProductMasterPopup.ContentTemplate = new DataTemplate(new ProductMasterContentTemplate().LoadDataTemplate);
             var pie = ProductMasterPopup.FooterTemplate;
             ProductMasterPopup.FooterTemplate = new DataTemplate(() =>
             {

@@ -1,398 +1,473 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Threading.Tasks;
+using System.ComponentModel;
+using System.Net.Http.Headers;
+using System.Text.Json;
+using AlvoTia.DataAccess;
+using AlvoTia.Interfaces;
+using AlvoTia.Models;
+using AlvoTia.Services;
+using AlvoTia.Utils;
+using CommunityToolkit.Maui.Core;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using AlvoTia.Core;
-using AlvoTia.Core.Constants;
-using AlvoTia.Data.Specific;
-using AlvoTia.Models;
-using AlvoTia.Pages;
-using CommunityToolkit.Maui.Extensions;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.Maui.Controls;
-using System.Text.Json;
+using Newtonsoft.Json;
 
-namespace AlvoTia.Pages
+namespace AlvoTia.Pages;
+
+public partial class ConfigPageViewModel : ObservableObject
 {
-    public partial class ConfigPageViewModel : BaseViewModel
+    private readonly MaestroProductosService _productMasterService;
+    private readonly ConfigCodigosBarraService _barCodesConfigService;
+    private readonly LocalDb db;
+    private readonly INavigationService _navigationService;
+    private readonly IToastAlertService _toastAlertService;
+
+    [ObservableProperty]
+    private bool isYesNoVisible;
+
+    [ObservableProperty]
+    private string dwlMasterProduct;
+
+    [ObservableProperty]
+    private string dwlCargo;
+
+    [ObservableProperty]
+    private string changeUser;
+
+    [ObservableProperty]
+    private string changeBusiness;
+
+    [ObservableProperty]
+    private string about;
+
+    [ObservableProperty]
+    private string logo2Source;
+
+    [ObservableProperty]
+    private string downloadSource;
+
+    [ObservableProperty]
+    private string userChangeSource;
+
+    [ObservableProperty]
+    private string logoutSource;
+
+    [ObservableProperty]
+    private string aboutSource;
+
+    [ObservableProperty]
+    private string historySource;
+
+    [ObservableProperty]
+    private bool isYesNoBusy;
+
+    [ObservableProperty]
+    private bool isAllButtonsVisible;
+
+    public static List<MaestroProductoModel> ProductMasterList;
+
+    [ObservableProperty]
+    private bool isBusyMaestroProductos;
+
+    [ObservableProperty]
+    private string maestroProductosStatusMessage;
+
+    [ObservableProperty]
+    private bool maestroDownloadStatus;
+
+    [ObservableProperty]
+    private bool maestroDownloadErrorStatus;
+
+    [ObservableProperty]
+    private bool isBusyMaestroConfigs;
+
+    [ObservableProperty]
+    private string maestroConfigsStatusMessage;
+
+    [ObservableProperty]
+    private bool configsDownloadStatus;
+
+    [ObservableProperty]
+    private bool configsDownloadErrorStatus;
+
+    [ObservableProperty]
+    private bool isBusyMaestroUbicaciones;
+
+    [ObservableProperty]
+    private string maestroUbicacionesStatusMessage;
+
+    [ObservableProperty]
+    private bool ubicacionesDownloadStatus;
+
+    [ObservableProperty]
+    private bool ubicacionesDownloadErrorStatus;
+
+    [ObservableProperty]
+    private bool isButtonsVisible;
+
+    [ObservableProperty]
+    private bool isProductMasterPopUpVisible;
+
+    [ObservableProperty]
+    private bool isYesNoSesionVisible;
+
+    [ObservableProperty]
+    private bool isYesNoSesionBusy;
+
+    [ObservableProperty]
+    private bool isAllSesionButtonsVisible;
+
+    /// <summary>
+    /// Init runs before the handler is attached, so setting the initial values does not trigger the
+    /// derived updates below.
+    /// </summary>
+    public ConfigPageViewModel(INavigationService navigationService, IToastAlertService toastAlertService, LocalDb localDb)
     {
-        private readonly IProductMasterService _productMasterService;
-        private readonly IStorageManager _storageManager;
-        private readonly ICargoRequestWarehouseService _cargoRequestWarehouseService;
+        _navigationService = navigationService;
+        _toastAlertService = toastAlertService;
+        db = localDb;
+        Init();
 
-        public ConfigPageViewModel(
-            IProductMasterService productMasterService,
-            IStorageManager storageManager,
-            ICargoRequestWarehouseService cargoRequestWarehouseService)
+        PropertyChanged += ConfigPageViewModel_PropertyChanged;
+    }
+
+    /// <summary>
+    /// Keeps derived state in step with the flags the commands set. Busy flags hide their buttons,
+    /// and busy or status changes rewrite the status messages.
+    /// </summary>
+    private void ConfigPageViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if(e.PropertyName == nameof(IsYesNoBusy))
         {
-            _productMasterService = productMasterService ?? throw new ArgumentNullException(nameof(productMasterService));
-            _storageManager = storageManager ?? throw new ArgumentNullException(nameof(storageManager));
-            _cargoRequestWarehouseService = cargoRequestWarehouseService;
+            // Hides the confirm buttons while logout is in progress so a second tap cannot start
+            // it again.
+            IsAllButtonsVisible = !IsYesNoBusy;
         }
 
-        #region Variables
-
-        /// <summary>
-        /// These are the button captions bound in ConfigPage.xaml.
-        /// </summary>
-        private string dwlMasterProduct = "Descargar MMFF";
-
-        public string DwlMasterProduct
+        if(e.PropertyName == nameof(IsYesNoSesionBusy))
         {
-            get => dwlMasterProduct;
-            set => SetProperty(ref dwlMasterProduct, value);
-        }
-        private string dwlCargo = "Descargar Cargas";
-
-        public string DwlCargo
-        {
-            get => dwlCargo;
-            set => SetProperty(ref dwlCargo, value);
+            IsAllSesionButtonsVisible = !IsYesNoSesionBusy;
         }
 
-        /// <summary>
-        /// This is read once, when the view model is created. A later change to the current company
-        /// does not update the button text unless this property is set again.
-        /// </summary>
-        private string changeBusiness = LocalRepository.CurrentEmpresa;
-        public string ChangeBusiness
+        if(e.PropertyName == nameof(IsBusyMaestroUbicaciones))
         {
-            get => changeBusiness;
-            set => SetProperty(ref changeBusiness, value);
+            IsButtonsVisible = !IsBusyMaestroUbicaciones;
         }
 
-        /// <summary>
-        /// This is bound two-way to the product master popup's IsOpen, so closing the popup through
-        /// its close button also sets this to false.
-        /// </summary>
-        private bool isProductMasterPopUpVisible;
-        public bool IsProductMasterPopUpVisible { get => isProductMasterPopUpVisible; set => SetProperty(ref isProductMasterPopUpVisible, value); }
-
-        [ObservableProperty]
-        public bool isInitialLoadingState;
-
-        [ObservableProperty]
-        bool isYesNoVisible;
-        
-        /// <summary>
-        /// This controls both the Cancel button and the close button of the yes/no popup. Setting
-        /// it to false forces the user to accept.
-        /// </summary>
-        [ObservableProperty]
-        bool isAllButtonsVisible;
-
-        [ObservableProperty]
-        bool isYesNoSesionVisible;
-        
-        /// <summary>
-        /// This is never set in this class, so the session popup's Cancel and close buttons stay
-        /// hidden unless something else sets it.
-        /// </summary>
-        [ObservableProperty]
-        bool isAllSesionButtonsVisible;
-
-        #endregion
-
-        #region Command
-
-        [RelayCommand]
-        public async void OpenDownloadProductMasterPopup()
+        // This reacts only when a status turns true. It clears the busy and error flags and shows
+        // the success message. Setting a status back to false leaves the message untouched.
+        if (e.PropertyName == nameof(MaestroDownloadStatus) && MaestroDownloadStatus == true)
         {
-            // With no work orders stored, the download popup opens directly. Otherwise the "local
-            // data not deleted" popup opens with Cancel and the close button shown, and accepting
-            // it runs GoLogout, which wipes local data.
-            if (!await AppDataBaseContext.Instance.HasAnyWorkOrder())
-            {
-                IsProductMasterPopUpVisible = true;
-            }
-            else
-            {
-                IsYesNoVisible = true;
-                IsAllButtonsVisible = true;
-            }
+            IsBusyMaestroProductos = false;
+            MaestroDownloadErrorStatus = !MaestroDownloadStatus;
+            MaestroProductosStatusMessage = "La descarga del maestro de productos ha finalizado correctamente.";
         }
 
-        [RelayCommand]
-        public async Task GoDownloadProductMaster()
+        if (e.PropertyName == nameof(ConfigsDownloadStatus) && ConfigsDownloadStatus == true)
         {
-            var getInfo = await _productMasterService.GetProductMasterMaterialFromAPI(LocalRepository.CompanyId);
-
-            if (getInfo == null)
-            {
-                await Shell.Current.DisplayAlert("Error", "No se obtuvo información de Product Master", "Cerrar");
-                return;
-            }
-
-            if (getInfo.Message != null)
-            {
-                // This is an exact match on the server's message text. If the server wording
-                // changes even slightly, the flow drops to the generic alert below and no longer
-                // forces a logout.
-                if (getInfo.Message == "No se encontro la configuración para la descarga de información Product Master - UOM")
-                {
-                    await Shell.Current.DisplayAlert("Error", "Configuración no encontrada.\n\nEs requerido volver a iniciar sesión.", "Aceptar");
-                    // LogoutCommand waits 200 ms and then navigates to LoginPage.
-                    LogoutCommand.Execute(null);
-                    return;
-                }
-
-                await Shell.Current.DisplayAlert("Error", getInfo.Message, "Cerrar");
-                return;
-            }
-
-            // An empty mold list counts as a failed download. It returns before anything is
-            // cleared, so the existing master data stays intact.
-            if (getInfo.ProductMoldes.Count() <= 0)
-            {
-                await Shell.Current.DisplayAlert("Error", "No se obtuvo información de Product Master", "Cerrar");
-                return;
-            }
-
-            // Each table is emptied right before it is refilled from the same response, so the
-            // download replaces local data rather than merging with it. The clears and inserts run
-            // one after another, not in a transaction.
-            await AppDataBaseContext.Instance.ClearProductMaster();
-            await AppDataBaseContext.Instance.InsertProductMasterAsync(getInfo);
-            await AppDataBaseContext.Instance.ClearMachine();
-            await AppDataBaseContext.Instance.InsertProductMachineAsync(getInfo);
-            await AppDataBaseContext.Instance.ClearMold();
-            await AppDataBaseContext.Instance.InsertProductMoldAsync(getInfo);
-            await AppDataBaseContext.Instance.ClearMaterial();
-            await AppDataBaseContext.Instance.InsertProductMaterialAsync(getInfo);
-            Vibration.Vibrate(500);
-
-            await Shell.Current.DisplayAlert(
-                "Operación realizada con éxito",
-                $"Descarga Product Master \n" +
-                $"Inserción Producto Master \n" +
-                $"Inserción Moldes \n" +
-                $"Inserción Máquinas \n" +
-                $"Inserción Materiales",
-                "Cerrar");
-
-            IsProductMasterPopUpVisible = false;
+            IsBusyMaestroConfigs = false;
+            ConfigsDownloadErrorStatus = !ConfigsDownloadStatus;
+            MaestroConfigsStatusMessage = "La descarga de las configuraciones de codigos de barra ha finalizado correctamente.";
         }
 
-        [RelayCommand]
-        public async Task DownloadCargoList()
+        if (e.PropertyName == nameof(UbicacionesDownloadStatus) && UbicacionesDownloadStatus == true)
         {
-            var answer = await _cargoRequestWarehouseService.GetFromAPI(LocalRepository.ServerAddress, LocalRepository.CurrentEmpresa, LocalRepository.Id);
-            int localItems = (await AppDataBaseContext.Instance.Cargo.ToListAsync()).Count;
-            // When local cargo rows exist and their count differs from the server list, the yes/no
-            // popup opens with Cancel and the close button hidden, leaving only Aceptar. That
-            // button wipes local data. The return skips the save in this case.
-            if (localItems != answer.Count() && localItems > 0)
-            {
-                IsYesNoVisible = true;
-                IsAllButtonsVisible = false;
-                return;
-            }
-            else if (localItems > 0)
-            {
-                // The local rows already match the server list, so nothing is saved again.
-                IsAllButtonsVisible = false;
-                return;
-            }
-            else
-            {
-                IsAllButtonsVisible = true;
-            }
-
-            try
-            {
-                await SaveCargoRequestWarehouse(answer);
-            }
-            catch (Exception ex)
-            {
-                await Shell.Current.DisplayAlert("Error", ex.Message, "Cerrar");
-            }
+            IsBusyMaestroUbicaciones = false;
+            UbicacionesDownloadErrorStatus = !UbicacionesDownloadStatus;
+            MaestroUbicacionesStatusMessage = "La descarga de las ubicaciones de articulos ha finalizado correctamente.";
         }
 
-
-        [RelayCommand]
-        public async Task GoToHistoryPage()
+        // A busy flag turning true shows the "Descargando..." text. Turning false changes nothing
+        // here, so callers set any failure message themselves.
+        if (e.PropertyName == nameof(IsBusyMaestroProductos) && IsBusyMaestroProductos == true)
         {
-            await Shell.Current.GoToAsync("///HistoryOperatorPage");
+            MaestroProductosStatusMessage = "Descargando maestro de productos...";
         }
 
-        [RelayCommand]
-        public async void Logout()
+        if (e.PropertyName == nameof(IsBusyMaestroConfigs) && IsBusyMaestroConfigs == true)
         {
-            await Task.Delay(200);
-            await Shell.Current.GoToAsync($"///{nameof(LoginPage)}");
+            MaestroConfigsStatusMessage = "Descargando configuraciones de codigos de barra...";
         }
 
-        [RelayCommand]
-        public void GoLogoutCancel()
+        if (e.PropertyName == nameof(IsBusyMaestroUbicaciones) && IsBusyMaestroUbicaciones == true)
         {
+            MaestroUbicacionesStatusMessage = "Descargando ubicaciones de articulos...";
+        }
+    }
+
+    internal void Init()
+    {
+        DwlMasterProduct = "Descargar Maestro de Productos";
+        DwlCargo = "Descargar Cargamento";
+        ChangeUser = "Cambiar de Usuario";
+        ChangeBusiness = "Cambiar de Empresa";
+        About = "Acerca de...";
+        Logo2Source = "logo2.png";
+        DownloadSource = "download.png";
+        UserChangeSource = "userchange.png";
+        LogoutSource = "logout.png";
+        AboutSource = "about.png";
+        HistorySource = "history.png";
+
+        IsBusyMaestroProductos = false;
+        IsBusyMaestroConfigs = false;
+        IsBusyMaestroUbicaciones = false;
+        MaestroProductosStatusMessage = "La descarga del maestro del productos no comenzó.";
+        MaestroConfigsStatusMessage = "La descarga de las configuraciones de codigos de barra no comenzó.";
+        MaestroUbicacionesStatusMessage = "La descarga de las ubicaciones de articulos no comenzó.";
+        MaestroDownloadStatus = false;
+        ConfigsDownloadStatus = false;
+        UbicacionesDownloadStatus = false;
+        MaestroDownloadErrorStatus = false;
+        ConfigsDownloadErrorStatus = false;
+        UbicacionesDownloadErrorStatus = false;
+        IsButtonsVisible = true;
+        IsYesNoBusy = false;
+        IsAllButtonsVisible = true;
+        IsYesNoVisible = false;
+        IsProductMasterPopUpVisible = false;
+        IsYesNoSesionVisible = false;
+        IsYesNoSesionBusy = false;
+        IsAllSesionButtonsVisible = true;
+    }
+
+    [RelayCommand]
+    public void OpenDownloadProductMasterPopup()
+    {
+        IsProductMasterPopUpVisible = true;
+    }
+
+    [RelayCommand]
+    public async Task GoToHistoryPage()
+    {
+        // Navigation errors are logged and not rethrown, so the command completes and the page
+        // stays as it was.
+        try
+        {
+            await _navigationService.GoToAsync("HeaderHistorialPage", true);
+        }
+        catch (Exception ex)
+        {
+            MyLogger.logger.Error($"Se produjo una excepcion en GoToHistoryPage: {ex.Message}");
+        }
+    }
+
+    [RelayCommand]
+    public void Logout()
+    {
+        // Only opens the confirmation; GoLogout does the work.
+        IsYesNoVisible = true;
+    }
+
+    [RelayCommand]
+    public async Task GoLogout()
+    {
+        try
+        {
+            IsYesNoBusy = true;
+            // Local data is cleared before leaving the page. If this throws, the popup stays open,
+            // navigation is skipped, and the finally still clears the busy flag.
+            db.TryClearAll();
             IsYesNoVisible = false;
+            await _navigationService.GoToAsync("InitialPage", animate: true);
         }
-
-        [RelayCommand]
-        public async Task GoLogout()
+        catch (Exception ex)
         {
-            await DeleteData();
+            MyLogger.logger.Error(ex, $"Se produjo una excepcion al intentar desloguearse: {ex.Message},{ex.InnerException?.ToString()}");
         }
-
-
-        [RelayCommand]
-        public void OpenYesNoSesionPopup()
+        finally
         {
-            IsYesNoSesionVisible = true;
+            IsYesNoBusy = false;
         }
+    }
 
-        [RelayCommand]
-        public async Task GoLogoutSesion()
+    [RelayCommand]
+    public async Task DownloadMasterProductAndBarcodesConfigs()
+    {
+        try
         {
-            try
+            // Each status is reset to false first because the generated setters raise
+            // PropertyChanged only when the value changes. Without the reset, a second successful
+            // run would set true onto true, and the handler would not replace the messages with
+            // the success text.
+            MaestroDownloadStatus = false;
+            ConfigsDownloadStatus = false;
+            UbicacionesDownloadStatus = false;
+
+            MaestroDownloadErrorStatus = false;
+            ConfigsDownloadErrorStatus = false;
+            UbicacionesDownloadErrorStatus = false;
+
+            MaestroProductosStatusMessage = "La descarga del maestro del productos no comenzó.";
+            MaestroConfigsStatusMessage = "La descarga de las configuraciones de codigos de barra no comenzó.";
+            MaestroUbicacionesStatusMessage = "La descarga de las ubicaciones de articulos no comenzó.";
+
+            // Hides all buttons for the whole run so no second download or navigation starts
+            // midway.
+            IsAllButtonsVisible = false;
+
+            // Downloads run only when this returns false. A true result leads to the "sign in
+            // again" toast.
+            if (!await SharedTools.CheckSessionState(db))
             {
 
-                // Without a stored UserAuth, nothing is cleared and the page stays where it is.
-                var result = await _storageManager.GetItemAsync<UserAuth>(nameof(UserAuth));
-
-                if (result is null)
+                var utildata = db.UtilData.FirstOrDefault();
+                if (utildata is not null)
                 {
-                    return;
+                    IsBusyMaestroProductos = true;
+                    await MaestroProductosService.DescargarMaestroProductosAsync(utildata, db);
+
+                    // Success is judged only by the local table having at least one row after the
+                    // call. The service's result is not consulted.
+                    if (db.MaestroProductos.Count > 0)
+                    {
+                        IsBusyMaestroProductos = false;
+                        MaestroDownloadStatus = true;
+                    }
+                    else
+                    {
+                        IsBusyMaestroProductos = false;
+                        MaestroProductosStatusMessage = "No se pudo completar la descarga del maestro de productos.";
+                        // MaestroDownloadStatus was reset to false at the start, so this always
+                        // sets the error flag to true.
+                        MaestroDownloadErrorStatus = !MaestroDownloadStatus;
+                    }
+
+                    // The three downloads run in sequence with the same utildata. Each one runs
+                    // whether or not the previous one produced rows.
+                    IsBusyMaestroConfigs = true;
+                    await ConfigCodigosBarraService.DescargarConfigsCodigosBarraAsync(utildata, db);
+                    // This replaces the "Descargando..." text while the row count is checked. On
+                    // success the handler overwrites it with the finished message.
+                    MaestroConfigsStatusMessage = "Procesando y almacenando datos...";
+
+                    if (db.ConfiguracionesCodigosBarra.Count > 0)
+                    {
+                        IsBusyMaestroConfigs = false;
+                        ConfigsDownloadStatus = true;
+                    }
+                    else
+                    {
+                        IsBusyMaestroConfigs = false;
+                        MaestroConfigsStatusMessage = "No se pudo completar la descarga de las configuraciones de codigos de barra.";
+                        ConfigsDownloadErrorStatus = !ConfigsDownloadStatus;
+                    }
+
+                    IsBusyMaestroUbicaciones = true;
+                    await UbicacionesArticulosService.ObtenerUbicacionesArticulosAsync(utildata, db);
+                    MaestroUbicacionesStatusMessage = "Procesando y almacenando datos...";
+
+                    if (db.UbicacionesArticulos.Count > 0)
+                    {
+                        IsBusyMaestroUbicaciones = false;
+                        UbicacionesDownloadStatus = true;
+                    }
+                    else
+                    {
+                        IsBusyMaestroUbicaciones = false;
+                        UbicacionesDownloadStatus = false;
+                        MaestroUbicacionesStatusMessage = "No se pudo completar la descarga de las ubicaciones de articulos.";
+                        UbicacionesDownloadErrorStatus = !UbicacionesDownloadStatus;
+                    }
                 }
-
-                result.CurrentPage = string.Empty;
-                result.Modal = string.Empty;
-
-                await LocalRepository.UpdateUserAuthAsync(result);
-
-                // Only configuration and session tables are removed here. Operational data such as
-                // work orders and cargo is kept, unlike the wipe in DeleteData.
-                await AppDataBaseContext.Instance.DeleteTable<CompanyConfig>();
-                await AppDataBaseContext.Instance.DeleteTable<Resolution>();
-                await AppDataBaseContext.Instance.DeleteTable<DefaultConfig>();
-                await AppDataBaseContext.Instance.DeleteTable<ShowVolume>();
-                await AppDataBaseContext.Instance.DeleteTable<LoginConfig>();
-                await AppDataBaseContext.Instance.DeleteTable<UserAuth>();
-
-                await Shell.Current.GoToAsync("///LoginPage");
-            }
-            catch (Exception ex)
-            {
-                await Shell.Current.DisplayAlert("Error", ex.Message, "Cerrar");
-            }
-        }
-
-
-        [RelayCommand]
-        public void InitMainPageMethod()
-        {
-            // LoadData is started without being awaited, so the command returns at once.
-            _ = LoadData();
-        }
-
-        #endregion
-
-        #region Methods
-
-        public async Task LoadData()
-        {
-            try
-            {
-                IsInitialLoadingState = true;
-
-            }
-            catch (TaskCanceledException e)
-            {
-            }
-            catch (UnauthorizedAccessException e)
-            {
-            }
-            catch (NotImplementedException e)
-            {
-            }
-            catch (Exception ex)
-            {
-            }
-            finally
-            {
-                // The flag is set to false six times with 50 ms gaps, about 250 ms in total, so it
-                // reads false repeatedly over that span after loading ends.
-                IsInitialLoadingState = false;
-                await Task.Delay(50);
-                IsInitialLoadingState = false;
-                await Task.Delay(50);
-                IsInitialLoadingState = false;
-                await Task.Delay(50);
-                IsInitialLoadingState = false;
-                await Task.Delay(50);
-                IsInitialLoadingState = false;
-                await Task.Delay(50);
-                IsInitialLoadingState = false;
-
-            }
-        }
-
-        private async Task SaveCargoRequestWarehouse(IList<CargoRequestWarehouseModel> answer)
-        {
-            foreach (var item in answer)
-            {
-                // Every downloaded cargo item is stamped with status "A" before it is inserted.
-                item.Status = "A";
-            }
-            await AppDataBaseContext.Instance.Cargo.AddRangeAsync(answer);
-            await AppDataBaseContext.Instance.SaveChangesAsync();
-        }
-
-        private async Task DeleteData()
-        {
-            try
-            {
-
-                IsYesNoVisible = false;
-
-                // Navigation to the login page happens first, and the cleanup below keeps running
-                // after the page has changed. If no UserAuth is stored, the method returns after
-                // navigating and deletes nothing.
-                await Shell.Current.GoToAsync("///LoginPage");
-
-                var result = await _storageManager.GetItemAsync<UserAuth>(nameof(UserAuth));
-
-                if (result is null)
+                else
                 {
-                    return;
+                    await _toastAlertService.ShowToast("No se encontraron los datos del usuario en la base de datos!", ToastDuration.Long);
                 }
-
-                // CurrentPage and Modal are blanked and saved before the UserAuth table is deleted
-                // further down.
-                result.CurrentPage = string.Empty;
-                result.Modal = string.Empty;
-                await LocalRepository.UpdateUserAuthAsync(result);
-
-                // These steps clear operational data: operations, history, work orders, cargo and
-                // detail tables. They run before the configuration and session tables below.
-                await AppDataBaseContext.Instance.OperationsRecord.ExecuteDeleteAsync();
-                await AppDataBaseContext.Instance.HistoryOperationRecord.ExecuteDeleteAsync();
-                await AppDataBaseContext.Instance.WorkOrder.ExecuteDeleteAsync();
-                await AppDataBaseContext.Instance.Cargo.ExecuteDeleteAsync();
-                await AppDataBaseContext.Instance.CargoFilterProduct.ExecuteDeleteAsync();
-                await AppDataBaseContext.Instance.DetallePedido.ExecuteDeleteAsync();
-                await AppDataBaseContext.Instance.DetalleProduct.ExecuteDeleteAsync();
-                await AppDataBaseContext.Instance.UnidadM.ExecuteDeleteAsync();
-
-
-                await AppDataBaseContext.Instance.DeleteTable<DefaultConfig>();
-                await AppDataBaseContext.Instance.DeleteTable<ShowVolume>();
-                await AppDataBaseContext.Instance.DeleteTable<CompanyConfig>();
-                await AppDataBaseContext.Instance.DeleteTable<Resolution>();
-                await AppDataBaseContext.Instance.DeleteTable<LoginConfig>();
-                await AppDataBaseContext.Instance.DeleteTable<UserAuth>();
-
-                Vibration.Vibrate(500);
-
             }
-            catch (Exception ex)
+            else
             {
-                await Shell.Current.DisplayAlert("Error", ex.Message, "Cerrar");
+                await _toastAlertService.ShowToast("Debe volver a iniciar sesión!", ToastDuration.Long);
             }
         }
+        catch (Exception ex)
+        {
+            MyLogger.logger.Error(MyLogger.BuildMessage($"Se produjo una excepcion al intentar descargar el maestro de productos y/o las configs de codigos de barra:{ex.Message}{ex.InnerException?.Message}"));
+        }
+        // This sits after the try/catch, and the catch takes every Exception. So buttons return
+        // after success, an early toast, or a logged failure.
+        IsAllButtonsVisible = true;
+    }
 
-        #endregion
+    [RelayCommand]
+    public void OpenYesNoSesionPopup()
+    {
+        // Only shows the session confirmation; GoLogoutSesion does the work.
+        IsYesNoSesionVisible = true;
+    }
+
+    [RelayCommand]
+    public async Task GoLogoutSesion()
+    {
+        try
+        {
+            IsYesNoSesionBusy = true;
+            LogoutSession();
+            IsYesNoSesionVisible = false;
+            var navigationParameter = new Dictionary<string, object>
+            {
+                { "isLogout", true }
+            };
+            // The "isLogout" parameter is passed only on this path; GoLogout navigates to the same
+            // page without parameters.
+            await _navigationService.GoToAsync("InitialPage", animate: true, navigationParameter);
+        }
+        catch (Exception ex)
+        {
+            MyLogger.logger.Error($"Se produjo una excepcion al intentar desloguearse: {ex.Message},{ex.InnerException?.ToString()}");
+        }
+        finally
+        {
+            IsYesNoSesionBusy = false;
+        }
+    }
+
+    [RelayCommand]
+    public void GoProductMasterMaterialCancel()
+    {
+        IsProductMasterPopUpVisible = false;
+    }
+
+    [RelayCommand]
+    public void GoDownloadCargoCancel()
+    {
+        IsYesNoVisible = false;
+    }
+
+    [RelayCommand]
+    public void CancelLogoutSesion()
+    {
+        IsYesNoSesionVisible = false;
+    }
+
+    /// <summary>
+    /// Blanks the session fields on the existing row instead of deleting it, then writes the list
+    /// back. Exceptions are logged and swallowed, so GoLogoutSesion still navigates when this
+    /// fails.
+    /// </summary>
+    void LogoutSession()
+    {
+        try
+        {
+            var utildata = db.UtilData.FirstOrDefault();
+            if (utildata is not null)
+            {
+                utildata.userId = 0;
+                utildata.empresa = string.Empty;
+                utildata.token = string.Empty;
+                // DateTime.MinValue marks the token as having no expiry in effect, alongside the
+                // emptied token.
+                utildata.expiration = DateTime.MinValue;
+                utildata.nombreUsuario = string.Empty;
+                utildata.apiVersion = string.Empty;
+                utildata.clientId = 0;
+                utildata.basedatos = string.Empty;
+                utildata.depositId = 0;
+                db.UtilData = [utildata];
+            }
+        }
+        catch (Exception ex)
+        {
+            MyLogger.logger.Error(MyLogger.BuildMessage($"Se produjo una excepcion al intentar desloguearse: {ex.Message}, {ex.InnerException?.ToString()}"));
+        }
     }
 }
