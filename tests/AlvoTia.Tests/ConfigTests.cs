@@ -2,7 +2,7 @@ using Xunit;
 
 namespace AlvoTia.Tests;
 
-/// <summary>Issue 5, jobs 3-6: the configuration tab (ConfigPage) and its popups.</summary>
+/// <summary>The configuration tab (ConfigPage) and its popups.</summary>
 public class ConfigTests : AppTest
 {
     const string ProductosListo = "La descarga del maestro de productos ha finalizado correctamente.";

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace AlvoTia.Tests;
 
-/// <summary>Issue 5, jobs 1-2: the API URL popup and the login on InitialPage.</summary>
+/// <summary>The API URL popup and the login on InitialPage.</summary>
 public class LoginTests : AppTest
 {
     [Fact]
