@@ -1,4 +1,4 @@
-// Stand-in for the picking API server, which cannot be had here (see DESIGN.md, "The API stand-in").
+// Stand-in for the picking API server, which cannot be had here.
 // Serves under /api the calls of src/Services, with JSON names as the app's DTOs declare them, from
 // the in-memory state loaded from data.json (next to the assembly, or --data PATH).
 // Start: dotnet run --project stubs/PickingApi -- --urls http://127.0.0.1:5080 (app URL: .../api).
