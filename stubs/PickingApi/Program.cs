@@ -61,13 +61,13 @@ public static class PickingApiServer
         open.MapPost("/cuenta/login", async (HttpContext c) =>
         {
             var b = await ReadBody(c.Request);
-            string? alias = S(b?["alias"]), nombre = S(b?["nombre"]), clave = S(b?["clave"]);
-            int? tipo = I(b?["tipocliente"]);
+            string? alias = AsString(b?["alias"]), nombre = AsString(b?["nombre"]), clave = AsString(b?["clave"]);
+            int? tipo = AsInt(b?["tipocliente"]);
             JsonObject? u;
             lock (st) u = st["usuarios"].OfType<JsonObject>().FirstOrDefault(x =>
-                string.Equals(S(x["alias"]), alias, StringComparison.OrdinalIgnoreCase) &&
-                string.Equals(S(x["nombre"]), nombre, StringComparison.OrdinalIgnoreCase) &&
-                S(x["clave"]) == clave && I(x["tipocliente"]) == tipo);
+                string.Equals(AsString(x["alias"]), alias, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(AsString(x["nombre"]), nombre, StringComparison.OrdinalIgnoreCase) &&
+                AsString(x["clave"]) == clave && AsInt(x["tipocliente"]) == tipo);
             if (u == null) return Fail(c, 401, $"Datos incorrectos (alias '{alias}', usuario '{nombre}', tipocliente {tipo}).");
             var token = Convert.ToHexString(Guid.NewGuid().ToByteArray()) + Convert.ToHexString(Guid.NewGuid().ToByteArray());
             var expires = DateTime.Now.AddHours(8);
@@ -76,10 +76,10 @@ public static class PickingApiServer
             return Results.Json(new
             {
                 token, expiration = expires,
-                businessId = I(u["businessId"]) ?? 0, userId = I(u["userId"]) ?? 0,
-                clientId = I(u["clientId"]) ?? 0, depositId = I(u["depositId"]) ?? 0,
-                nombreUsuario = S(u["nombreUsuario"]), empresa = S(u["empresa"]),
-                apiVersion = S(st.Data["apiVersion"]), basedatos = S(u["basedatos"]),
+                businessId = AsInt(u["businessId"]) ?? 0, userId = AsInt(u["userId"]) ?? 0,
+                clientId = AsInt(u["clientId"]) ?? 0, depositId = AsInt(u["depositId"]) ?? 0,
+                nombreUsuario = AsString(u["nombreUsuario"]), empresa = AsString(u["empresa"]),
+                apiVersion = AsString(st.Data["apiVersion"]), basedatos = AsString(u["basedatos"]),
             });
         });
 
@@ -91,12 +91,12 @@ public static class PickingApiServer
         {
             var pedidos = new JsonArray();
             lock (st)
-                foreach (var p in st["pedidos"].OfType<JsonObject>().Where(p => S(p["estado"]) != "finalizado"))
+                foreach (var p in st["pedidos"].OfType<JsonObject>().Where(p => AsString(p["estado"]) != "finalizado"))
                 {
-                    var lines = Lines(st, I(p["numint"])).ToList();
+                    var lines = Lines(st, AsInt(p["numint"])).ToList();
                     var copy = p.DeepClone().AsObject();
                     copy["lineas"] = lines.Count;
-                    copy["productos"] = lines.Sum(l => I(l["cantPedida"]) ?? 0);
+                    copy["productos"] = lines.Sum(l => AsInt(l["cantPedida"]) ?? 0);
                     pedidos.Add(copy);
                 }
             Log(c, $"200 {pedidos.Count} pedidos: {string.Join(", ", pedidos.Select(p => $"{p!["numint"]} ({p["estado"]})"))}");
@@ -121,8 +121,8 @@ public static class PickingApiServer
             lock (st)
             {
                 if (Pedido(st, id) == null) return Fail(c, 404, $"No existe el pedido {id}.");
-                var codigos = Lines(st, id).Select(l => S(l["codigo"])).ToHashSet();
-                seriales = new JsonArray(st["seriales"].Where(s => codigos.Contains(S(s!["codart"]))).Select(s => s!.DeepClone()).ToArray());
+                var codigos = Lines(st, id).Select(l => AsString(l["codigo"])).ToHashSet();
+                seriales = new JsonArray(st["seriales"].Where(s => codigos.Contains(AsString(s!["codart"]))).Select(s => s!.DeepClone()).ToArray());
             }
             Log(c, $"200 {seriales.Count} seriales del pedido {id}");
             return Ok(new JsonObject { ["seriales"] = seriales });
@@ -132,19 +132,19 @@ public static class PickingApiServer
         {
             if (tipo is < 0 or > 2) return Fail(c, 400, $"Tipo de cambio de estado {tipo} desconocido (0 preparado, 1 salteado, 2 sin stock).");
             var b = await ReadBody(c.Request);
-            int? numint = I(b?["numint"]), cant = I(b?["cantPreparada"]);
+            int? numint = AsInt(b?["numint"]), cant = AsInt(b?["cantPreparada"]);
             string msg;
             lock (st)
             {
-                var line = st["detallePedido"].OfType<JsonObject>().FirstOrDefault(l => I(l["numint"]) == numint);
+                var line = st["detallePedido"].OfType<JsonObject>().FirstOrDefault(l => AsInt(l["numint"]) == numint);
                 if (line == null) return Fail(c, 404, $"No existe la linea {numint}.");
-                var pedido = I(line["pedido"]);
-                if (S(Pedido(st, pedido)?["estado"]) == "finalizado") return Fail(c, 409, $"El pedido {pedido} ya esta finalizado.");
-                if (cant is < 0 || cant > I(line["cantPedida"])) return Fail(c, 400, $"Cantidad preparada {cant} invalida para la linea {numint} (pedida {line["cantPedida"]}).");
+                var pedido = AsInt(line["pedido"]);
+                if (AsString(Pedido(st, pedido)?["estado"]) == "finalizado") return Fail(c, 409, $"El pedido {pedido} ya esta finalizado.");
+                if (cant is < 0 || cant > AsInt(line["cantPedida"])) return Fail(c, 400, $"Cantidad preparada {cant} invalida para la linea {numint} (pedida {line["cantPedida"]}).");
                 line["cantPreparada"] = cant;
-                line["estado"] = tipo switch { 1 => "salteado", 2 => "sinstock", _ => cant >= I(line["cantPedida"]) ? "preparado" : "parcial" };
+                line["estado"] = tipo switch { 1 => "salteado", 2 => "sinstock", _ => cant >= AsInt(line["cantPedida"]) ? "preparado" : "parcial" };
                 line["productosSerializados"] = b?["productosSerializados"]?.DeepClone() ?? new JsonArray();
-                if (Pedido(st, pedido) is { } p && S(p["estado"]) == "pendiente") p["estado"] = "en preparacion";
+                if (Pedido(st, pedido) is { } p && AsString(p["estado"]) == "pendiente") p["estado"] = "en preparacion";
                 msg = $"200 linea {numint} del pedido {pedido}: {line["estado"]}, preparada {cant?.ToString() ?? "null"}/{line["cantPedida"]}, seriales [{string.Join(",", line["productosSerializados"]!.AsArray())}]";
             }
             Log(c, msg);
@@ -170,14 +170,14 @@ public static class PickingApiServer
             if (b is not JsonArray items) return Fail(c, 400, "Se esperaba una lista de lineas.");
             var done = new List<string>();
             lock (st)
-                foreach (var numint in items.Select(i => I(i?["numint"])))
+                foreach (var numint in items.Select(i => AsInt(i?["numint"])))
                 {
-                    var line = st["detallePedido"].OfType<JsonObject>().FirstOrDefault(l => I(l["numint"]) == numint);
-                    if (line == null || S(Pedido(st, I(line["pedido"]))?["estado"]) == "finalizado") continue;
+                    var line = st["detallePedido"].OfType<JsonObject>().FirstOrDefault(l => AsInt(l["numint"]) == numint);
+                    if (line == null || AsString(Pedido(st, AsInt(line["pedido"]))?["estado"]) == "finalizado") continue;
                     line["estado"] = "cancelado";
                     line["cantPreparada"] = null;
                     line["productosSerializados"] = new JsonArray();
-                    if (Pedido(st, I(line["pedido"])) is { } p) p["estado"] = "pendiente";
+                    if (Pedido(st, AsInt(line["pedido"])) is { } p) p["estado"] = "pendiente";
                     done.Add($"{numint}");
                 }
             Log(c, $"200 {done.Count} de {items.Count} lineas canceladas: [{string.Join(",", done)}]");
@@ -190,8 +190,8 @@ public static class PickingApiServer
             if (b is not JsonObject o) return Fail(c, 400, "Se esperaba un objeto de lecturas.");
             var lines = o["DetalleLectura"] as JsonArray ?? new JsonArray();
             lock (st) st.Lecturas.Add(new JsonObject { ["userType"] = userType, ["usuario"] = User(c), ["lecturas"] = o.DeepClone() });
-            Log(c, $"200 lectura #{st.Lecturas.Count} guardada (userType {userType}, observ '{S(o["observ"])}'): " +
-                   string.Join("; ", lines.Select(l => $"{S(l?["ProductId"])} x{l?["Quantity"]} peso {l?["Weight"]} serial {S(l?["SerialId"])}")));
+            Log(c, $"200 lectura #{st.Lecturas.Count} guardada (userType {userType}, observ '{AsString(o["observ"])}'): " +
+                   string.Join("; ", lines.Select(l => $"{AsString(l?["ProductId"])} x{l?["Quantity"]} peso {l?["Weight"]} serial {AsString(l?["SerialId"])}")));
             return Ok(new JsonObject());
         });
 
@@ -203,7 +203,7 @@ public static class PickingApiServer
             var lines = a["articulos"]?["detallelectura"] as JsonArray ?? new JsonArray();
             lock (st) st.Aprovisionamientos.Add(new JsonObject { ["usuario"] = User(c), ["aprovisionamiento"] = b!.DeepClone() });
             Log(c, $"200 aprovisionamiento #{st.Aprovisionamientos.Count} guardado: ubicacion {a["ubicacionInicial"]} -> {a["ubicacionFinal"]}: " +
-                   string.Join("; ", lines.Select(l => $"{S(l?["ProductId"])} x{l?["Quantity"]} peso {l?["Weight"]} pack {S(l?["nropack"])}")));
+                   string.Join("; ", lines.Select(l => $"{AsString(l?["ProductId"])} x{l?["Quantity"]} peso {l?["Weight"]} pack {AsString(l?["nropack"])}")));
             return Ok(new JsonObject());
         });
 
@@ -219,8 +219,8 @@ public static class PickingApiServer
         return Ok(new JsonObject { [property] = rows });
     }
 
-    static JsonObject? Pedido(PickingApiState st, int? id) => st["pedidos"].OfType<JsonObject>().FirstOrDefault(p => I(p["numint"]) == id);
-    static IEnumerable<JsonObject> Lines(PickingApiState st, int? id) => st["detallePedido"].OfType<JsonObject>().Where(l => I(l["pedido"]) == id);
+    static JsonObject? Pedido(PickingApiState st, int? id) => st["pedidos"].OfType<JsonObject>().FirstOrDefault(p => AsInt(p["numint"]) == id);
+    static IEnumerable<JsonObject> Lines(PickingApiState st, int? id) => st["detallePedido"].OfType<JsonObject>().Where(l => AsInt(l["pedido"]) == id);
 
     // ResponseModelDTO: success and errors, then the call's own properties.
     static IResult Ok(JsonObject body)
@@ -246,7 +246,7 @@ public static class PickingApiServer
     static void Log(HttpContext c, string what) =>
         Console.WriteLine($"{DateTime.Now:HH:mm:ss} {c.Request.Method} {c.Request.Path} [{User(c) ?? "-"}] -> {what}");
 
-    static string? User(HttpContext c) => c.Items["user"] is JsonObject u ? S(u["nombre"]) : null;
+    static string? User(HttpContext c) => c.Items["user"] is JsonObject u ? AsString(u["nombre"]) : null;
 
     static async Task<JsonNode?> ReadBody(HttpRequest r)
     {
@@ -255,6 +255,6 @@ public static class PickingApiServer
         catch (JsonException) { return null; }
     }
 
-    static string? S(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
-    static int? I(JsonNode? n) => n is JsonValue v && v.TryGetValue<int>(out var i) ? i : null;
+    static string? AsString(JsonNode? n) => n is JsonValue v && v.TryGetValue<string>(out var s) ? s : null;
+    static int? AsInt(JsonNode? n) => n is JsonValue v && v.TryGetValue<int>(out var i) ? i : null;
 }
