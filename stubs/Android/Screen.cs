@@ -164,23 +164,23 @@ public sealed class Screen
     static bool IsOpen(Element e) => !IsSfPopup(e) || Prop(e, "IsOpen") is true;
     List<Element> Popups() => ToolkitPopups().Concat(Nodes(CurrentPage()).Select(n => n.E).Where(IsSfPopup)).ToList();
 
-    record Node(Element E, int Row, int Depth);
+    record Node(Element E, int Row);
 
     /// <summary>The visible elements under e in order; a list's items are realized from its ItemTemplate (Row = item index).</summary>
-    IEnumerable<Node> Nodes(Element e, int row = -1, int depth = 0)
+    IEnumerable<Node> Nodes(Element e, int row = -1)
     {
         if (e == null || e is VisualElement { IsVisible: false } || !IsOpen(e)) yield break;
         RememberFields(e);
-        yield return new(e, row, depth);
+        yield return new(e, row);
         if (e is ItemsView or ListView)
         {
             int i = 0;
-            foreach (var item in Items(e)) foreach (var n in Nodes(Realize(e, item), i++, depth + 1)) yield return n;
+            foreach (var item in Items(e)) foreach (var n in Nodes(Realize(e, item), i++)) yield return n;
             yield break;
         }
         var titleView = Shell.GetTitleView(e);
         foreach (var child in ((IVisualTreeElement)e).GetVisualChildren().OfType<Element>().ToList())
-            if (child != titleView) foreach (var n in Nodes(child, row, depth + 1)) yield return n;
+            if (child != titleView) foreach (var n in Nodes(child, row)) yield return n;
     }
 
     static IEnumerable<object> Items(Element list) =>
