@@ -15,17 +15,6 @@ namespace Android.Runtime
 namespace Android.OS
 {
     public sealed class Bundle { }
-    public static class Build
-    {
-        public static string Manufacturer => Microsoft.Maui.Devices.DeviceInfo.Manufacturer;
-        public static string Model => Microsoft.Maui.Devices.DeviceInfo.Model;
-        public static class VERSION { public static string Release => "13"; public static int SdkInt => 33; }
-    }
-}
-
-namespace Android.Content.Res
-{
-    public sealed class Resources { }
 }
 
 namespace Android.Content.PM
