@@ -3,7 +3,7 @@ using Xunit;
 namespace AlvoTia.Tests;
 
 /// <summary>Stock picking on a Honeywell device (HoneyPickStockPage), scans from the scanner stand-in.</summary>
-public class HoneyPickStockTests : AppTest
+public class HoneyPickStockTests : PickStockTest
 {
     protected override string Manufacturer => "Honeywell";
 
@@ -30,8 +30,7 @@ public class HoneyPickStockTests : AppTest
     [Fact]
     public async Task RepeatingCode_AsksTheQuantity_AcceptAddsIt_CancelCloses()
     {
-        await LogIn();
-        await DescargarMaestro("Stock");
+        await OpenStockWithMasterData();
         await Run("scan 7790001000019");
         Assert.Contains("Entry txtUd \"1\"", await Run("show"));
         await Run("type txtUd 3");
@@ -50,8 +49,7 @@ public class HoneyPickStockTests : AppTest
     [Fact]
     public async Task RepeatedSerial_IsRefusedWithoutRepeats_ElseAgregarAddsItAgainWithItsSerial()
     {
-        await LogIn();
-        await DescargarMaestro("Stock");
+        await OpenStockWithMasterData();
         await Run("scan 012345678905");
         Assert.Contains("ALERT ERROR: No se permiten duplicados", await Run("scan 012345678905"));
 
@@ -69,8 +67,7 @@ public class HoneyPickStockTests : AppTest
     [Fact]
     public async Task ManualReading_DetailDelete_Excel_AndDeleteAll()
     {
-        await LogIn();
-        await DescargarMaestro("Stock");
+        await OpenStockWithMasterData();
         await Run("scan 012345678905");
         await Run("tap AddReadings");
         await Run("type ProductCodeEntry 1002");
@@ -110,8 +107,7 @@ public class HoneyPickStockTests : AppTest
     [Fact]
     public async Task Upload_PostsWithTheObservation_ClearsAndAppendsToTheHistory()
     {
-        await LogIn();
-        await DescargarMaestro("Stock");
+        await OpenStockWithMasterData();
         await Run("scan 2104521012509");
         await Run("tap UploadReadings");
         await Run("type Observaciones primera");
@@ -131,8 +127,7 @@ public class HoneyPickStockTests : AppTest
     [Fact]
     public async Task ComingBackToTheTab_ShowsTheReadingsReloadedFromTheHistory()
     {
-        await LogIn();
-        await DescargarMaestro("Stock");
+        await OpenStockWithMasterData();
         await Run("scan 2104521012509");
         await Run("tap UploadReadings");
         await Run("tap btnYes");

@@ -3,7 +3,8 @@ using Xunit;
 
 namespace AlvoTia.Tests;
 
-/// <summary>Logs in, downloads the master data and opens the Stock tab (PickStockPage on a standard device).</summary>
+/// <summary>Logs in, downloads the master data and opens the Stock tab (PickStockPage on a standard device,
+/// HoneyPickStockPage on a Honeywell one).</summary>
 public abstract class PickStockTest : AppTest
 {
     protected static string Store(string file) => File.ReadAllText(StoreFile(file));
