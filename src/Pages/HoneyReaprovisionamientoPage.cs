@@ -13,7 +13,7 @@ public partial class HoneyReaprovisionamientoPage : Microsoft.Maui.Controls.Cont
         InitializeComponent();
         BindingContext = vm;
         Appearing += vm.OnAppearing;
-        // The existing-item popup's footer (Agregar / Cancelar) is built in HoneyReaprovisionamientoPage.xaml.cs.
+        // The existing-item popup's footer (Agregar / Cancelar) is built in HoneyReaprovisionamientoPage.AprovisionamientoExistenteTemplate.cs.
         AprovisionamientoExistentePopup.FooterTemplate = new DataTemplate(new AprovisionamientoExistenteTemplate().LoadDataTemplate);
         AlvoTia.Utils.LectorHoneywell.Conectar(this, async (s, e) => await vm.MBarcodeReader_BarcodeDataReady(s, e));
     }
