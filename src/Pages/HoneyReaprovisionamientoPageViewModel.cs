@@ -29,8 +29,8 @@ namespace AlvoTia.Pages
         private int largoMaximoDisponible;
 
         // Popups
-        private HoneyAgregarAprovisionManualPopup p;
-        private SubirAprovisionamientoPopup r;
+        private HoneyAgregarAprovisionManualPopup agregarAprovisionManualPopup;
+        private SubirAprovisionamientoPopup subirAprovisionamientoPopup;
 
 
         [ObservableProperty]
@@ -379,9 +379,9 @@ namespace AlvoTia.Pages
             {
                 if (PosicionInicial != "")
                 {
-                    p = new(this);
+                    agregarAprovisionManualPopup = new(this);
 
-                    await _navigationService.OpenPopupAsync(p);
+                    await _navigationService.OpenPopupAsync(agregarAprovisionManualPopup);
                 }
                 else
                 {
@@ -756,7 +756,7 @@ namespace AlvoTia.Pages
                     CantidadManual = 0;
                     PesoManual = "0";
 
-                    await _navigationService.ClosePopupAsync(p);
+                    await _navigationService.ClosePopupAsync(agregarAprovisionManualPopup);
                     IsEnabledSiguientePaso = true;
                 }
                 else
@@ -779,7 +779,7 @@ namespace AlvoTia.Pages
             CodigoManual = "";
             CantidadManual = 0;
             PesoManual = "0";
-            await _navigationService.ClosePopupAsync(p);
+            await _navigationService.ClosePopupAsync(agregarAprovisionManualPopup);
         }
 
         [RelayCommand]

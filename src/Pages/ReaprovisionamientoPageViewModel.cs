@@ -364,8 +364,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     {
         if (db.MaestroProductos != null && db.MaestroProductos.Count > 0)
         {
-            p = new(this);
-            await _navigationService.OpenPopupAsync(p);
+            agregarAprovisionManualPopup = new(this);
+            await _navigationService.OpenPopupAsync(agregarAprovisionManualPopup);
         }
         else
         {
@@ -624,7 +624,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                     CodigoManual = "";
                     CantidadManual = 0;
                     PesoManual = "0";
-                    await _navigationService.ClosePopupAsync(p);
+                    await _navigationService.ClosePopupAsync(agregarAprovisionManualPopup);
                 }
                 else
                 {
@@ -648,7 +648,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
         CodigoManual = "";
         CantidadManual = 0;
         PesoManual = "0";
-        await _navigationService.ClosePopupAsync(p);
+        await _navigationService.ClosePopupAsync(agregarAprovisionManualPopup);
     }
 
 
@@ -661,8 +661,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
 
         if (db.Aprovisiones.Count > 0)
         {
-            r = new(this);
-            await _navigationService.OpenPopupAsync(r);
+            subirAprovisionamientoPopup = new(this);
+            await _navigationService.OpenPopupAsync(subirAprovisionamientoPopup);
         }
         else
         {
@@ -704,7 +704,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                         db.CabeceraAprovisiones = null;
                         AprovisionamientoCollection?.Clear();
                         MyLogger.logger.Information("Se subieron las aprovisiones pickeadas al servidor por el usuario {user}.", MyLogger.UsuarioActivo);
-                        await _navigationService.ClosePopupAsync(r);
+                        await _navigationService.ClosePopupAsync(subirAprovisionamientoPopup);
                         await _toastAlertService.ShowToast("Se subieron todas las aprovisiones.", ToastDuration.Long);
                     }
                     else
@@ -730,7 +730,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     private async Task CloseSubirAprovisionamientoPopup()
     {
         Observ = "";
-        await _navigationService.ClosePopupAsync(r);
+        await _navigationService.ClosePopupAsync(subirAprovisionamientoPopup);
     }
 
 
@@ -832,8 +832,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     /// time.
     /// </summary>
     public SubirAprovisionamientoRequestDTO dto = new();
-    private AgregarAprovisionManualPopup p;
-    private SubirAprovisionamientoPopup r;
+    private AgregarAprovisionManualPopup agregarAprovisionManualPopup;
+    private SubirAprovisionamientoPopup subirAprovisionamientoPopup;
     /// <summary>
     /// This holds the parsed reading between duplicate detection and the user's confirmation in the
     /// existing-reading popup.
