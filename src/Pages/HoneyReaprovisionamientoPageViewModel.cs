@@ -548,7 +548,7 @@ namespace AlvoTia.Pages
             }
 
         }
-        private async Task ProcesarSerial(int c = 1)
+        private async Task ProcesarSerial(int cant = 1)
         {
             List<string> data = null;
             BarCodeConfigModel config = await DatabaseService.ObtenerConfiguracionCompatible(Serial, db);
@@ -613,7 +613,7 @@ namespace AlvoTia.Pages
             {
                 bool espack = config.espack == 1;
 
-                Add(data, espack, c);
+                Add(data, espack, cant);
             }
         }
         internal void Add(List<string> data, bool espack = false, int cant = 1)
