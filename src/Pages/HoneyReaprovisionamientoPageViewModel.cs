@@ -672,7 +672,7 @@ namespace AlvoTia.Pages
                 }
                 else
                 {
-                    aprov.Weight = default(decimal);
+                    aprov.Weight = 0;
                 }
 
 

@@ -297,8 +297,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     /// </summary>
     public static string CleanSerial(string Serial)
     {
-        var cleanSerial = new string(Serial.Where(Char.IsDigit).ToArray());
-        return cleanSerial;
+        return new string(Serial.Where(Char.IsDigit).ToArray());
     }
     public void ApplyQueryAttributes(IDictionary<string, object> query)
     {
@@ -548,7 +547,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             }
             else
             {
-                lectura.Weight = (decimal)0;
+                lectura.Weight = 0;
             }
 
 
@@ -811,15 +810,15 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             // article lines vary between uploads.
             dto.aprovision.articulos.compro = "-";
             dto.aprovision.articulos.deposi = 1;
-            dto.aprovision.articulos.intdep = new int?(1);
+            dto.aprovision.articulos.intdep = 1;
             dto.aprovision.articulos.nrocom = "-";
-            dto.aprovision.articulos.nrocon = new int?(1);
-            dto.aprovision.articulos.nrodep = new short?((short)1);
+            dto.aprovision.articulos.nrocon = 1;
+            dto.aprovision.articulos.nrodep = 1;
             dto.aprovision.articulos.nroint = 1;
             dto.aprovision.articulos.respon = 1;
             dto.aprovision.articulos.observ = Observ;
             // The date is the device's local time at the moment of mapping.
-            dto.aprovision.articulos.fecha = new DateTime?(DateTime.Now);
+            dto.aprovision.articulos.fecha = DateTime.Now;
             return true;
         }
         catch (Exception)
