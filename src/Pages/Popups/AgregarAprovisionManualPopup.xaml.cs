@@ -22,7 +22,7 @@ namespace AlvoTia.Pages.Popups
         private void ProductCodeEntry_Completed(object sender, EventArgs e)
         {
             // Pressing done in the code entry jumps to quantity, then quantity jumps to weight.
-            if (((Entry)sender == ProductCodeEntry))
+            if (sender == ProductCodeEntry)
             {
                 QuantityEntry.Focus();
             }
@@ -30,7 +30,7 @@ namespace AlvoTia.Pages.Popups
 
         private void QuantityEntry_Completed(object sender, EventArgs e)
         {
-            if (((Entry)sender == QuantityEntry))
+            if (sender == QuantityEntry)
             {
                 WeightEntry.Focus();
             }
