@@ -159,10 +159,10 @@ namespace AlvoTia.Pages
             IsVisibleAprovisionamientoExistenteButtons = true;
             Cantidad = 1;
             PesoVisible = db.ConfiguracionesCodigosBarra.Any(x => x.pesable == 1);
-            PropertyChanged += ReaprovisionamientoPageViewModel_PropertyChanged;
+            PropertyChanged += HoneyReaprovisionamientoPageViewModel_PropertyChanged;
         }
 
-        private async void ReaprovisionamientoPageViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private async void HoneyReaprovisionamientoPageViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(IsBusyAprovisionamientoExistente))
             {
