@@ -297,8 +297,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     /// </summary>
     public static string CleanSerial(string Serial)
     {
-        var cleanSerial = new string(Serial.Where(Char.IsDigit).ToArray());
-        return cleanSerial;
+        return new string(Serial.Where(Char.IsDigit).ToArray());
     }
     public void ApplyQueryAttributes(IDictionary<string, object> query)
     {
@@ -364,8 +363,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     {
         if (db.MaestroProductos != null && db.MaestroProductos.Count > 0)
         {
-            p = new(this);
-            await _navigationService.OpenPopupAsync(p);
+            agregarAprovisionManualPopup = new(this);
+            await _navigationService.OpenPopupAsync(agregarAprovisionManualPopup);
         }
         else
         {
@@ -548,7 +547,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             }
             else
             {
-                lectura.Weight = (decimal)0;
+                lectura.Weight = 0;
             }
 
 
@@ -624,7 +623,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                     CodigoManual = "";
                     CantidadManual = 0;
                     PesoManual = "0";
-                    await _navigationService.ClosePopupAsync(p);
+                    await _navigationService.ClosePopupAsync(agregarAprovisionManualPopup);
                 }
                 else
                 {
@@ -648,7 +647,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
         CodigoManual = "";
         CantidadManual = 0;
         PesoManual = "0";
-        await _navigationService.ClosePopupAsync(p);
+        await _navigationService.ClosePopupAsync(agregarAprovisionManualPopup);
     }
 
 
@@ -661,8 +660,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
 
         if (db.Aprovisiones.Count > 0)
         {
-            r = new(this);
-            await _navigationService.OpenPopupAsync(r);
+            subirAprovisionamientoPopup = new(this);
+            await _navigationService.OpenPopupAsync(subirAprovisionamientoPopup);
         }
         else
         {
@@ -704,7 +703,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
                         db.CabeceraAprovisiones = null;
                         AprovisionamientoCollection?.Clear();
                         MyLogger.logger.Information("Se subieron las aprovisiones pickeadas al servidor por el usuario {user}.", MyLogger.UsuarioActivo);
-                        await _navigationService.ClosePopupAsync(r);
+                        await _navigationService.ClosePopupAsync(subirAprovisionamientoPopup);
                         await _toastAlertService.ShowToast("Se subieron todas las aprovisiones.", ToastDuration.Long);
                     }
                     else
@@ -730,7 +729,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     private async Task CloseSubirAprovisionamientoPopup()
     {
         Observ = "";
-        await _navigationService.ClosePopupAsync(r);
+        await _navigationService.ClosePopupAsync(subirAprovisionamientoPopup);
     }
 
 
@@ -811,15 +810,15 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             // article lines vary between uploads.
             dto.aprovision.articulos.compro = "-";
             dto.aprovision.articulos.deposi = 1;
-            dto.aprovision.articulos.intdep = new int?(1);
+            dto.aprovision.articulos.intdep = 1;
             dto.aprovision.articulos.nrocom = "-";
-            dto.aprovision.articulos.nrocon = new int?(1);
-            dto.aprovision.articulos.nrodep = new short?((short)1);
+            dto.aprovision.articulos.nrocon = 1;
+            dto.aprovision.articulos.nrodep = 1;
             dto.aprovision.articulos.nroint = 1;
             dto.aprovision.articulos.respon = 1;
             dto.aprovision.articulos.observ = Observ;
             // The date is the device's local time at the moment of mapping.
-            dto.aprovision.articulos.fecha = new DateTime?(DateTime.Now);
+            dto.aprovision.articulos.fecha = DateTime.Now;
             return true;
         }
         catch (Exception)
@@ -832,8 +831,8 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     /// time.
     /// </summary>
     public SubirAprovisionamientoRequestDTO dto = new();
-    private AgregarAprovisionManualPopup p;
-    private SubirAprovisionamientoPopup r;
+    private AgregarAprovisionManualPopup agregarAprovisionManualPopup;
+    private SubirAprovisionamientoPopup subirAprovisionamientoPopup;
     /// <summary>
     /// This holds the parsed reading between duplicate detection and the user's confirmation in the
     /// existing-reading popup.
