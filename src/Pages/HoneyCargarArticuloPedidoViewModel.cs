@@ -59,10 +59,10 @@ namespace AlvoTia.Pages
             // Attached only after Init, so the defaults Init assigns (including the empty
             // DetallePedidoModel) do not run SetDefaultValues or the other reactions in this
             // handler.
-            this.PropertyChanged += CargarArticuloPedidoViewModel_PropertyChanged;
+            this.PropertyChanged += HoneyCargarArticuloPedidoViewModel_PropertyChanged;
         }
 
-        private async void CargarArticuloPedidoViewModel_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private async void HoneyCargarArticuloPedidoViewModel_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(this.SelectedDetallePedido))
             {
