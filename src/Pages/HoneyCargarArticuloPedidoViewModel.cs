@@ -580,7 +580,7 @@ namespace AlvoTia.Pages
                     pedido = Constants.CurrentSelectedDetalle.pedido,
                     estado = Constants.CurrentSelectedDetalle.estado,
                     codigoUbi = Constants.CurrentSelectedDetalle.codigoUbi,
-                    productosSerializados = new List<int>(this.PedidosSerializados.Select(x => x.numser).ToList())
+                    productosSerializados = this.PedidosSerializados.Select(x => x.numser).ToList()
                 }, this.db.UtilData.FirstOrDefault(), isSkip, isStockOut);
                 // Only a successful response marks the line as prepared, clears the form and
                 // returns to the previous page. A failure is only logged and the screen stays as
