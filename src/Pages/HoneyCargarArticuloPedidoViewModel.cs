@@ -59,10 +59,10 @@ namespace AlvoTia.Pages
             // Attached only after Init, so the defaults Init assigns (including the empty
             // DetallePedidoModel) do not run SetDefaultValues or the other reactions in this
             // handler.
-            this.PropertyChanged += CargarArticuloPedidoViewModel_PropertyChanged;
+            this.PropertyChanged += HoneyCargarArticuloPedidoViewModel_PropertyChanged;
         }
 
-        private async void CargarArticuloPedidoViewModel_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private async void HoneyCargarArticuloPedidoViewModel_PropertyChanged(object? sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (e.PropertyName == nameof(this.SelectedDetallePedido))
             {
@@ -580,7 +580,7 @@ namespace AlvoTia.Pages
                     pedido = Constants.CurrentSelectedDetalle.pedido,
                     estado = Constants.CurrentSelectedDetalle.estado,
                     codigoUbi = Constants.CurrentSelectedDetalle.codigoUbi,
-                    productosSerializados = new List<int>(this.PedidosSerializados.Select(x => x.numser).ToList())
+                    productosSerializados = this.PedidosSerializados.Select(x => x.numser).ToList()
                 }, this.db.UtilData.FirstOrDefault(), isSkip, isStockOut);
                 // Only a successful response marks the line as prepared, clears the form and
                 // returns to the previous page. A failure is only logged and the screen stays as
