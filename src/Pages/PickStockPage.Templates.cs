@@ -3,7 +3,7 @@ using Microsoft.Maui.Controls.Shapes;
 
 namespace AlvoTia.Pages;
 
-// The item and popup templates that PickStockPage.2 builds its layout with.
+// The item and popup templates that PickStockPage.Layout builds its layout with.
 public partial class PickStockPage
 {
     static Label TemplateLabel(string text = null, string path = null, string format = null)
