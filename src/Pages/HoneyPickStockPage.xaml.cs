@@ -12,7 +12,7 @@ public partial class HoneyPickStockPage : ContentPage
 		// controls.
 		BindingContext = model;
 		// The quantity and existing-reading popups take their buttons from the footers built in
-		// HoneyPickStockPage.2.xaml.cs.
+		// HoneyPickStockPage.Footers.cs.
 		popupAddQuantity.FooterTemplate = CreateQuantityActionsTemplate();
 		popupExisteLectura.FooterTemplate = new DataTemplate(LoadDataTemplate);
 		Appearing += model.PickStockPage_Loaded;
