@@ -18,7 +18,7 @@ namespace CommunityToolkit.Maui.Converters
 
 namespace CommunityToolkit.Maui.Core.Extensions
 {
-    /// <summary>Makes the namespace exist: src/Pages/HoneyPickStockPage.2.xaml.cs has
+    /// <summary>Makes the namespace exist: src/Pages/HoneyPickStockPage.Footers.cs has
     /// `using CommunityToolkit.Maui.Core.Extensions;` but uses nothing from it.</summary>
     public static class NamespaceAnchor { }
 }
