@@ -24,9 +24,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     private readonly IToastAlertService _toastAlertService;
     private readonly LocalDb db;
     private Entry SerialEntry;
-    Entry qEntry;
+    Entry quantityEntry;
     private string serialDepurada;
-    HoneyAddManualReadingPopup p;
+    HoneyAddManualReadingPopup addManualReadingPopup;
     private int largoMinimoDisponible;
     private int largoMaximoDisponible;
 
@@ -54,7 +54,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     [ObservableProperty] private bool isVisibleLecturaExistenteButtons;
     private bool espack;
     private List<string> Data;
-    int c;
+    int cantidadLectura;
 
     public HoneyPickStockViewModel(INavigationService navigationService, IToastAlertService toastAlertService,
         LocalDb localDb)
@@ -96,8 +96,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
 
             if (e.PropertyName == nameof(Cantidad))
             {
-                // A zero quantity keeps c at its previous value. Add then uses that value, or 1 if
-                // c is still zero.
+                // A zero quantity keeps cantidadLectura at its previous value. Add then uses that value, or 1 if
+                // cantidadLectura is still zero.
                 if (Cantidad == 0)
                 {
                     await _toastAlertService.ShowToast("La cantidad no puede ser 0.", ToastDuration.Short);
@@ -105,7 +105,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 }
                 else
                 {
-                    c = Cantidad;
+                    cantidadLectura = Cantidad;
                 }
             }
 
@@ -327,8 +327,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             // The popup binds to this view model, so the manual entry fields and commands are
             // shared with the page.
-            p = new HoneyAddManualReadingPopup(this);
-            await _navigationService.OpenPopupAsync(p);
+            addManualReadingPopup = new HoneyAddManualReadingPopup(this);
+            await _navigationService.OpenPopupAsync(addManualReadingPopup);
         }
         else
         {
@@ -383,7 +383,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                                 }
                                 // Only the quantity popup sets a quantity: a quantity typed for an
                                 // earlier code must not count for this one.
-                                c = 1;
+                                cantidadLectura = 1;
                                 Cantidad = 1;
                                 await ProcessSerial();
                                 Serial = "";
@@ -530,9 +530,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
 
     internal void Add(List<string> data, bool espack = false)
     {
-        if (c == 0)
+        if (cantidadLectura == 0)
         {
-            c = 1;
+            cantidadLectura = 1;
         }
 
         MaestroProductoModel dbMaestro = null;
@@ -573,14 +573,14 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         if (!espack)
         {
             lectura.Quantity = lectura.Quantity ?? 1;
-            lectura.Quantity = c;
+            lectura.Quantity = cantidadLectura;
         }
         else
         {
             lectura.Quantity = lectura.Quantity ?? 1;
             // The pack quantity comes from data[0]. If data[0] does not parse, the current
-            // quantity c is used.
-            lectura.Quantity = int.TryParse(data[0], out var o) ? o : c;
+            // quantity cantidadLectura is used.
+            lectura.Quantity = int.TryParse(data[0], out var o) ? o : cantidadLectura;
         }
 
         // Any data list with more than one element has its first element read as the weight,
@@ -744,7 +744,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             IsBusyQuantity = true;
             await ProcessSerial();
-            qEntry?.Unfocus();
+            quantityEntry?.Unfocus();
             IsManualQuantityVisible = false;
         }
         catch(Exception ex)
@@ -802,9 +802,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 CodigoManual = "";
                 CantidadManual = 0;
                 PesoManual = "0";
-                // The popup instance kept in p is the one closed here, so it must be the one
+                // The popup instance kept in addManualReadingPopup is the one closed here, so it must be the one
                 // opened by OpenAddManualReading.
-                await _navigationService.ClosePopupAsync(p);
+                await _navigationService.ClosePopupAsync(addManualReadingPopup);
             }
             else
             {
@@ -825,7 +825,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         CantidadManual = 0;
         PesoManual = "0";
 
-        await _navigationService.ClosePopupAsync(p);
+        await _navigationService.ClosePopupAsync(addManualReadingPopup);
         return;
     }
 
@@ -886,7 +886,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             // The serial entry was cleared when this popup opened; the serial read is kept here.
             serialDepurada = SharedTools.LastSerialRead;
             Add(Data, espack);
-            c = 1;
+            cantidadLectura = 1;
             Cantidad = 1;
         }
         catch(Exception ex)

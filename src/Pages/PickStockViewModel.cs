@@ -40,10 +40,10 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     private readonly LocalDb db;
 
     private Entry SerialEntry;
-    private Entry qEntry;
+    private Entry quantityEntry;
     private string serialDepurada; // En la primera lectura viene el \r o algun caracter que no es digito pero que no es invisible
-    private AddManualReadingPopup p;
-    private UploadReadingsPopup r;
+    private AddManualReadingPopup addManualReadingPopup;
+    private UploadReadingsPopup uploadReadingsPopup;
     private int largoMinimoDisponible;
     private int largoMaximoDisponible;
 
@@ -113,7 +113,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     // Para manejar packs
     private bool espack;
     private List<string> Data;
-    private int c;
+    private int cantidadLectura;
 
     #endregion
 
@@ -130,7 +130,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             db = localDb;
             Init();
             // The handler is attached only after Init, so the initial assignments there raise no
-            // side effects. This leaves c at 0 until Cantidad first changes, and Add treats 0 as
+            // side effects. This leaves cantidadLectura at 0 until Cantidad first changes, and Add treats 0 as
             // 1.
             PropertyChanged += PickStockViewModel_PropertyChanged;
         }
@@ -213,7 +213,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                                 {
                                     // Only the quantity popup sets a quantity: a quantity typed
                                     // for an earlier code must not count for this one.
-                                    c = 1;
+                                    cantidadLectura = 1;
                                     Cantidad = 1;
                                     await ProcessSerial();
                                     // Clearing Serial re-enters this handler with an empty value,
@@ -241,7 +241,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             // Si se le quiere limitar la cantidad para que no ingrese 0 o numeros negativos
             if (e.PropertyName == "Cantidad")
             {
-                // A zero leaves c at its last non-zero value, so the next reading still uses that
+                // A zero leaves cantidadLectura at its last non-zero value, so the next reading still uses that
                 // quantity.
                 if (Cantidad == 0) //! Se corrompe la lectura porque ya hizo un ProcessSerial()
                 {
@@ -249,7 +249,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                 }
                 else
                 {
-                    c = Cantidad;
+                    cantidadLectura = Cantidad;
                 }
             }        
 
@@ -475,8 +475,8 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
       if(db.Lecturas.Count > 0){   
 
         // Kept so UploadReadings and CloseUploadReadingsPopup can close this popup instance.
-        r = new UploadReadingsPopup(this);
-        await _navigationService.OpenPopupAsync(r);
+        uploadReadingsPopup = new UploadReadingsPopup(this);
+        await _navigationService.OpenPopupAsync(uploadReadingsPopup);
 
       }else{
          await _toastAlertService.ShowToast("No hay lecturas para subir.", ToastDuration.Short);
@@ -488,8 +488,8 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     {
         if(db.MaestroProductos != null && db.MaestroProductos.Count > 0){
             // Kept so AgregarLecturaManual and CloseAddManualReadingPopup can close this instance.
-            p = new AddManualReadingPopup(this);
-            await _navigationService.OpenPopupAsync(p);
+            addManualReadingPopup = new AddManualReadingPopup(this);
+            await _navigationService.OpenPopupAsync(addManualReadingPopup);
         }else{
              await _toastAlertService.ShowToast("Primero descargue el maestro de productos!", ToastDuration.Long);
         }
@@ -501,7 +501,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     {
         if (sender is Entry entry)
         {
-            qEntry = entry;
+            quantityEntry = entry;
         }
     }
 
@@ -509,7 +509,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     {
         if (sender is Entry entry)
         {
-            qEntry = entry;
+            quantityEntry = entry;
             // Hands focus back to the serial entry so the next scan lands there.
             SerialEntry?.Focus();
         }
@@ -695,8 +695,8 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     /// </summary>
     internal void Add(List<string> data, bool espack = false)
     {
-        if(c == 0){
-            c = 1;
+        if(cantidadLectura == 0){
+            cantidadLectura = 1;
         }
 
         MaestroProductoModel? producto = null;
@@ -754,14 +754,14 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
         if (!espack)
         {
             cabeceraLectura.Quantity = cabeceraLectura.Quantity ?? 1;
-            cabeceraLectura.Quantity = c;
+            cabeceraLectura.Quantity = cantidadLectura;
         }
         else
         {
             cabeceraLectura.Quantity = cabeceraLectura.Quantity ?? 1;
             // A pack counts its units per pack, e.g. data[0] "12" gives Quantity 12. The typed
-            // quantity c is used only if data[0] is not numeric.
-            cabeceraLectura.Quantity = int.TryParse(data[0], out int q) ? (q) : c;
+            // quantity cantidadLectura is used only if data[0] is not numeric.
+            cabeceraLectura.Quantity = int.TryParse(data[0], out int q) ? (q) : cantidadLectura;
         }
 
         // Peso (a pack's first item is its units per pack, not a weight: a pack has none, as a unit)
@@ -967,7 +967,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
         {
             IsBusyQuantity = true;
             await ProcessSerial();
-            qEntry?.Unfocus();
+            quantityEntry?.Unfocus();
             IsManualQuantityVisible = false;
 
         }
@@ -1045,7 +1045,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
 
                     // The popup closes only on success; on an error the typed values stay for
                     // correction.
-                    await _navigationService.ClosePopupAsync(p);
+                    await _navigationService.ClosePopupAsync(addManualReadingPopup);
                 }
                 else
                 {
@@ -1071,7 +1071,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
         CodigoManual = "";
         CantidadManual = 0;
         PesoManual = "0";
-        await _navigationService.ClosePopupAsync(p);
+        await _navigationService.ClosePopupAsync(addManualReadingPopup);
     }
 
     #endregion
@@ -1103,7 +1103,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                     ReadingsCollection?.Clear();
                     MyLogger.logger.Information("Se subieron las lecturas pickeadas al servidor por el usuario {user}.",MyLogger.UsuarioActivo);
 
-                    await _navigationService.ClosePopupAsync(r);
+                    await _navigationService.ClosePopupAsync(uploadReadingsPopup);
                     await _toastAlertService.ShowToast("Se subieron todas las lecturas.", ToastDuration.Long);
 
                 }
@@ -1126,7 +1126,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
     private async Task CloseUploadReadingsPopup()
     {
         Observ = "";
-        await _navigationService.ClosePopupAsync(r);
+        await _navigationService.ClosePopupAsync(uploadReadingsPopup);
     }
 
     #endregion
@@ -1141,9 +1141,9 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             // The serial entry was cleared when this popup opened; the serial read is kept here.
             serialDepurada = SharedTools.LastSerialRead;
             Add(Data,espack);
-            // Set c directly as well: if Cantidad is already 1, assigning 1 again raises no change
-            // and the handler would not reset c.
-            c = 1;
+            // Set cantidadLectura directly as well: if Cantidad is already 1, assigning 1 again raises no change
+            // and the handler would not reset cantidadLectura.
+            cantidadLectura = 1;
             Cantidad = 1;
 
         }catch(Exception e){
