@@ -83,7 +83,7 @@ public partial class HoneyPickStockPage : ContentPage
     /// This builds the footer shown while a repeated read is being handled. It holds a busy
     /// indicator plus Agregar and Cancelar buttons, all bound by property name to the view model.
     /// </summary>
-    private static Grid LoadDataTemplate()
+    private static Grid LoadLecturaExistenteTemplate()
     {
         var actIndicator = new ActivityIndicator
         {

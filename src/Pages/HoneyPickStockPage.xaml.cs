@@ -14,7 +14,7 @@ public partial class HoneyPickStockPage : ContentPage
 		// The quantity and existing-reading popups take their buttons from the footers built in
 		// HoneyPickStockPage.Footers.cs.
 		popupAddQuantity.FooterTemplate = CreateQuantityActionsTemplate();
-		popupExisteLectura.FooterTemplate = new DataTemplate(LoadDataTemplate);
+		popupExisteLectura.FooterTemplate = new DataTemplate(LoadLecturaExistenteTemplate);
 		Appearing += model.PickStockPage_Loaded;
 		AlvoTia.Utils.LectorHoneywell.Conectar(this, model.MBarcodeReader_BarcodeDataReady);
 	}

@@ -10,7 +10,7 @@ public partial class PickStockPage : ContentPage {
     /// Builds the three-control panel (spinner, add, cancel) placed in row 2 of its parent;
     /// bindings resolve against the inherited BindingContext, expected to be a PickStockViewModel.
     /// </summary>
-    private Grid LoadDataTemplate() {
+    private Grid LoadManualQuantityTemplate() {
         var actIndicator = new ActivityIndicator
         {
             Color = Colors.DarkViolet,

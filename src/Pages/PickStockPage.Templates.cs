@@ -62,7 +62,7 @@ public partial class PickStockPage
     {
         internal PickStockPage root;
 
-        internal object LoadDataTemplate() => root.LoadDataTemplate();
+        internal object LoadDataTemplate() => root.LoadManualQuantityTemplate();
     }
 
     private sealed class ExistingReadingHeaderTemplate
