@@ -81,8 +81,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     /// </summary>
     public static string CleanSerial(string Serial)
     {
-        Serial = new string(Serial.Where(char.IsDigit).ToArray());
-        return Serial;
+        return new string(Serial.Where(char.IsDigit).ToArray());
     }
 
     async void PickStockViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -126,7 +125,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                     {
                         ["SelectedReading"] = SelectedReading
                     };
-                    await _navigationService.GoToAsync($"ReadingDetailPage", true, keyValuePairs);
+                    await _navigationService.GoToAsync("ReadingDetailPage", true, keyValuePairs);
                 }
 
                 // Clearing the selection lets the same row be tapped again. The handler runs again
@@ -272,8 +271,6 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             MyLogger.logger.Error("Error al intentar exportar las lecturas a excel." + ex.Message);
         }
-
-        return;
     }
 
     [RelayCommand]
@@ -427,7 +424,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         }
         catch(Exception ex)
         {
-            MyLogger.logger.Error(MyLogger.BuildMessage("Error al intentar cargar la pagina de pickeo de stock." + ex.Message + ex.InnerException?.Message)); ;
+            MyLogger.logger.Error(MyLogger.BuildMessage("Error al intentar cargar la pagina de pickeo de stock." + ex.Message + ex.InnerException?.Message));
         }
     }
 
@@ -441,7 +438,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         largoMaximoDisponible = DatabaseService.ObtenerLargoMaximo(db);
         // Any throws on a null configuration list, which ends Init early and leaves the rest of
         // these defaults unset.
-        PesoVisible = db.ConfiguracionesCodigosBarra.Any(x => x.pesable == 1) ? true : false;
+        PesoVisible = db.ConfiguracionesCodigosBarra.Any(x => x.pesable == 1);
         ReadingsCollection = new ObservableCollection<CabeceraLecturaModel>();
         Cantidad = 1;
         IsBusyLecturaExistente = false;
@@ -520,7 +517,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 Data = data;
                 return;
             }
-            Add(data, dbConfig.espack == 1 ? true : false);
+            Add(data, dbConfig.espack == 1);
         }
         catch (Exception ex)
         {
@@ -649,7 +646,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 Descri = x.Descri,
                 CODABR = x.CODABR,
                 CODBAR = x.CODBAR,
-                fechaSubida = new DateTime?(fecha)
+                fechaSubida = fecha
             };
             detalle.Add(det);
         }
@@ -689,23 +686,20 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         db.CabeceraLecturasHistorial = db.CabeceraLecturasHistorial;
         CabeceraHistorialModel cabeceraHistorial = new CabeceraHistorialModel
         {
-            Date = new DateTime?(fecha),
+            Date = fecha,
             State = "Subido!",
-            TotalQuantity = new int?(0)
+            TotalQuantity = 0
         };
-        decimal totalWeight;
-        totalWeight = 0M;
-        cabeceraHistorial.TotalWeight = new decimal?(totalWeight);
-        var cabeHist = cabeceraHistorial;
+        cabeceraHistorial.TotalWeight = 0M;
         foreach (var item in cabecera)
         {
             // This is lifted nullable arithmetic, so one header with a null Quantity or Weight
             // makes the matching total null for the rest of the loop.
-            cabeHist.TotalQuantity = cabeHist.TotalQuantity + item.Quantity;
-            cabeHist.TotalWeight = cabeHist.TotalWeight + item.Weight;
+            cabeceraHistorial.TotalQuantity = cabeceraHistorial.TotalQuantity + item.Quantity;
+            cabeceraHistorial.TotalWeight = cabeceraHistorial.TotalWeight + item.Weight;
         }
 
-        db.CabeceraHistorial.Add(cabeHist);
+        db.CabeceraHistorial.Add(cabeceraHistorial);
         db.CabeceraHistorial = db.CabeceraHistorial;
     }
 
@@ -826,7 +820,6 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         PesoManual = "0";
 
         await _navigationService.ClosePopupAsync(addManualReadingPopup);
-        return;
     }
 
     [RelayCommand]
@@ -912,7 +905,6 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             // raises the change that applies the deletions in the property handler.
             DeletedReadings = (List<LecturaModel>)outReadings;
         }
-        return;
     }
 
     SubirLecturasRequestDTO MapReadings(List<CabeceraLecturaModel> readings)
