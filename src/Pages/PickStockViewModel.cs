@@ -311,10 +311,8 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                             // the in-place Remove above does not.
                             db.CabeceraLecturas = db.CabeceraLecturas;
                         }else{
-                            var vm = cabecerasDb;
-
-                            vm.Quantity = vm.Quantity - deleted.Quantity;
-                            vm.Weight = vm.Weight - deleted.Weight;
+                            cabecerasDb.Quantity = cabecerasDb.Quantity - deleted.Quantity;
+                            cabecerasDb.Weight = cabecerasDb.Weight - deleted.Weight;
 
                             // Removing and adding the same object puts the updated header at the
                             // end, then the setter below is run.
@@ -341,10 +339,8 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                                 db.CabeceraLecturas = db.CabeceraLecturas;
                             }
                             else{
-                                var vm = cabecerasDb;
-
-                                vm.Quantity = vm.Quantity - deleted.Quantity;
-                                vm.Weight = vm.Weight - deleted.Weight;
+                                cabecerasDb.Quantity = cabecerasDb.Quantity - deleted.Quantity;
+                                cabecerasDb.Weight = cabecerasDb.Weight - deleted.Weight;
 
                                 db.CabeceraLecturas.Remove(cabecerasDb);
                                 db.CabeceraLecturas.Add(cabecerasDb);
@@ -679,8 +675,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
             }
 
             // Agregar o actualizar la cantidad y peso del producto en la coleccion
-            bool espack_ = compCfg.espack == 1;
-            Add(data, espack: espack_);
+            Add(data, espack: compCfg.espack == 1);
         }
         catch (Exception e)
         {
