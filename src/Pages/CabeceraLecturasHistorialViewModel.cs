@@ -61,11 +61,11 @@ public partial class CabeceraLecturasHistorialViewModel : ObservableObject, IQue
 
     public void ApplyQueryAttributes(IDictionary<string, object> query)
     {
-        if (query.TryGetValue("selectedHeader", out object s))
+        if (query.TryGetValue("selectedHeader", out object header))
         {
             // Runs after the handler is subscribed, so this assignment loads the readings for the
             // chosen batch.
-            SelectedHeader = (CabeceraHistorialModel)s;
+            SelectedHeader = (CabeceraHistorialModel)header;
         }
 
     }

@@ -16,8 +16,8 @@ public partial class ReadingDetailPage : ContentPage
         {
             // The button's BindingContext is the LecturaModel of its row, because the item
             // template sets the row item as the context of everything inside it.
-            var b = (sender as Syncfusion.Maui.Buttons.SfButton)!.BindingContext as LecturaModel;
-            await (BindingContext as ReadingDetailViewModel)!.DeleteReadingDetail(b);
+            var reading = (sender as Syncfusion.Maui.Buttons.SfButton)!.BindingContext as LecturaModel;
+            await (BindingContext as ReadingDetailViewModel)!.DeleteReadingDetail(reading);
         }
         catch (Exception ex)
         {

@@ -48,7 +48,7 @@ namespace AlvoTia.Pages
                     // New items are appended to whatever ReadingDetails already holds rather than
                     // replacing it. Each item is a copy, so deleting matches database entries by
                     // Id, not by reference.
-                    ReadingDetails = new ObservableCollection<LecturaModel>(ReadingDetails.Concat(from LecturaModel d in lecturas select new LecturaModel
+                    ReadingDetails = new ObservableCollection<LecturaModel>(ReadingDetails.Concat(from d in lecturas select new LecturaModel
                     {
                         Id = d.Id,
                         ProductId = d.ProductId,
@@ -75,25 +75,25 @@ namespace AlvoTia.Pages
             }
         }
         [RelayCommand]
-        public async Task DeleteReadingDetail(LecturaModel r)
+        public async Task DeleteReadingDetail(LecturaModel reading)
         {
             try
             {               
                 // A null argument, or an Id that is no longer in db.Lecturas, does nothing and
                 // shows no toast.
-                if (r != null && db.Lecturas.Any(x => x.Id == r.Id))
+                if (reading != null && db.Lecturas.Any(x => x.Id == reading.Id))
                 {
-                    LecturaModel readingToRemove = db.Lecturas.FirstOrDefault(x => x.Id == r.Id);
+                    LecturaModel readingToRemove = db.Lecturas.FirstOrDefault(x => x.Id == reading.Id);
                     if(db.Lecturas.Remove(readingToRemove))
                     {
                         // Reassigning the property to itself runs its setter, which appears to be
                         // how the change is made to persist.
                         db.Lecturas = db.Lecturas;
-                        // Removes the row item itself, because r is the object bound to that row.
-                        ReadingDetails.Remove(r);
+                        // Removes the row item itself, because reading is the object bound to that row.
+                        ReadingDetails.Remove(reading);
                         // Deleted readings are kept so Back can pass them to the previous page,
                         // which can then update its summary.
-                        deletedReadings.Add(r);
+                        deletedReadings.Add(reading);
                         await _toastAlertService.ShowToast("Lectura eliminada correctamente.", ToastDuration.Long);
                     }
                     else
