@@ -25,7 +25,7 @@ namespace AlvoTia.Pages.Popups
         {
             // Moves focus from code to quantity so the entries can be filled in order without
             // touching the screen.
-            if (((Entry)sender == ProductCodeEntry))
+            if (sender == ProductCodeEntry)
             {
                 QuantityEntry.Focus();
             }
@@ -33,7 +33,7 @@ namespace AlvoTia.Pages.Popups
 
         private void QuantityEntry_Completed(object sender, EventArgs e)
         {
-            if (((Entry)sender == QuantityEntry))
+            if (sender == QuantityEntry)
             {
                 WeightEntry.Focus();
             }

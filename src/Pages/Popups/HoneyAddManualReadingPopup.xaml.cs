@@ -26,7 +26,7 @@ namespace AlvoTia.Pages.Popups
         {
             // Completing the code entry moves focus on to quantity, and completing quantity moves
             // it to weight.
-            if (((Entry)sender == ProductCodeEntry))
+            if (sender == ProductCodeEntry)
             {
                 QuantityEntry.Focus();
             }
@@ -34,7 +34,7 @@ namespace AlvoTia.Pages.Popups
 
         private void QuantityEntry_Completed(object sender, EventArgs e)
         {
-            if (((Entry)sender == QuantityEntry))
+            if (sender == QuantityEntry)
             {
                 WeightEntry.Focus();
             }
