@@ -24,9 +24,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     private readonly IToastAlertService _toastAlertService;
     private readonly LocalDb db;
     private Entry SerialEntry;
-    Entry qEntry;
+    Entry quantityEntry;
     private string serialDepurada;
-    HoneyAddManualReadingPopup p;
+    HoneyAddManualReadingPopup addManualReadingPopup;
     private int largoMinimoDisponible;
     private int largoMaximoDisponible;
 
@@ -54,7 +54,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     [ObservableProperty] private bool isVisibleLecturaExistenteButtons;
     private bool espack;
     private List<string> Data;
-    int c;
+    int cantidadLectura;
 
     public HoneyPickStockViewModel(INavigationService navigationService, IToastAlertService toastAlertService,
         LocalDb localDb)
@@ -81,8 +81,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
     /// </summary>
     public static string CleanSerial(string Serial)
     {
-        Serial = new string(Serial.Where(char.IsDigit).ToArray());
-        return Serial;
+        return new string(Serial.Where(char.IsDigit).ToArray());
     }
 
     async void PickStockViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -96,8 +95,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
 
             if (e.PropertyName == nameof(Cantidad))
             {
-                // A zero quantity keeps c at its previous value. Add then uses that value, or 1 if
-                // c is still zero.
+                // A zero quantity keeps cantidadLectura at its previous value. Add then uses that value, or 1 if
+                // cantidadLectura is still zero.
                 if (Cantidad == 0)
                 {
                     await _toastAlertService.ShowToast("La cantidad no puede ser 0.", ToastDuration.Short);
@@ -105,7 +104,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 }
                 else
                 {
-                    c = Cantidad;
+                    cantidadLectura = Cantidad;
                 }
             }
 
@@ -126,7 +125,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                     {
                         ["SelectedReading"] = SelectedReading
                     };
-                    await _navigationService.GoToAsync($"ReadingDetailPage", true, keyValuePairs);
+                    await _navigationService.GoToAsync("ReadingDetailPage", true, keyValuePairs);
                 }
 
                 // Clearing the selection lets the same row be tapped again. The handler runs again
@@ -272,8 +271,6 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             MyLogger.logger.Error("Error al intentar exportar las lecturas a excel." + ex.Message);
         }
-
-        return;
     }
 
     [RelayCommand]
@@ -327,8 +324,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             // The popup binds to this view model, so the manual entry fields and commands are
             // shared with the page.
-            p = new HoneyAddManualReadingPopup(this);
-            await _navigationService.OpenPopupAsync(p);
+            addManualReadingPopup = new HoneyAddManualReadingPopup(this);
+            await _navigationService.OpenPopupAsync(addManualReadingPopup);
         }
         else
         {
@@ -383,7 +380,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                                 }
                                 // Only the quantity popup sets a quantity: a quantity typed for an
                                 // earlier code must not count for this one.
-                                c = 1;
+                                cantidadLectura = 1;
                                 Cantidad = 1;
                                 await ProcessSerial();
                                 Serial = "";
@@ -427,7 +424,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         }
         catch(Exception ex)
         {
-            MyLogger.logger.Error(MyLogger.BuildMessage("Error al intentar cargar la pagina de pickeo de stock." + ex.Message + ex.InnerException?.Message)); ;
+            MyLogger.logger.Error(MyLogger.BuildMessage("Error al intentar cargar la pagina de pickeo de stock." + ex.Message + ex.InnerException?.Message));
         }
     }
 
@@ -441,7 +438,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         largoMaximoDisponible = DatabaseService.ObtenerLargoMaximo(db);
         // Any throws on a null configuration list, which ends Init early and leaves the rest of
         // these defaults unset.
-        PesoVisible = db.ConfiguracionesCodigosBarra.Any(x => x.pesable == 1) ? true : false;
+        PesoVisible = db.ConfiguracionesCodigosBarra.Any(x => x.pesable == 1);
         ReadingsCollection = new ObservableCollection<CabeceraLecturaModel>();
         Cantidad = 1;
         IsBusyLecturaExistente = false;
@@ -520,7 +517,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 Data = data;
                 return;
             }
-            Add(data, dbConfig.espack == 1 ? true : false);
+            Add(data, dbConfig.espack == 1);
         }
         catch (Exception ex)
         {
@@ -530,9 +527,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
 
     internal void Add(List<string> data, bool espack = false)
     {
-        if (c == 0)
+        if (cantidadLectura == 0)
         {
-            c = 1;
+            cantidadLectura = 1;
         }
 
         MaestroProductoModel dbMaestro = null;
@@ -573,14 +570,14 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         if (!espack)
         {
             lectura.Quantity = lectura.Quantity ?? 1;
-            lectura.Quantity = c;
+            lectura.Quantity = cantidadLectura;
         }
         else
         {
             lectura.Quantity = lectura.Quantity ?? 1;
             // The pack quantity comes from data[0]. If data[0] does not parse, the current
-            // quantity c is used.
-            lectura.Quantity = int.TryParse(data[0], out var o) ? o : c;
+            // quantity cantidadLectura is used.
+            lectura.Quantity = int.TryParse(data[0], out var o) ? o : cantidadLectura;
         }
 
         // Any data list with more than one element has its first element read as the weight,
@@ -649,7 +646,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 Descri = x.Descri,
                 CODABR = x.CODABR,
                 CODBAR = x.CODBAR,
-                fechaSubida = new DateTime?(fecha)
+                fechaSubida = fecha
             };
             detalle.Add(det);
         }
@@ -689,23 +686,20 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         db.CabeceraLecturasHistorial = db.CabeceraLecturasHistorial;
         CabeceraHistorialModel cabeceraHistorial = new CabeceraHistorialModel
         {
-            Date = new DateTime?(fecha),
+            Date = fecha,
             State = "Subido!",
-            TotalQuantity = new int?(0)
+            TotalQuantity = 0
         };
-        decimal totalWeight;
-        totalWeight = 0M;
-        cabeceraHistorial.TotalWeight = new decimal?(totalWeight);
-        var cabeHist = cabeceraHistorial;
+        cabeceraHistorial.TotalWeight = 0M;
         foreach (var item in cabecera)
         {
             // This is lifted nullable arithmetic, so one header with a null Quantity or Weight
             // makes the matching total null for the rest of the loop.
-            cabeHist.TotalQuantity = cabeHist.TotalQuantity + item.Quantity;
-            cabeHist.TotalWeight = cabeHist.TotalWeight + item.Weight;
+            cabeceraHistorial.TotalQuantity = cabeceraHistorial.TotalQuantity + item.Quantity;
+            cabeceraHistorial.TotalWeight = cabeceraHistorial.TotalWeight + item.Weight;
         }
 
-        db.CabeceraHistorial.Add(cabeHist);
+        db.CabeceraHistorial.Add(cabeceraHistorial);
         db.CabeceraHistorial = db.CabeceraHistorial;
     }
 
@@ -744,7 +738,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         {
             IsBusyQuantity = true;
             await ProcessSerial();
-            qEntry?.Unfocus();
+            quantityEntry?.Unfocus();
             IsManualQuantityVisible = false;
         }
         catch(Exception ex)
@@ -802,9 +796,9 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 CodigoManual = "";
                 CantidadManual = 0;
                 PesoManual = "0";
-                // The popup instance kept in p is the one closed here, so it must be the one
+                // The popup instance kept in addManualReadingPopup is the one closed here, so it must be the one
                 // opened by OpenAddManualReading.
-                await _navigationService.ClosePopupAsync(p);
+                await _navigationService.ClosePopupAsync(addManualReadingPopup);
             }
             else
             {
@@ -825,8 +819,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         CantidadManual = 0;
         PesoManual = "0";
 
-        await _navigationService.ClosePopupAsync(p);
-        return;
+        await _navigationService.ClosePopupAsync(addManualReadingPopup);
     }
 
     [RelayCommand]
@@ -886,7 +879,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             // The serial entry was cleared when this popup opened; the serial read is kept here.
             serialDepurada = SharedTools.LastSerialRead;
             Add(Data, espack);
-            c = 1;
+            cantidadLectura = 1;
             Cantidad = 1;
         }
         catch(Exception ex)
@@ -912,7 +905,6 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             // raises the change that applies the deletions in the property handler.
             DeletedReadings = (List<LecturaModel>)outReadings;
         }
-        return;
     }
 
     SubirLecturasRequestDTO MapReadings(List<CabeceraLecturaModel> readings)
