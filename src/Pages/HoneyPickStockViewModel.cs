@@ -67,7 +67,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             Init();
             // The handler is subscribed after Init, so Init's own assignments do not trigger it.
             // If Init throws, the handler stays unsubscribed.
-            PropertyChanged += PickStockViewModel_PropertyChanged;
+            PropertyChanged += HoneyPickStockViewModel_PropertyChanged;
         }
         catch (Exception ex) 
         {
@@ -84,7 +84,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         return new string(Serial.Where(char.IsDigit).ToArray());
     }
 
-    async void PickStockViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
+    async void HoneyPickStockViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
         try
         {

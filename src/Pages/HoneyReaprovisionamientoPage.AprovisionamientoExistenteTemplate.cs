@@ -10,7 +10,6 @@ public partial class HoneyReaprovisionamientoPage
     {
         internal object LoadDataTemplate()
         {
-            #pragma warning disable
             var grid = new Grid
             {
                 ColumnDefinitions =

@@ -24,7 +24,7 @@ namespace AlvoTia.Pages
         private readonly IToastAlertService _toastAlertService;
         private readonly LocalDb db;
         private Entry SerialEntry;
-        private Entry qEntry;
+        private Entry quantityEntry;
         private int largoMinimoDisponible;
         private int largoMaximoDisponible;
 

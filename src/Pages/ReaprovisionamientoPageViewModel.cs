@@ -78,7 +78,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     private readonly IToastAlertService _toastAlertService;
     private readonly LocalDb db;
     private Entry SerialEntry;
-    private Entry qEntry;
+    private Entry quantityEntry;
     private int largoMinimoDisponible;
     private int largoMaximoDisponible;
     private bool espack;
@@ -338,14 +338,14 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     {
         if (sender is Entry entry)
         {
-            qEntry = entry;
+            quantityEntry = entry;
         }
     }
     public void QuantityEntry_Unfocused(object sender, FocusEventArgs e)
     {
         if (sender is Entry entry)
         {
-            qEntry = entry;
+            quantityEntry = entry;
             SerialEntry?.Focus();
         }
     }
@@ -353,7 +353,7 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
     {
         if (AprovisionamientoExistenteVisible)
         {
-            qEntry?.Focus();
+            quantityEntry?.Focus();
         }
     }
 
