@@ -660,8 +660,8 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
             {
                 if (cabecera.Any(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente"))
                 {
-                    var a = cabecera.FirstOrDefault(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente");
-                    cabecera = ModifyReadingHeaderList(cabecera, det, a);
+                    var result = cabecera.FirstOrDefault(x => x.ProductId == det.ProductId && x.SerialId != "Cargado manualmente");
+                    cabecera = ModifyReadingHeaderList(cabecera, det, result);
                 }
                 else
                 {
@@ -926,7 +926,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
         List<LecturaModelDTO> details = new List<LecturaModelDTO>();
         foreach(CabeceraLecturaModel model in readings)
         {
-            LecturaModelDTO d = new LecturaModelDTO
+            LecturaModelDTO detail = new LecturaModelDTO
             {
                 SerialId = model.SerialId,
                 Descri = model.Descri,
@@ -936,7 +936,7 @@ public partial class HoneyPickStockViewModel : ObservableObject, IQueryAttributa
                 Quantity = model.Quantity,
                 Weight = model.Weight
             };
-            details.Add(d);
+            details.Add(detail);
         }
         DTO.DetalleLectura = details;
         return DTO;

@@ -831,7 +831,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
         foreach (var item in readings)
         {
 
-            HistorialDetalleLecturasModel vm = new HistorialDetalleLecturasModel
+            HistorialDetalleLecturasModel det = new HistorialDetalleLecturasModel
             {
                 ProductId = item.ProductId,
                 SerialId = item.SerialId,
@@ -843,7 +843,7 @@ public partial class PickStockViewModel : ObservableObject, IQueryAttributable
                 fechaSubida = dt
             };
 
-            salida.Add(vm);
+            salida.Add(det);
         }
 
         db.DetalleLecturasHistorial = [.. db.DetalleLecturasHistorial, .. salida];
