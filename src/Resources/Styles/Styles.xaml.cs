@@ -1,9 +1,9 @@
-namespace __XamlGeneratedCode__ {
+namespace AlvoTia.Resources.Styles {
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
     [global::Microsoft.Maui.Controls.Xaml.XamlCompilationAttribute(global::Microsoft.Maui.Controls.Xaml.XamlCompilationOptions.Compile)]
-    public partial class __TypeF39FA1E5A664570A: global::Microsoft.Maui.Controls.ResourceDictionary {
+    public partial class Styles: global::Microsoft.Maui.Controls.ResourceDictionary {
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen","1.0.0.0")]
-        public __TypeF39FA1E5A664570A() {
+        public Styles() {
             // Loads the colours and styles from Styles.xaml at construction; without this call the
             // dictionary stays empty for every screen.
             this.InitializeComponent();
