@@ -231,24 +231,24 @@ public static class DatabaseService
             {
                 if (db.ConfiguracionesCodigosBarra != null && db.ConfiguracionesCodigosBarra.Count > 0)
                 {
-                    BarCodeConfigModel dt = new BarCodeConfigModel();
+                    BarCodeConfigModel config = new BarCodeConfigModel();
                     // A layout with a total length of 14 wins on length alone. Any other length
                     // also needs its empcon to match the serial's first digit.
                     var item = db.ConfiguracionesCodigosBarra.FirstOrDefault(x => x.lartot == serial.Length);
 
                     if (item != null && item.lartot == 14)
                     {
-                        dt = item;
+                        config = item;
                     }
                     else
                     {
                         // A first character that is not a digit is treated as 0. For example,
                         // serial "2123..." with length 13 looks for lartot 13 and empcon 2.
-                        int charac = int.TryParse(serial[0].ToString(), out int value) ? value : 0;
-                        dt = db.ConfiguracionesCodigosBarra.FirstOrDefault(x => x.lartot == serial.Length && x.empcon == charac);
+                        int primerDigito = int.TryParse(serial[0].ToString(), out int value) ? value : 0;
+                        config = db.ConfiguracionesCodigosBarra.FirstOrDefault(x => x.lartot == serial.Length && x.empcon == primerDigito);
                     }
 
-                    if (dt == null)
+                    if (config == null)
                     {
                         MyLogger.logger.Error("no se encontro ninguna configuracion de cod bar disponible en ObtenerConfiguracionCompatible() para la serial:" + serial);
                         return null;
@@ -257,17 +257,17 @@ public static class DatabaseService
                     // Weighable, non-pack layouts are only accepted when the product code inside
                     // the serial exists in the product master. This stops a same-length barcode
                     // from matching the wrong layout.
-                    if (dt.pesable == 1 && dt.espack == 0)
+                    if (config.pesable == 1 && config.espack == 0)
                     {
-                        if (string.IsNullOrEmpty(ExtraerCodigoProducto(db, serial, dt)))
+                        if (string.IsNullOrEmpty(ExtraerCodigoProducto(db, serial, config)))
                         {
                             return null;
                         }
-                        return dt;
+                        return config;
                     }
                     else
                     {
-                        return dt;
+                        return config;
                     }
                 }
                 else
@@ -290,9 +290,9 @@ public static class DatabaseService
     /// becomes "1234" after the int round-trip removes leading zeros. Letters in the slice make
     /// Convert.ToInt32 throw.
     /// </summary>
-    private static string? ExtraerCodigoProducto(LocalDb db, string serial, BarCodeConfigModel r)
+    private static string? ExtraerCodigoProducto(LocalDb db, string serial, BarCodeConfigModel config)
     {
-        string productCode = Convert.ToString(Convert.ToInt32(serial.Substring(r.ubicod - 1, r.larcod)));
+        string productCode = Convert.ToString(Convert.ToInt32(serial.Substring(config.ubicod - 1, config.larcod)));
 
         // The product is looked up by codigo first, then by codabr. The same normalized code is
         // returned either way.
@@ -313,49 +313,49 @@ public static class DatabaseService
     /// does not match or the weight cannot be parsed. The code may be an empty string when the
     /// product is unknown.
     /// </summary>
-    public static List<string>? ObtenerPesable(LocalDb db, string serial, BarCodeConfigModel? dt)
+    public static List<string>? ObtenerPesable(LocalDb db, string serial, BarCodeConfigModel? config)
     {
         try
         {
             List<string> result = new List<string>();
 
-            if (dt != null)
+            if (config != null)
             {
-                if (dt.lartot != 0 && dt.lartot == serial.Length)
+                if (config.lartot != 0 && config.lartot == serial.Length)
                 {
 
-                    string codigo = ExtraerCodigoProducto(db, serial, dt);
+                    string codigo = ExtraerCodigoProducto(db, serial, config);
                     int characCounter = 1;
 
-                    if (dt.pesable == 1)
+                    if (config.pesable == 1)
                     {
                         // The weight field must be at least as long as its decimal count, or there
                         // is nowhere to place the decimal point.
-                        if (dt.larpes >= dt.decimals)
+                        if (config.larpes >= config.decimals)
                         {
-                            string? pesoxd;
+                            string? pesoTexto;
                             string? pesoCorregido;
                             decimal pesoConvertido;
                             // The slice starts at ubipes, used here as 0-based, unlike ubicod, and
                             // takes larpes-1 characters. Converting it to decimal strips leading
                             // zeros, so the digits are counted again below.
-                            decimal intent = Convert.ToDecimal(serial.Substring((int)dt.ubipes, (int)dt.larpes - 1));
-                            pesoxd = intent.ToString();
+                            decimal pesoDecimal = Convert.ToDecimal(serial.Substring((int)config.ubipes, (int)config.larpes - 1));
+                            pesoTexto = pesoDecimal.ToString();
                             pesoCorregido = "";
                             // For 26-character serials, the point goes before the character at
                             // position decimals (1-based) of the stripped number. For example,
                             // with decimals 3, "12345" becomes "12.345".
-                            if (dt.lartot == 26)
+                            if (config.lartot == 26)
                             {
                                 int x;
-                                x = dt.decimals;
-                                if (pesoxd.Length == 3)//esto pasa cuando el peso es de 0,XXXXX
+                                x = config.decimals;
+                                if (pesoTexto.Length == 3)//esto pasa cuando el peso es de 0,XXXXX
                                 {
                                     // A 3-digit stripped value needs the point one place earlier,
                                     // so the shorter number still gets its digits right.
                                     x--;
                                 }
-                                foreach (char item in pesoxd)
+                                foreach (char item in pesoTexto)
                                 {
                                     if (characCounter == x)
                                     {
@@ -373,16 +373,16 @@ public static class DatabaseService
                             }
                             else
                             {//si el largo del peso extraido es distinto a el peso convertido significa que hay letras; esto genera inconsistencias con el coma/punto
-                                int ss = pesoxd.Length;
-                                intent = Convert.ToDecimal(serial.Substring((int)dt.ubipes, (int)dt.larpes - 1));
+                                int largoPeso = pesoTexto.Length;
+                                pesoDecimal = Convert.ToDecimal(serial.Substring((int)config.ubipes, (int)config.larpes - 1));
                                 // When the length matches, the point goes before the character at
                                 // decimals+1, counted from the raw slice. Only the first character
                                 // gets index 0, because characCounter starts at 1 on this path.
-                                if (ss == intent.ToString().Length)//no hay letras
+                                if (largoPeso == pesoDecimal.ToString().Length)//no hay letras
                                 {
-                                    foreach (char item in serial.Substring((int)dt.ubipes, (int)dt.larpes - 1))
+                                    foreach (char item in serial.Substring((int)config.ubipes, (int)config.larpes - 1))
                                     {
-                                        if (characCounter == dt.decimals + 1)
+                                        if (characCounter == config.decimals + 1)
                                         {
                                             pesoCorregido = pesoCorregido + '.' + item;
                                         }
@@ -397,9 +397,9 @@ public static class DatabaseService
                                 {
                                     // When the lengths differ, the first character is dropped
                                     // before the point is placed.
-                                    foreach (char item in serial.Substring((int)dt.ubipes, (int)dt.larpes - 1).Remove(0, 1))
+                                    foreach (char item in serial.Substring((int)config.ubipes, (int)config.larpes - 1).Remove(0, 1))
                                     {
-                                        if (characCounter == dt.decimals)
+                                        if (characCounter == config.decimals)
                                         {
                                             pesoCorregido = pesoCorregido + '.' + item;
                                         }
@@ -446,32 +446,32 @@ public static class DatabaseService
         }
     }
 
-    public static List<string>? ObtenerNoPesable(LocalDb db, string serial, BarCodeConfigModel? dt)
+    public static List<string>? ObtenerNoPesable(LocalDb db, string serial, BarCodeConfigModel? config)
     {
         List<string> noPesable = new List<string>();
         try
         {
-            if (dt != null)
+            if (config != null)
             {
 
                 // Looks the product up by its full barcode. Returns ["0", code] with a zero
                 // weight, so callers handle it the same way as the weighable result.
-                MaestroProductoModel itemxd = db.MaestroProductos.FirstOrDefault(x => x.codbar == serial);
+                MaestroProductoModel producto = db.MaestroProductos.FirstOrDefault(x => x.codbar == serial);
 
-                if (itemxd != null)
+                if (producto != null)
                 {
                     // When codigo equals the scanned serial, codbar is returned. That is the same
                     // value, because codbar was matched to serial.
-                    if (itemxd.codigo == serial && itemxd != null)
+                    if (producto.codigo == serial && producto != null)
                     {
                         noPesable.Add("0");
-                        noPesable.Add(itemxd.codbar);
+                        noPesable.Add(producto.codbar);
                         return noPesable;
                     }
-                    else if (!string.IsNullOrEmpty(itemxd.codigo))
+                    else if (!string.IsNullOrEmpty(producto.codigo))
                     {
                         noPesable.Add("0");
-                        noPesable.Add(itemxd.codigo);
+                        noPesable.Add(producto.codigo);
                         return noPesable;
                     }
                     else //esto es si leemos el id de un producto.
@@ -496,14 +496,14 @@ public static class DatabaseService
     /// Returns [units per pack, "P1"/"P2"/"P3", serial] for the first pack slot whose barcode
     /// equals the serial, or null when none matches.
     /// </summary>
-    public static List<string>? ObtenerPack(LocalDb db, string serial, BarCodeConfigModel? dt)
+    public static List<string>? ObtenerPack(LocalDb db, string serial, BarCodeConfigModel? config)
     {
         List<string> info = new List<string>();
         try
         {
             MaestroProductoModel? seleccionado = null;
 
-            if (dt != null)
+            if (config != null)
             {
                 seleccionado = db.MaestroProductos.Where(x => x.nropack1 == serial).FirstOrDefault()
                     ?? db.MaestroProductos.Where(x => x.nropack2 == serial).FirstOrDefault()
@@ -583,13 +583,13 @@ public static class DatabaseService
         return 0;
     }
 
-    private static void AgregarOActualizarCabeceraLectura(LocalDb db, CabeceraLecturaModel h, bool isUpdate = false)
+    private static void AgregarOActualizarCabeceraLectura(LocalDb db, CabeceraLecturaModel cabecera, bool isUpdate = false)
     {
         try
         {
             if (!isUpdate)
             {
-                db.CabeceraLecturas.Add(h);
+                db.CabeceraLecturas.Add(cabecera);
                 // Assigning the collection to itself runs LocalDb's property setter, which is
                 // expected to persist the change.
                 db.CabeceraLecturas = db.CabeceraLecturas;
@@ -598,8 +598,8 @@ public static class DatabaseService
             {
                 // Removes the entry and adds it back, so the record is saved again through the
                 // setter.
-                db.CabeceraLecturas.Remove(h);
-                db.CabeceraLecturas.Add(h);
+                db.CabeceraLecturas.Remove(cabecera);
+                db.CabeceraLecturas.Add(cabecera);
                 db.CabeceraLecturas = db.CabeceraLecturas;
 
             }
@@ -613,101 +613,101 @@ public static class DatabaseService
     /**
     * Recibe una nueva lectura.
     * @return retorna el ProductId de la lectura / error
-    * @param h - objeto que contiene la informacion de una lectura.
+    * @param lectura - objeto que contiene la informacion de una lectura.
     **/
-    public static string AgregarOActualizarLecturas(LocalDb db, CabeceraLecturaModel h)
+    public static string AgregarOActualizarLecturas(LocalDb db, CabeceraLecturaModel lectura)
     {
 
         //agregando lectura cruda
-        if (h != null)
+        if (lectura != null)
         {
-            LecturaModel l = new LecturaModel
+            LecturaModel lecturaCruda = new LecturaModel
             {
                 Id = db.Lecturas.Count > 0 ? db.Lecturas.Max(x => x.Id) + 1 : 1,
-                ProductId = h.ProductId,
-                SerialId = h.SerialId,
-                Quantity = h.Quantity,
-                Weight = h.Weight,
-                Descri = h.Descri,
-                CODABR = h.CODABR,
-                CODBAR = h.CODBAR,
-                cantxpack = h.cantxpack,
-                nropack = h.nropack
+                ProductId = lectura.ProductId,
+                SerialId = lectura.SerialId,
+                Quantity = lectura.Quantity,
+                Weight = lectura.Weight,
+                Descri = lectura.Descri,
+                CODABR = lectura.CODABR,
+                CODBAR = lectura.CODBAR,
+                cantxpack = lectura.cantxpack,
+                nropack = lectura.nropack
             };
 
-            db.Lecturas.Add(l);
+            db.Lecturas.Add(lecturaCruda);
             db.Lecturas = db.Lecturas;
 
 
 
             // Scanned and manually entered readings build separate totals for the same ProductId.
             // "Cargado manualmente" is the marker that separates them, and it must match exactly.
-            if (h.SerialId != "Cargado manualmente")
+            if (lectura.SerialId != "Cargado manualmente")
             {
-                if (!db.CabeceraLecturas.Any(x => x.ProductId == h.ProductId && x.SerialId != "Cargado manualmente"))//ya ha sido añadido una vez
+                if (!db.CabeceraLecturas.Any(x => x.ProductId == lectura.ProductId && x.SerialId != "Cargado manualmente"))//ya ha sido añadido una vez
                 {
-                    AgregarOActualizarCabeceraLectura(db, h, false);
-                    return h.ProductId;
+                    AgregarOActualizarCabeceraLectura(db, lectura, false);
+                    return lectura.ProductId;
                 }
                 else
                 {
-                    var xd = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == h.ProductId && x.SerialId != "Cargado manualmente");
-                    if (xd != null)
+                    var cabecera = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == lectura.ProductId && x.SerialId != "Cargado manualmente");
+                    if (cabecera != null)
                     {
                         // A null Weight on either side makes the total null.
-                        xd.Weight = ((decimal?)xd.Weight + (decimal?)h.Weight);
-                        xd.Quantity = xd.Quantity + h.Quantity;
-                        AgregarOActualizarCabeceraLectura(db, xd, true);
-                        return xd.ProductId;
+                        cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)lectura.Weight);
+                        cabecera.Quantity = cabecera.Quantity + lectura.Quantity;
+                        AgregarOActualizarCabeceraLectura(db, cabecera, true);
+                        return cabecera.ProductId;
                     }
                 }
             }
             else
             {
-                if (!db.CabeceraLecturas.Any(x => x.ProductId == h.ProductId && x.SerialId == "Cargado manualmente"))
+                if (!db.CabeceraLecturas.Any(x => x.ProductId == lectura.ProductId && x.SerialId == "Cargado manualmente"))
                 {
-                    AgregarOActualizarCabeceraLectura(db, h, false);
-                    return h.ProductId;
+                    AgregarOActualizarCabeceraLectura(db, lectura, false);
+                    return lectura.ProductId;
                 }
                 else
                 {
-                    var xd = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == h.ProductId && x.SerialId == "Cargado manualmente");
-                    if (xd != null)
+                    var cabecera = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == lectura.ProductId && x.SerialId == "Cargado manualmente");
+                    if (cabecera != null)
                     {
-                        xd.Weight = ((decimal?)xd.Weight + (decimal?)h.Weight);
-                        xd.Quantity = xd.Quantity + h.Quantity;
-                        AgregarOActualizarCabeceraLectura(db, xd, true);
-                        return xd.ProductId;
+                        cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)lectura.Weight);
+                        cabecera.Quantity = cabecera.Quantity + lectura.Quantity;
+                        AgregarOActualizarCabeceraLectura(db, cabecera, true);
+                        return cabecera.ProductId;
                     }
                 }
             }
         }
-        // Returns null when h is null.
+        // Returns null when lectura is null.
         return null;
     }
 
 
 
-    private static void AgregarOActualizarCabeceraAprovision(LocalDb db, CabeceraAprovisionesModel h, bool isUpdate = false)
+    private static void AgregarOActualizarCabeceraAprovision(LocalDb db, CabeceraAprovisionesModel cabecera, bool isUpdate = false)
     {
         try
         {
             if (!isUpdate)
             {
-                db.CabeceraAprovisiones.Add(h);
+                db.CabeceraAprovisiones.Add(cabecera);
                 db.CabeceraAprovisiones = db.CabeceraAprovisiones;
             }
             else
             {
-                // Removes the header of the same kind as h (scanned or "Cargado manualmente")
-                // for the product, then adds h back.
+                // Removes the header of the same kind as cabecera (scanned or "Cargado manualmente")
+                // for the product, then adds cabecera back.
                 db.CabeceraAprovisiones.Remove(
                     db.CabeceraAprovisiones.FirstOrDefault(
-                        x => x.ProductId == h.ProductId
-                        && (x.SerialId == "Cargado manualmente") == (h.SerialId == "Cargado manualmente")
+                        x => x.ProductId == cabecera.ProductId
+                        && (x.SerialId == "Cargado manualmente") == (cabecera.SerialId == "Cargado manualmente")
                     )
                 );
-                db.CabeceraAprovisiones.Add(h);
+                db.CabeceraAprovisiones.Add(cabecera);
                 db.CabeceraAprovisiones = db.CabeceraAprovisiones;
             }
         }
@@ -721,93 +721,93 @@ public static class DatabaseService
     * Además de buscar y agrupar las lecturas repetidas automaticamente.
     * @return - retorna el ProductId de la lectura.
     **/
-    public static string AgregarOActualizarAprovisionamiento(LocalDb db, CabeceraAprovisionesModel h, bool espack = false)
+    public static string AgregarOActualizarAprovisionamiento(LocalDb db, CabeceraAprovisionesModel aprovision, bool espack = false)
     {
         //agregando lectura cruda
-        if (h != null)
+        if (aprovision != null)
         {
-            AprovisionModel l = new AprovisionModel
+            AprovisionModel aprovisionCruda = new AprovisionModel
             {
-                ProductId = h.ProductId,
-                SerialId = h.SerialId,
-                Quantity = h.Quantity,
-                Weight = h.Weight,
-                Descri = h.Descri,
-                CODABR = h.CODABR,
-                CODBAR = h.CODBAR,
-                cantxpack = h.cantxpack,
-                nropack = h.nropack
+                ProductId = aprovision.ProductId,
+                SerialId = aprovision.SerialId,
+                Quantity = aprovision.Quantity,
+                Weight = aprovision.Weight,
+                Descri = aprovision.Descri,
+                CODABR = aprovision.CODABR,
+                CODBAR = aprovision.CODBAR,
+                cantxpack = aprovision.cantxpack,
+                nropack = aprovision.nropack
             };
 
             // Appends the raw reading, so the repeat check sees every earlier one.
-            db.Aprovisiones.Add(l);
+            db.Aprovisiones.Add(aprovisionCruda);
             db.Aprovisiones = db.Aprovisiones;
 
-            if (h.SerialId != "Cargado manualmente")
+            if (aprovision.SerialId != "Cargado manualmente")
             {
-                if (!db.CabeceraAprovisiones.Any(x => x.ProductId == h.ProductId && x.SerialId != "Cargado manualmente"))//ya ha sido añadido una vez
+                if (!db.CabeceraAprovisiones.Any(x => x.ProductId == aprovision.ProductId && x.SerialId != "Cargado manualmente"))//ya ha sido añadido una vez
                 {
-                    AgregarOActualizarCabeceraAprovision(db, h, false);
-                    return h.ProductId;
+                    AgregarOActualizarCabeceraAprovision(db, aprovision, false);
+                    return aprovision.ProductId;
                 }
                 else
                 {
-                    var xd = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == h.ProductId && x.SerialId != "Cargado manualmente");
-                    if (xd != null)
+                    var cabecera = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == aprovision.ProductId && x.SerialId != "Cargado manualmente");
+                    if (cabecera != null)
                     {
-                        // Both branches add h.Quantity, so espack does not change the result. A
-                        // quantity of 1 adds 1, the same as adding h.Quantity.
+                        // Both branches add aprovision.Quantity, so espack does not change the result. A
+                        // quantity of 1 adds 1, the same as adding aprovision.Quantity.
                         if (espack)
                         {
-                            xd.Weight = ((decimal?)xd.Weight + (decimal?)h.Weight);
-                            xd.Quantity = xd.Quantity + h.Quantity;
+                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            cabecera.Quantity = cabecera.Quantity + aprovision.Quantity;
                         }
                         else
                         {
-                            xd.Weight = ((decimal?)xd.Weight + (decimal?)h.Weight);
-                            if (h.Quantity == 1)
+                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            if (aprovision.Quantity == 1)
                             {
-                                xd.Quantity = xd.Quantity + 1;
+                                cabecera.Quantity = cabecera.Quantity + 1;
                             }
                             else
                             {
-                                xd.Quantity = xd.Quantity + h.Quantity;
+                                cabecera.Quantity = cabecera.Quantity + aprovision.Quantity;
                             }
                         }
-                        AgregarOActualizarCabeceraAprovision(db, xd, true);
-                        return xd.ProductId;
+                        AgregarOActualizarCabeceraAprovision(db, cabecera, true);
+                        return cabecera.ProductId;
                     }
                 }
             }
             else
             {
-                if (!db.CabeceraAprovisiones.Any(x => x.ProductId == h.ProductId && x.SerialId == "Cargado manualmente"))
+                if (!db.CabeceraAprovisiones.Any(x => x.ProductId == aprovision.ProductId && x.SerialId == "Cargado manualmente"))
                 {
-                    AgregarOActualizarCabeceraAprovision(db, h, false);
-                    return h.ProductId;
+                    AgregarOActualizarCabeceraAprovision(db, aprovision, false);
+                    return aprovision.ProductId;
                 }
                 else
                 {
-                    var xd = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == h.ProductId && x.SerialId == "Cargado manualmente");
-                    if (xd != null)
+                    var cabecera = db.CabeceraAprovisiones.FirstOrDefault(x => x.ProductId == aprovision.ProductId && x.SerialId == "Cargado manualmente");
+                    if (cabecera != null)
                     {
                         if (espack)
                         {
-                            xd.Weight = ((decimal?)xd.Weight + (decimal?)h.Weight);
-                            xd.Quantity = xd.Quantity + h.Quantity;
+                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            cabecera.Quantity = cabecera.Quantity + aprovision.Quantity;
                         }
                         else
                         {
-                            xd.Weight = ((decimal?)xd.Weight + (decimal?)h.Weight);
-                            xd.Quantity = xd.Quantity + h.Quantity;
+                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            cabecera.Quantity = cabecera.Quantity + aprovision.Quantity;
                         }
-                        AgregarOActualizarCabeceraAprovision(db, xd, true);
-                        return xd.ProductId;
+                        AgregarOActualizarCabeceraAprovision(db, cabecera, true);
+                        return cabecera.ProductId;
                     }
                 }
             }
         }
-        // Returns null when h is null.
+        // Returns null when aprovision is null.
         return null;
     }
 }
