@@ -339,7 +339,7 @@ public static class DatabaseService
                             // The slice starts at ubipes, used here as 0-based, unlike ubicod, and
                             // takes larpes-1 characters. Converting it to decimal strips leading
                             // zeros, so the digits are counted again below.
-                            decimal pesoDecimal = Convert.ToDecimal(serial.Substring((int)config.ubipes, (int)config.larpes - 1));
+                            decimal pesoDecimal = Convert.ToDecimal(serial.Substring(config.ubipes, config.larpes - 1));
                             pesoTexto = pesoDecimal.ToString();
                             pesoCorregido = "";
                             // For 26-character serials, the point goes before the character at
@@ -374,13 +374,13 @@ public static class DatabaseService
                             else
                             {//si el largo del peso extraido es distinto a el peso convertido significa que hay letras; esto genera inconsistencias con el coma/punto
                                 int largoPeso = pesoTexto.Length;
-                                pesoDecimal = Convert.ToDecimal(serial.Substring((int)config.ubipes, (int)config.larpes - 1));
+                                pesoDecimal = Convert.ToDecimal(serial.Substring(config.ubipes, config.larpes - 1));
                                 // When the length matches, the point goes before the character at
                                 // decimals+1, counted from the raw slice. Only the first character
                                 // gets index 0, because characCounter starts at 1 on this path.
                                 if (largoPeso == pesoDecimal.ToString().Length)//no hay letras
                                 {
-                                    foreach (char item in serial.Substring((int)config.ubipes, (int)config.larpes - 1))
+                                    foreach (char item in serial.Substring(config.ubipes, config.larpes - 1))
                                     {
                                         if (characCounter == config.decimals + 1)
                                         {
@@ -397,7 +397,7 @@ public static class DatabaseService
                                 {
                                     // When the lengths differ, the first character is dropped
                                     // before the point is placed.
-                                    foreach (char item in serial.Substring((int)config.ubipes, (int)config.larpes - 1).Remove(0, 1))
+                                    foreach (char item in serial.Substring(config.ubipes, config.larpes - 1).Remove(0, 1))
                                     {
                                         if (characCounter == config.decimals)
                                         {
@@ -655,7 +655,7 @@ public static class DatabaseService
                     if (cabecera != null)
                     {
                         // A null Weight on either side makes the total null.
-                        cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)lectura.Weight);
+                        cabecera.Weight = cabecera.Weight + lectura.Weight;
                         cabecera.Quantity = cabecera.Quantity + lectura.Quantity;
                         AgregarOActualizarCabeceraLectura(db, cabecera, true);
                         return cabecera.ProductId;
@@ -674,7 +674,7 @@ public static class DatabaseService
                     var cabecera = db.CabeceraLecturas.FirstOrDefault(x => x.ProductId == lectura.ProductId && x.SerialId == "Cargado manualmente");
                     if (cabecera != null)
                     {
-                        cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)lectura.Weight);
+                        cabecera.Weight = cabecera.Weight + lectura.Weight;
                         cabecera.Quantity = cabecera.Quantity + lectura.Quantity;
                         AgregarOActualizarCabeceraLectura(db, cabecera, true);
                         return cabecera.ProductId;
@@ -759,12 +759,12 @@ public static class DatabaseService
                         // quantity of 1 adds 1, the same as adding aprovision.Quantity.
                         if (espack)
                         {
-                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            cabecera.Weight = cabecera.Weight + aprovision.Weight;
                             cabecera.Quantity = cabecera.Quantity + aprovision.Quantity;
                         }
                         else
                         {
-                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            cabecera.Weight = cabecera.Weight + aprovision.Weight;
                             if (aprovision.Quantity == 1)
                             {
                                 cabecera.Quantity = cabecera.Quantity + 1;
@@ -793,12 +793,12 @@ public static class DatabaseService
                     {
                         if (espack)
                         {
-                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            cabecera.Weight = cabecera.Weight + aprovision.Weight;
                             cabecera.Quantity = cabecera.Quantity + aprovision.Quantity;
                         }
                         else
                         {
-                            cabecera.Weight = ((decimal?)cabecera.Weight + (decimal?)aprovision.Weight);
+                            cabecera.Weight = cabecera.Weight + aprovision.Weight;
                             cabecera.Quantity = cabecera.Quantity + aprovision.Quantity;
                         }
                         AgregarOActualizarCabeceraAprovision(db, cabecera, true);
