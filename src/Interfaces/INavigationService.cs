@@ -32,8 +32,8 @@ namespace AlvoTia.Interfaces
         /// <summary>
         /// Shows the given popup. The same instance is what ClosePopupAsync expects to close.
         /// </summary>
-        Task OpenPopupAsync(Popup p);
+        Task OpenPopupAsync(Popup popup);
 
-        Task ClosePopupAsync(Popup p);
+        Task ClosePopupAsync(Popup popup);
     }
 }

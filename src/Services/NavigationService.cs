@@ -32,14 +32,14 @@ namespace AlvoTia.Services
             return Shell.Current.GoToAsync(uri, animate);
         }
 
-        public Task OpenPopupAsync(Popup p)
+        public Task OpenPopupAsync(Popup popup)
         {
-            return Shell.Current.ShowPopupAsync(p);
+            return Shell.Current.ShowPopupAsync(popup);
         }
 
-        public Task ClosePopupAsync(Popup p)
+        public Task ClosePopupAsync(Popup popup)
         {
-            return p.CloseAsync();
+            return popup.CloseAsync();
         }
     }
 }
