@@ -347,17 +347,17 @@ public static class DatabaseService
                             // with decimals 3, "12345" becomes "12.345".
                             if (config.lartot == 26)
                             {
-                                int x;
-                                x = config.decimals;
+                                int posicionPunto;
+                                posicionPunto = config.decimals;
                                 if (pesoTexto.Length == 3)//esto pasa cuando el peso es de 0,XXXXX
                                 {
                                     // A 3-digit stripped value needs the point one place earlier,
                                     // so the shorter number still gets its digits right.
-                                    x--;
+                                    posicionPunto--;
                                 }
                                 foreach (char item in pesoTexto)
                                 {
-                                    if (characCounter == x)
+                                    if (characCounter == posicionPunto)
                                     {
                                         pesoCorregido = pesoCorregido + '.' + item;
                                     }
