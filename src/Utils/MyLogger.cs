@@ -21,7 +21,7 @@ public static class MyLogger
 {
 
     private static Serilog.Core.Logger? logger_;
-    public static string SB = Path.DirectorySeparatorChar.ToString();
+    public static string Separador = Path.DirectorySeparatorChar.ToString();
 
     public static string LOCAL_PATH
     {
@@ -30,7 +30,7 @@ public static class MyLogger
             var LOCAL_PATH = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             
             // The folder is created on demand, so each access may touch the file system.
-            LOCAL_PATH = LOCAL_PATH + SB + "MELVAZA" + SB;
+            LOCAL_PATH = LOCAL_PATH + Separador + "MELVAZA" + Separador;
             if (!Directory.Exists(LOCAL_PATH))
             {
                 Directory.CreateDirectory(LOCAL_PATH);
