@@ -27,7 +27,7 @@ namespace AlvoTia
                     MyLogger.logger.Error("Error no controlado en App." + e.ExceptionObject.ToString());
                 };
             } catch (Exception ex) {
-                MyLogger.logger.Error<string>(ex, "Error al intentar inicializar la aplicación en App.", ex.Message);
+                MyLogger.logger.Error(ex, "Error al intentar inicializar la aplicación en App.", ex.Message);
             }   
         }
     }

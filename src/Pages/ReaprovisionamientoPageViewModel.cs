@@ -402,9 +402,9 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             }
 
         }
-        catch (Exception datexc)
+        catch (Exception ex)
         {
-            MyLogger.logger.Error("Error al intentar mostrar las lecturas en la coleccion." + datexc.Message);
+            MyLogger.logger.Error("Error al intentar mostrar las lecturas en la coleccion." + ex.Message);
         }
 
     }
@@ -556,9 +556,9 @@ public partial class ReaprovisionamientoPageViewModel : ObservableObject, IQuery
             var id = DatabaseService.AgregarOActualizarAprovisionamiento(db, lectura, espack);
             ShowInCollection(id);
         }
-        catch (Exception exqr)
+        catch (Exception ex)
         {
-            MyLogger.logger.Error(exqr, "Error al intentar agregar la aprovision." + exqr.Message);
+            MyLogger.logger.Error(ex, "Error al intentar agregar la aprovision." + ex.Message);
         }
     }
 
