@@ -74,45 +74,42 @@ public static class DatabaseService
 
                     context.Database.ExecuteSqlRaw($"CREATE TABLE [{tableName}] ({columnName} INTEGER PRIMARY KEY AUTOINCREMENT)");
                 }
-                // The column pass below also runs for a table just created, so it gets all its columns now.
+                var columns = entityType.GetProperties()
+                    .Select(p => p.GetColumnName())
+                    .ToList();
+
+                var existingColumns = new List<string>();
+                using (var command = connection.CreateCommand())
                 {
-                    var columns = entityType.GetProperties()
-                        .Select(p => p.GetColumnName())
-                        .ToList();
-
-                    var existingColumns = new List<string>();
-                    using (var command = connection.CreateCommand())
+                    command.CommandText = $"PRAGMA table_info({tableName})";
+                    using (var reader = command.ExecuteReader())
                     {
-                        command.CommandText = $"PRAGMA table_info({tableName})";
-                        using (var reader = command.ExecuteReader())
+                        while (reader.Read())
                         {
-                            while (reader.Read())
-                            {
-                                existingColumns.Add(reader.GetString(1));
-                            }
+                            existingColumns.Add(reader.GetString(1));
                         }
                     }
+                }
 
-                    foreach (var column in columns)
+                foreach (var column in columns)
+                {
+                    if (!existingColumns.Contains(column))
                     {
-                        if (!existingColumns.Contains(column))
-                        {
-                            // When the column type is null on the entity, it is looked up again on the
-                            // same model. An ADD COLUMN with an empty type gives the column no
-                            // declared type in SQLite.
-                            var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
+                        // When the column type is null on the entity, it is looked up again on the
+                        // same model. An ADD COLUMN with an empty type gives the column no
+                        // declared type in SQLite.
+                        var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
 
-                            context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
-                        }
+                        context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
                     }
+                }
 
-                    // Dropping columns needs a SQLite build that supports ALTER TABLE DROP COLUMN. A
-                    // key or indexed column cannot be dropped and throws here.
-                    foreach (var existingColumn in existingColumns)
-                    {
-                        if (!columns.Contains(existingColumn))
-                            context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
-                    }
+                // Dropping columns needs a SQLite build that supports ALTER TABLE DROP COLUMN. A
+                // key or indexed column cannot be dropped and throws here.
+                foreach (var existingColumn in existingColumns)
+                {
+                    if (!columns.Contains(existingColumn))
+                        context.Database.ExecuteSqlRaw($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
                 }
             }
 
@@ -175,40 +172,37 @@ public static class DatabaseService
 
                     await context.Database.ExecuteSqlRawAsync($"CREATE TABLE [{tableName}] ({columnName} INTEGER PRIMARY KEY AUTOINCREMENT)");
                 }
-                // The column pass below also runs for a table just created, so it gets all its columns now.
+                var columns = entityType.GetProperties()
+                    .Select(p => p.GetColumnName())
+                    .ToList();
+
+                var existingColumns = new List<string>();
+                using (var command = connection.CreateCommand())
                 {
-                    var columns = entityType.GetProperties()
-                        .Select(p => p.GetColumnName())
-                        .ToList();
-
-                    var existingColumns = new List<string>();
-                    using (var command = connection.CreateCommand())
+                    command.CommandText = $"PRAGMA table_info({tableName})";
+                    using (var reader = await command.ExecuteReaderAsync())
                     {
-                        command.CommandText = $"PRAGMA table_info({tableName})";
-                        using (var reader = await command.ExecuteReaderAsync())
+                        while (await reader.ReadAsync())
                         {
-                            while (await reader.ReadAsync())
-                            {
-                                existingColumns.Add(reader.GetString(1));
-                            }
+                            existingColumns.Add(reader.GetString(1));
                         }
                     }
+                }
 
-                    foreach (var column in columns)
+                foreach (var column in columns)
+                {
+                    if (!existingColumns.Contains(column))
                     {
-                        if (!existingColumns.Contains(column))
-                        {
-                            var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
+                        var columnType = entityType.FindProperty(column).GetColumnType() ?? context.Model.FindEntityType(entityType.Name).FindProperty(column).GetColumnType();
 
-                            await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
-                        }
+                        await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] ADD COLUMN [{column}] {columnType}");
                     }
+                }
 
-                    foreach (var existingColumn in existingColumns)
-                    {
-                        if (!columns.Contains(existingColumn))
-                            await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
-                    }
+                foreach (var existingColumn in existingColumns)
+                {
+                    if (!columns.Contains(existingColumn))
+                        await context.Database.ExecuteSqlRawAsync($"ALTER TABLE [{tableName}] DROP COLUMN [{existingColumn}]");
                 }
             }
 
